@@ -1,0 +1,227 @@
+using System;
+using System.IO;
+
+namespace Velbero.FT.Manager.Configuration
+{
+    /// <summary>
+    /// Fields stay null or false for any key that is missing from the file.
+    /// </summary>
+    public class ConfigurationReader
+    {
+        public string FTMode;
+        public string SerialNo;
+        public string VersionInfo;
+        public bool IsEthernetGateway;
+        public string LDReceiveModemModel;
+        public string LDTransmitModemModel;
+        public string LDCOMPort;
+        public string LDBaudRate;
+        public string LDModemTransmitInterval;
+        public bool MTReceivingModem;
+        public string GPRSAPNName;
+        public string GPRSUserID;
+        public string GPRSPassword;
+        public string ZDVListenerIPAddress;
+        public string ZDVListenerPort;
+        public string MODBUSMode;
+        public string ModbusSerialConnection;
+        public string DataLoggerOn;
+        public string TransmitBufferedData;
+        public bool TransmitFTDiagnostics;
+        public string TransmitFTDiagnosticInterval;
+        public string PowerSaveModeOnVoltage;
+        public string ResumeFromPowerSave;
+        public string PowerOffVoltage;
+        public bool FirmwareMonitor;
+
+        StreamReader mReader;
+
+        public ConfigurationReader()
+        {
+            // Reads the file in the constructor. A missing file or a read error leaves every field
+            // at its default without any signal.
+            ReadConfigurationParameters();
+        }
+
+        private void ReadConfigurationParameters()
+        {
+            try
+            {
+                // Same path as FilePaths.CONFIG_FILE_PATH, but written out literally here.
+                if (File.Exists(@"\Storage Card\Velbero\contrlparam.txt"))
+                {
+                    string[] paramvalue;
+                    char[] splitter = { '=' };
+                    string strLine;
+                    // The reader is never closed, so the file handle stays open for the object's
+                    // lifetime.
+                    mReader = new StreamReader(@"\Storage Card\Velbero\contrlparam.txt");
+
+                    while ((strLine = mReader.ReadLine()) != null)
+                    {
+                        paramvalue = new string[2];
+                        // Split happens on every '='. A value that contains '=' is cut at the
+                        // first one, because only element 1 is used.
+                        paramvalue = strLine.Split(splitter);
+                        try
+                        {
+                            // A line with no '=' throws IndexOutOfRange. The throw is caught so
+                            // that one bad line skips only itself.
+                            ProcessParameter(paramvalue[0].Trim(), paramvalue[1].Trim());
+                        }
+                        catch
+                        { }
+                    }
+                }
+            }
+            catch (Exception)
+            {
+            }
+
+        }
+
+        private void ProcessParameter(string param1, string param2)
+        {
+            try
+            {
+                // Keys match case-sensitively after trimming. Unknown keys are ignored, and a
+                // later duplicate key overwrites an earlier one.
+                switch (param1)
+                {
+                    case "SERIAL NO":
+                        SerialNo = param2;
+                        break;
+                    case "VERSION_NO":
+                        VersionInfo = param2;
+                        break;
+                    case "RECEIVE_MODEM_TYPE":
+                        // Values must be exactly "SPECTRA" or "TDC55". Anything else, including
+                        // lowercase, becomes "None".
+                        switch (param2)
+                        {
+                            case "SPECTRA":
+                                LDReceiveModemModel = "Spectra";
+                                break;
+                            case "TDC55":
+                                LDReceiveModemModel = "TDC55";
+                                break;
+                            default:
+                                LDReceiveModemModel = "None";
+                                break;
+                        }
+                        break;
+                    case "TRANSMIT_MODEM_TYPE":
+                        switch (param2)
+                        {
+                            case "SPECTRA":
+                                LDTransmitModemModel = "Spectra";
+                                break;
+                            case "TDC55":
+                                LDTransmitModemModel = "TDC55";
+                                break;
+                            default:
+                                LDTransmitModemModel = "None";
+                                break;
+                        }
+                        break;
+                    case "LD_MODEM_COMPORT":
+                        LDCOMPort = param2;
+                        break;
+                    case "LD_MODEM_BAUD":
+                        LDBaudRate = param2;
+                        break;
+                    case "VOLTAGE_POWER_SAVE":
+                        PowerSaveModeOnVoltage = param2;
+                        break;
+                    case "VOLTAGE_POWER_OFF":
+                        PowerOffVoltage = param2;
+                        break;
+                    case "VOLTAGE_POWER_SAVE_RESUME":
+                        ResumeFromPowerSave = param2;
+                        break;
+                    case "SERVER_IP_ADDRESS":
+                        ZDVListenerIPAddress = param2;
+                        break;
+                    case "SERVER_PORT":
+                        ZDVListenerPort = param2;
+                        break;
+                    case "GPRS_APN":
+                        GPRSAPNName = param2;
+                        break;
+                    case "GPRS_USER":
+                        GPRSUserID = param2;
+                        break;
+                    case "GPRS_PWD":
+                        GPRSPassword = param2;
+                        break;
+                    case "RTCOM_UNIVERSAL":
+                        // Boolean.Parse accepts "true" or "false" in any case. Other text throws,
+                        // which is swallowed, and the field is left unchanged.
+                        MTReceivingModem = Boolean.Parse(param2);
+                        break;
+                    case "MODBUS_MODE":
+                        // Any value other than exact "SLAVE" or "MASTER" maps to "None".
+                        switch (param2)
+                        {
+                            case "SLAVE":
+                                MODBUSMode = "Slave";
+                                break;
+                            case "MASTER":
+                                MODBUSMode = "Master";
+                                break;
+                            default:
+                                MODBUSMode = "None";
+                                break;
+                        }
+                        break;
+                    case "DATA_LOGGER":
+                        // Only "off" in any case disables the logger. Every other value, including
+                        // an empty one, means on.
+                        if(param2.ToUpper().CompareTo("OFF") == 0)
+                            DataLoggerOn = "Off";
+                        else
+                            DataLoggerOn = "On";
+                        break;
+                    case "BUFFER_DISCONNECT":
+                        if(param2.ToUpper().CompareTo("OFF") == 0)
+                            TransmitBufferedData = "No";
+                        else
+                            TransmitBufferedData = "Yes";
+                        break;
+                    case "RS-485":
+                        // "OFF" selects RS232, and any other value selects RS485.
+                        if (param2.ToUpper().CompareTo("OFF") == 0)
+                            ModbusSerialConnection = "RS232";
+                        else
+                            ModbusSerialConnection = "RS485";
+                        break;
+                    case "RUN_FT_DIAGNOSTICS":
+                        TransmitFTDiagnostics = Boolean.Parse(param2);
+                        break;
+                    case "DIAG_INSTRUMENT_INTERVAL":
+                        TransmitFTDiagnosticInterval = param2;
+                        break;
+                    case "ETHERNET_GATEWAY":
+                        // FTMode is set only when this key is present. "TRUE" in any case gives
+                        // Gateway; anything else gives FT.
+                        if (param2.ToUpper().CompareTo("TRUE") == 0)
+                            FTMode = "Gateway";
+                        else
+                            FTMode = "FT";
+                        break;
+                    case "FIRMWARE_MONITOR":
+                        // Only "OFF" disables the monitor. IsEthernetGateway is never set by this
+                        // reader.
+                        if (param2.ToUpper().CompareTo("OFF") == 0)
+                            FirmwareMonitor = false;
+                        else
+                            FirmwareMonitor = true;
+                        break;
+                }
+            }
+            catch (Exception)
+            {
+            }
+        }
+    }
+}

@@ -1,0 +1,9 @@
+using System.Collections;
+
+namespace Velbero.FT.Manager
+{
+    internal class SocketCommandDatabase
+	{
+		internal static Hashtable Commands;
+    }   
+}

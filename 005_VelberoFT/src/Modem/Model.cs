@@ -1,0 +1,33 @@
+namespace Velbero.FT.Modem
+{
+	/// <summary>
+	/// Modem models that miser allows.
+	/// </summary>
+	public enum Model
+	{
+		/// <summary>
+		/// No modem installed
+		/// </summary>
+		None = 0,
+
+		/// <summary>
+		/// RTCom Universal Modem
+		/// </summary>
+		RTComUniversal = 1,
+
+		/// <summary>
+		/// Spectra Access 2400
+		/// </summary>
+		Spectra2400 = 2,
+
+		/// <summary>
+		/// Spectra Access 2420
+		/// </summary>
+		Spectra2420 = 3,
+
+		/// <summary>
+		/// Qualcom TDC55
+		/// </summary>
+		TDC55 = 4
+	}
+}
