@@ -22,7 +22,7 @@ namespace Velbero.FT.Manager
                 buffer[0] = Convert.ToByte((int)mCommand);
                 Array.Copy(lbytes, 0, buffer, 1, 4);
 
-                buffer[5] = Convert.ToByte((int)FirmwareUpgradeHeaders.Complete);
+                buffer[5] = Convert.ToByte((int)FirmwareUpgradeHeaders.CompleteUpgrade);
 
                 buffer = this.AddCRC16(buffer);
                 return buffer;

@@ -1,6 +1,5 @@
 using System;
 using System.IO;
-using Velbero.FT.Manager.Communications;
 
 namespace Velbero.FT.Manager
 {

@@ -2,7 +2,6 @@ using System;
 using System.Net.Sockets;
 using System.Net;
 using System.Threading;
-using Velbero.FT.Manager.Communications;
 
 namespace Velbero.FT.Manager
 {

@@ -26,7 +26,7 @@ namespace Velbero.FT.Manager
                 buffer[0] = Convert.ToByte((int)mCommand);
                 Array.Copy(lbytes, 0, buffer, 1, 4);
 
-                buffer[5] = Convert.ToByte((int)FirmwareUpgradeHeaders.Start);
+                buffer[5] = Convert.ToByte((int)FirmwareUpgradeHeaders.StartUpgrade);
                 buffer[6] = filesCount[0];
                 buffer[7] = filesCount[1];
 

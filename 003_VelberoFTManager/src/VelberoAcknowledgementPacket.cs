@@ -1,4 +1,3 @@
-using Velbero.FT.Manager.Communications;
 
 namespace Velbero.FT.Manager
 {
