@@ -69,14 +69,14 @@ namespace Velbero.FT.Diagnostics
 			// The first tick comes after one minute; with the count at zero, that tick runs a full
 			// reading cycle at once.
 			mTimer = new Timer(mTimerCallback, null, 60000, 60000);
-            OnStatusChange(new StatusChangeEventArgs(FieldTransceiverStatus.DiagnosticControllerStarted, DateTime.Now));
+            OnStatusChange(new StatusChangeEventArgs(FieldTransceiverStatus.StartingDiagnosticController, DateTime.Now));
 		}
 
 		public void Stop()
 		{
 			// Start must have run first, since the timer is created only there.
 			mTimer.Dispose();
-            OnStatusChange(new StatusChangeEventArgs(FieldTransceiverStatus.DiagnosticControllerStopped, DateTime.Now));
+            OnStatusChange(new StatusChangeEventArgs(FieldTransceiverStatus.StoppingDiagnosticController, DateTime.Now));
 		}
 
         /// <summary>

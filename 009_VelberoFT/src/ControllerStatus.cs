@@ -168,6 +168,7 @@ namespace Velbero.FT
 		TransmissionModemConnectionConfirmed,
 		TransmissionModemDisconnected,
 		TryingToConnectToVelberoGateway,
+		MasterTimeRequestReceived,
 	}
 
 

@@ -14,8 +14,6 @@ using Velbero.FT.Diagnostics;
 using Velbero.FT.Diagnostics.Power;
 using Velbero.FT.Modem;
 using Velbero.FT.MODBUS;
-using Velbero.FT.MODBUS.Master;
-using Velbero.FT.MODBUS.Slave;
 using Velbero.FT.Receiver;
 using Velbero.FT.Transmission;
 using Velbero.FT.Transmitters;
@@ -219,7 +217,7 @@ namespace Velbero.FT
             {
                 if (DisplayOverview)
                 {
-                    OnStatusChange(new StatusChangeEventArgs(FieldTransceiverStatus.StartingUp, DateTime.UtcNow));
+                    OnStatusChange(new StatusChangeEventArgs(FieldTransceiverStatus.Startup, DateTime.UtcNow));
                 }
 
                 // COM3 is powered before any controller is initialised.
@@ -239,7 +237,7 @@ namespace Velbero.FT
                 {
                     if (DisplayOverview)
                     {
-                        OnStatusChange(new StatusChangeEventArgs(FieldTransceiverStatus.DeviceDiagnosticsOff, DateTime.UtcNow));
+                        OnStatusChange(new StatusChangeEventArgs(FieldTransceiverStatus.DisablingDiagnosticController, DateTime.UtcNow));
                     }
                 }
                     
@@ -424,7 +422,7 @@ namespace Velbero.FT
             {
                 if (DisplayOverview)
                 {
-                    OnStatusChange(new StatusChangeEventArgs(FieldTransceiverStatus.CheckingExternalPowerStatus, DateTime.Now));
+                    OnStatusChange(new StatusChangeEventArgs(FieldTransceiverStatus.CheckingBatteryVoltages, DateTime.Now));
                 }
 
                 if (!PowerStatusChange(mDiagMngr.InitialPowerStatusCheck()))
@@ -451,14 +449,14 @@ namespace Velbero.FT
             {
                 switch (status)
                 {
-                    case Velbero.FT.Diagnostics.Power.Status.OK:
+                    case Velbero.FT.Diagnostics.Power.Status.PowerGreen:
 
                         // OK and PowerOff both clear the stored count, so the next PowerFail
                         // sequence starts from the beginning.
                         PowerSaveCountRecord.Delete();
                         return true;
 
-                    case Velbero.FT.Diagnostics.Power.Status.PowerFail:
+                    case Velbero.FT.Diagnostics.Power.Status.PowerAmber:
 
                         powerSaveConfigInterval = Reader.PowerSaveIntervalMode;
                         powerSaveCount = PowerSaveCountRecord.ReadPowerSaveIntervalCount();
@@ -489,7 +487,7 @@ namespace Velbero.FT
                             return false;
                         }
 
-                    case Velbero.FT.Diagnostics.Power.Status.PowerOff:
+                    case Velbero.FT.Diagnostics.Power.Status.PowerRed:
 
                         PowerSaveCountRecord.Delete();
                         return false;
@@ -534,7 +532,7 @@ namespace Velbero.FT
                 
                 // Execution continues with ResumeFromPowerSave once SetSystemToSuspend returns,
                 // after the system wakes. IsInPowerSaveMode is not cleared again in this class.
-                SuspendController.SetSystemToSuspend();
+                Velbero.FT.Core.CPUSuspend.SetSystemToSuspend();
                 ResumeFromPowerSave();
             }
             catch
@@ -544,7 +542,7 @@ namespace Velbero.FT
 
         protected void ResumeFromPowerSave()
         {
-            SuspendController.Reset();
+            Velbero.FT.Core.CPUSuspend.Reset();
         }
 
         #endregion
@@ -595,7 +593,7 @@ namespace Velbero.FT
 
             if (DisplayOverview)
             {
-                OnStatusChange(new StatusChangeEventArgs(FieldTransceiverStatus.RebootCompleted, DateTime.Now));
+                OnStatusChange(new StatusChangeEventArgs(FieldTransceiverStatus.DowntimeDataTransmitted, DateTime.Now));
             }
         }
 
@@ -730,23 +728,23 @@ namespace Velbero.FT
 
                 switch (cmd.CommandType)
                 {
-                    case ApplicationCommandType.TransmitterAlive:
+                    case ApplicationCommandType.ConnectionConfirmation:
 
                         if (DisplayOverview)
                         {
-                            OnStatusChange(new StatusChangeEventArgs(FieldTransceiverStatus.ConnectionConfirmationReceived, DateTime.Now));
+                            OnStatusChange(new StatusChangeEventArgs(FieldTransceiverStatus.ConnectionConfirmed, DateTime.Now));
                         }
                         break;
 
-                    case ApplicationCommandType.MasterConnection:
+                    case ApplicationCommandType.FieldTransceiverNameSend:
 
                         if (DisplayOverview)
                         {
-                            OnStatusChange(new StatusChangeEventArgs(FieldTransceiverStatus.ConnectionConfirmationReceived, DateTime.Now));
+                            OnStatusChange(new StatusChangeEventArgs(FieldTransceiverStatus.ConnectionConfirmed, DateTime.Now));
                         }
                         break;
 
-                    case ApplicationCommandType.MasterTimeRequest:
+                    case ApplicationCommandType.GatewayTimeRequest:
 
                         if (DisplayOverview)
                         {
@@ -874,7 +872,7 @@ namespace Velbero.FT
 
                     if (DisplayOverview)
                     {
-                        OnStatusChange(new StatusChangeEventArgs(FieldTransceiverStatus.RebootInitiated, DateTime.Now));
+                        OnStatusChange(new StatusChangeEventArgs(FieldTransceiverStatus.CheckingForBufferedData, DateTime.Now));
                     }
 
                     DateTime downTime = ConnectionLostTimeFile.Read();
@@ -892,7 +890,7 @@ namespace Velbero.FT
                         mDataLogger.TransferringDowntimeData = false;
                         if (DisplayOverview)
                         {
-                            OnStatusChange(new StatusChangeEventArgs(FieldTransceiverStatus.RebootCompleted, DateTime.Now));
+                            OnStatusChange(new StatusChangeEventArgs(FieldTransceiverStatus.DowntimeDataTransmitted, DateTime.Now));
                         }
                     }
 
@@ -938,18 +936,18 @@ namespace Velbero.FT
                         mTransmission.TransmitReading(cmdresp.ToBytes());
                         break;
 
-                    case ApplicationCommandType.StatusResponse:
+                    case ApplicationCommandType.GatewayTimeResponse:
 
                         if (DisplayOverview)
                         {
-                            OnStatusChange(new StatusChangeEventArgs(FieldTransceiverStatus.ConnectionConfirmationReceived, DateTime.Now));
+                            OnStatusChange(new StatusChangeEventArgs(FieldTransceiverStatus.ConnectionConfirmed, DateTime.Now));
                         }
 
                         if (IsTimeSynchronized == false)
                         {
                             if (DisplayOverview)
                             {
-                                OnStatusChange(new StatusChangeEventArgs(FieldTransceiverStatus.SynchronizingWithMasterTime, DateTime.Now));
+                                OnStatusChange(new StatusChangeEventArgs(FieldTransceiverStatus.SynchronizingTime, DateTime.Now));
                             }
 
                             // The clock is set only once, on the first StatusResponse after
@@ -959,7 +957,7 @@ namespace Velbero.FT
 
                             if (DisplayOverview)
                             {
-                                OnStatusChange(new StatusChangeEventArgs(FieldTransceiverStatus.SystemTimeSet, DateTime.Now));
+                                OnStatusChange(new StatusChangeEventArgs(FieldTransceiverStatus.SystemTimeUpdated, DateTime.Now));
                             }
 
                             IsTimeSynchronized = true;
@@ -972,16 +970,16 @@ namespace Velbero.FT
 
                         break;
 
-                    case ApplicationCommandType.TransmitterAlive:
+                    case ApplicationCommandType.ConnectionConfirmation:
                         FTDebug.WriteLine("FieldTransceiver.mTransmission_ApplicationCommandDataReceived(): MESSAGE : Connection Confirmation Received");
                         if (DisplayOverview)
                         {
-                            OnStatusChange(new StatusChangeEventArgs(FieldTransceiverStatus.ConnectionConfirmationReceived, DateTime.Now));
+                            OnStatusChange(new StatusChangeEventArgs(FieldTransceiverStatus.ConnectionConfirmed, DateTime.Now));
                         }
 
                         break;
 
-                    case ApplicationCommandType.ChangeActiveWellName:
+                    case ApplicationCommandType.MPFChangeActiveWell:
 
                         string wellName = new FTGMPFChangeActiveWellCommand(e.TransmitterData).WellName;
 
@@ -1006,7 +1004,7 @@ namespace Velbero.FT
             {
                 DateTime now = DateTime.Now;
 
-                OnStatusChange(new StatusChangeEventArgs(FieldTransceiverStatus.ModemConnectionLost, DateTime.Now));
+                OnStatusChange(new StatusChangeEventArgs(FieldTransceiverStatus.ConnectionLost, DateTime.Now));
 
                 // The outage start is recorded one minute before the disconnect, in UTC, so that
                 // readings taken just before the drop are resent with the downtime data.
@@ -1104,7 +1102,7 @@ namespace Velbero.FT
 
                 if (DisplayOverview)
                 {
-                    OnStatusChange(new StatusChangeEventArgs(FieldTransceiverStatus.ConnectionConfirmationReceived, DateTime.Now));
+                    OnStatusChange(new StatusChangeEventArgs(FieldTransceiverStatus.ConnectionConfirmed, DateTime.Now));
                 }
             }
             catch (Exception exp)
@@ -1203,7 +1201,7 @@ namespace Velbero.FT
 
         public void SuspendSystem()
         {
-            SuspendController.SetSystemToSuspend();
+            Velbero.FT.Core.CPUSuspend.SetSystemToSuspend();
         }
 
         #endregion

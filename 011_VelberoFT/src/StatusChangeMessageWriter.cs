@@ -61,30 +61,30 @@ namespace Velbero.FT
         {
             switch (mStatus)
             {
-                case (FieldTransceiverStatus.DownTimeTransmitted):
+                case (FieldTransceiverStatus.DowntimeDataTransmitted):
                     {
                         // The time is printed exactly as given, with no conversion to local time.
                         // A UTC value, which is what the controller attaches to its status events,
                         // is shown as the UTC clock time.
                         return mTime.ToLongTimeString() + " Downtime data transmitted";
                     }
-                case (FieldTransceiverStatus.TransmittingDownTime):
+                case (FieldTransceiverStatus.SendingDowntimeData):
                     {
                         return mTime.ToLongTimeString() + " Transmitting downtime data";
                     }
-                case (FieldTransceiverStatus.DisablingFTDiagnosticController):
+                case (FieldTransceiverStatus.DisablingDiagnosticController):
                     {
                         return mTime.ToLongTimeString() + " Disabling FT diagnostic controller";
                     }
-                case (FieldTransceiverStatus.ResumingFromPowerSave):
+                case (FieldTransceiverStatus.ResumeFromPowerSaveMode):
                     {
                         return mTime.ToLongTimeString() + " Resuming from Powersave Mode";
                     }
-                case (FieldTransceiverStatus.EnablingAnalogOutputController):
+                case (FieldTransceiverStatus.AnalogOutputDeviceEnabled):
                     {
                         return mTime.ToLongTimeString() + " Enabling Analog output controller";
                     }
-                case (FieldTransceiverStatus.AnalogOutputChannelSet):
+                case (FieldTransceiverStatus.AnalogChannelSet):
                     {
                         return mTime.ToLongTimeString() + " Analog output channel set";
                     }
@@ -92,19 +92,19 @@ namespace Velbero.FT
                     {
                         return mTime.ToLongTimeString() + " Connection with Velbero server lost";
                     }
-                case (FieldTransceiverStatus.CalculatingRSSI):
+                case (FieldTransceiverStatus.AssessingSignalStrength):
                     {
                         return mTime.ToLongTimeString() + " Calculating RSSI signal strength.";
                     }
-                case (FieldTransceiverStatus.ConnectingToListener):
+                case (FieldTransceiverStatus.AttemptingToConnect):
                     {
                         return mTime.ToLongTimeString() + " Connecting to Velbero Listener.";
                     }
-                case (FieldTransceiverStatus.IdleModeReceivingData):
+                case (FieldTransceiverStatus.AwaitingData):
                     {
                         return mTime.ToLongTimeString() + " Awaiting instrument data.";
                     }
-                case (FieldTransceiverStatus.GetSystemTime):
+                case (FieldTransceiverStatus.SystemTimeRequested):
                     {
                         return mTime.ToLongTimeString() + " Requesting system master time.";
                     }
@@ -112,7 +112,7 @@ namespace Velbero.FT
                     {
                         return mTime.ToLongTimeString() + " Checking for buffered data after reconnection.";
                     }
-                case (FieldTransceiverStatus.EnteringPowerSave):
+                case (FieldTransceiverStatus.EnteringPowerSaveMode):
                     {
                         return mTime.ToLongTimeString() + " Entering Powersave Mode.";
                     }
@@ -124,33 +124,33 @@ namespace Velbero.FT
                     {
                         return mTime.ToLongTimeString() + " Sending device name.";
                     }
-                case (FieldTransceiverStatus.SendingEventLogDetails):
+                case (FieldTransceiverStatus.SendingEventLog):
                     {
                         return mTime.ToLongTimeString() + " Sending event log details.";
                     }
-                case (FieldTransceiverStatus.SystemStarting):
+                case (FieldTransceiverStatus.Startup):
                     {
                         return mTime.ToLongTimeString() + " System starting up.";
                     }
-                case (FieldTransceiverStatus.ConnectedToListener):
+                case (FieldTransceiverStatus.SuccessfullyConnected):
                     {
                         return mTime.ToLongTimeString() + " Connection to Velbero Listener successful";
                     }
-                case (FieldTransceiverStatus.DataSent):
+                case (FieldTransceiverStatus.SuccessfullySentData):
                     {
                         return mTime.ToLongTimeString() + " Data successfully sent.";
                     }
-                case (FieldTransceiverStatus.DeviceNameSent):
+                case (FieldTransceiverStatus.SuccessfullySentDeviceName):
                     {
                         return mTime.ToLongTimeString() + " Device name successfully sent.";
                     }
                 // This phrase and the one for LogReceived talk about time synchronisation, not log
                 // transfer; the shown text is what appears on screen.
-                case (FieldTransceiverStatus.GettingLog):
+                case (FieldTransceiverStatus.SynchronizingTime):
                     {
                         return mTime.ToLongTimeString() + " Synchronising time, please wait.";
                     }
-                case (FieldTransceiverStatus.LogReceived):
+                case (FieldTransceiverStatus.SystemTimeUpdated):
                     {
                         return mTime.ToLongTimeString() + " System time updated.";
                     }
@@ -158,19 +158,19 @@ namespace Velbero.FT
                     {
                         return mTime.ToLongTimeString() + " Connection confirmed.";
                     }
-                case (FieldTransceiverStatus.CheckingBatteryVoltage):
+                case (FieldTransceiverStatus.CheckingBatteryVoltages):
                     {
                         return mTime.ToLongTimeString() + " Checking battery voltage.";
                     }
-                case (FieldTransceiverStatus.LossOfConnectionConfirmed):
+                case (FieldTransceiverStatus.TransmissionModemDisconnected):
                     {
                         return mTime.ToLongTimeString() + " Transmission modem disconnected.";
                     }
-                case (FieldTransceiverStatus.TransmissionModemConnected):
+                case (FieldTransceiverStatus.TransmissionModemConnectionConfirmed):
                     {
                         return mTime.ToLongTimeString() + " Transmission modem connection confirmed.";
                     }
-                case (FieldTransceiverStatus.EthernetConnected):
+                case (FieldTransceiverStatus.EthernetConnectionConfirmed):
                     {
                         return mTime.ToLongTimeString() + " Ethernet connection confirmed.";
                     }
@@ -178,29 +178,29 @@ namespace Velbero.FT
                     {
                         return mTime.ToLongTimeString() + " Ethernet disconnected.";
                     }
-                case (FieldTransceiverStatus.StartingReceiveModem):
+                case (FieldTransceiverStatus.StartingLDReceiveModem):
                     {
                         return mTime.ToLongTimeString() + " Long distance receive modem started";
                     }
-                // The member is named StartingUniversal, but the text reports the RTCom modem as
+                // The member is named StartingUniversalModem, but the text reports the RTCom modem as
                 // already started.
-                case (FieldTransceiverStatus.StartingUniversal):
+                case (FieldTransceiverStatus.StartingUniversalModem):
                     {
                         return mTime.ToLongTimeString() + " RTCom modem started";
                     }
-                case (FieldTransceiverStatus.StartingSlaveNetwork):
+                case (FieldTransceiverStatus.StartingModbusSlave):
                     {
                         return mTime.ToLongTimeString() + " Starting MODBUS Slave";
                     }
-                case (FieldTransceiverStatus.SlaveNetworkStarted):
+                case (FieldTransceiverStatus.StartedModbusSlave):
                     {
                         return mTime.ToLongTimeString() + " MODBUS Slave running";
                     }
-                case (FieldTransceiverStatus.StartingMasterNetwork):
+                case (FieldTransceiverStatus.StartingModbusMaster):
                     {
                         return mTime.ToLongTimeString() + " Starting MODBUS Master";
                     }
-                case (FieldTransceiverStatus.MasterNetworkStarted):
+                case (FieldTransceiverStatus.StartedModbusMaster):
                     {
                         return mTime.ToLongTimeString() + " MODBUS Master running";
                     }
@@ -209,11 +209,11 @@ namespace Velbero.FT
                     {
                         return mTime.ToLongTimeString() + " Diagnostic controller started";
                     }
-                case (FieldTransceiverStatus.DiagnosticControllerStopped):
+                case (FieldTransceiverStatus.StoppingDiagnosticController):
                     {
                         return mTime.ToLongTimeString() + " Diagnostic controller stopped";
                     }
-                case (FieldTransceiverStatus.ConnectingToTCPIP):
+                case (FieldTransceiverStatus.TryingToConnectToVelberoGateway):
                     {
                         return mTime.ToLongTimeString() + " Trying to connect to Velbero server";
                     }

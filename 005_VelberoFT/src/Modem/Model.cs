@@ -28,6 +28,16 @@ namespace Velbero.FT.Modem
 		/// <summary>
 		/// Qualcom TDC55
 		/// </summary>
-		TDC55 = 4
+		TDC55 = 4,
+
+		/// <summary>
+		/// Spectra 2.4 GHz radio, shown as the 2.4 GHz Radio item
+		/// </summary>
+		SPECTRALAM = 5,
+
+		/// <summary>
+		/// GPRS modem, shown as the GPRS item
+		/// </summary>
+		G24RETRAC = 6
 	}
 }

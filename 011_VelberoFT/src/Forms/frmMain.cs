@@ -189,7 +189,7 @@ namespace Velbero.FT.Forms
             {
                 AssemblyName assemb = Assembly.GetExecutingAssembly().GetName();
                 string version = assemb.Version.Major.ToString() + '.' + assemb.Version.Minor.ToString() + '.' + assemb.Version.Build.ToString();
-                Writer.UpdateConfigurationParameter(Parameter.VER_INF,version);
+                Writer.UpdateConfigurationParameter(Parameter.VersionNo,version);
             }
             catch(Exception ex)
             {
@@ -1177,7 +1177,7 @@ namespace Velbero.FT.Forms
 		{
 			string displayMessage = string.Empty;
 			
-			if(e.Status == FieldTransceiverStatus.SEND_TO_HOST)
+			if(e.Status == FieldTransceiverStatus.SendingData)
 			{
 				displayMessage = StatusChangeMessageWriter.ToString(e.Status,e.Time, e.TransmissionCount);
 			}
@@ -1398,13 +1398,13 @@ namespace Velbero.FT.Forms
            // back to None.
            switch (Reader.LDTransmitModemModel)
             {
-                case Model.NONE:
+                case Model.None:
                     mnuLDModemNone.Checked = true;
                     mnuLDModemSpectra.Checked = false;
                     mnuLDModemLEO.Checked = false;
                     mnuLDModemGPRS.Checked = false;
                     break;
-                case Model.SPECTRA:
+                case Model.Spectra2400:
                 case Model.SPECTRALAM:
                     mnuLDModemNone.Checked = false;
                     mnuLDModemSpectra.Checked = true;
@@ -1476,14 +1476,14 @@ namespace Velbero.FT.Forms
                 // The parameter is written first and the configuration is read back next, so that
                 // Reader.DebugConsoleOutput matches the new state before the debug output is
                 // switched.
-                Writer.UpdateConfigurationParameter(Parameter.DEBUG_CONSOLE, "OFF");
+                Writer.UpdateConfigurationParameter(Parameter.DiagnosticToConsole, "OFF");
                 mnuDiagConsole.Checked = false;
                 Reader.ReadConfigurationParameters();
                 FTDebug.IsConsoleOutput = false;
             }
             else
             {
-                Writer.UpdateConfigurationParameter(Parameter.DEBUG_CONSOLE, "ON");
+                Writer.UpdateConfigurationParameter(Parameter.DiagnosticToConsole, "ON");
                 mnuDiagConsole.Checked = true;
                 Reader.ReadConfigurationParameters();
                 FTDebug.IsConsoleOutput = true;
@@ -1496,14 +1496,14 @@ namespace Velbero.FT.Forms
             {
                 // The same order applies here: write the parameter, read the configuration back,
                 // then switch the file output.
-                Writer.UpdateConfigurationParameter(Parameter.DEBUG_FILE, "OFF");
+                Writer.UpdateConfigurationParameter(Parameter.DiagnosticToFile, "OFF");
                 mnuDiagFile.Checked = false;
                 Reader.ReadConfigurationParameters();
                 FTDebug.IsFileOutput = false;
             }
             else
             {
-                Writer.UpdateConfigurationParameter(Parameter.DEBUG_FILE, "ON");
+                Writer.UpdateConfigurationParameter(Parameter.DiagnosticToFile, "ON");
                 mnuDiagFile.Checked = true;
                 Reader.ReadConfigurationParameters();
                 FTDebug.IsFileOutput = true;
@@ -1567,19 +1567,21 @@ namespace Velbero.FT.Forms
         {
             switch (Reader.OperationMode)
             {
-                case OperatingMode.LD_BUFF:
+                case OperatingMode.LDToGatewayBufferedFieldTransceiver:
+                case OperatingMode.LDToNetworkBufferedFieldTransceiver:
                     SelectLDBufferedFieldTransceiver();
                     break;
-                case OperatingMode.LD_NONBUFF:
+                case OperatingMode.LDToGatewayNonBufferedFieldTransceiver:
+                case OperatingMode.LDToNetworkNonBufferedFieldTransceiver:
                     SelectLDNonBufferedFieldTransceiver();
                     break;
-                case OperatingMode.LD_RPT:
+                case OperatingMode.LDRepeater:
                     SelectLDRepeater();
                     break;
-                case OperatingMode.RTU_BASE:
+                case OperatingMode.RTUGateway:
                     SelectRTUGateway();
                     break;
-                case OperatingMode.TCP_BASE:
+                case OperatingMode.TCPGateway:
                     SelectTCPGateway();
                     break;
             }
@@ -1593,31 +1595,31 @@ namespace Velbero.FT.Forms
         {
             // The string written here is what the configuration stores. At the next start
             // SetFTOperatingMode checks the menu from Reader.OperationMode.
-            Writer.UpdateConfigurationParameter(Parameter.OPERATION_MD, "FT_BUFF");
+            Writer.UpdateConfigurationParameter(Parameter.OperatingMode, "FT_NETWORK_BUFF");
             SelectLDBufferedFieldTransceiver();				
         }
 
         private void mnuFTOpFTwoBuffer_Click(object sender, System.EventArgs e)
         {
-            Writer.UpdateConfigurationParameter(Parameter.OPERATION_MD, "FT_NONBUFF");
+            Writer.UpdateConfigurationParameter(Parameter.OperatingMode, "FT_NETWORK_NONBUFF");
             SelectLDNonBufferedFieldTransceiver();
         }
 
         private void mnuFTOpSerialGateway_Click(object sender, EventArgs e)
         {
-            Writer.UpdateConfigurationParameter(Parameter.OPERATION_MD, "RTU_BASE");
+            Writer.UpdateConfigurationParameter(Parameter.OperatingMode, "RTU_BASE");
             SelectRTUGateway();
         }
 
         private void mnuFTOpEthernetGateway_Click(object sender, System.EventArgs e)
         {
-            Writer.UpdateConfigurationParameter(Parameter.OPERATION_MD, "TCP_BASE");
+            Writer.UpdateConfigurationParameter(Parameter.OperatingMode, "TCP_BASE");
             SelectTCPGateway();
         }
 
         private void mnuFTOpRepeater_Click(object sender, System.EventArgs e)
         {
-            Writer.UpdateConfigurationParameter(Parameter.OPERATION_MD, "LD_RPT");
+            Writer.UpdateConfigurationParameter(Parameter.OperatingMode, "LD_RPT");
             SelectLDRepeater();
         }
 
@@ -1631,12 +1633,12 @@ namespace Velbero.FT.Forms
         /// </summary>
         private void mnuLDModemNone_Click(object sender, EventArgs e)
         {
-            Writer.UpdateConfigurationParameter(Parameter.LD_MODEM, "NONE");
+            Writer.UpdateConfigurationParameter(Parameter.LongDistanceTransmitModemType, "NONE");
         }
 
         private void mnuLDModemSpectra_Click(object sender, EventArgs e)
         {
-            Writer.UpdateConfigurationParameter(Parameter.LD_MODEM, "SPECTRA");
+            Writer.UpdateConfigurationParameter(Parameter.LongDistanceTransmitModemType, "SPECTRA");
         }
 
         private void mnuLDModemGPRS_Click(object sender, EventArgs e)

@@ -233,7 +233,7 @@ namespace Velbero.FT.Receiver
                         FTDebug.WriteLine("DataReceiptController.Start(): MESSAGE : universal modem started");
                         // Reported only after the connection succeeds, so the message "RTCom modem
                         // started" is never shown for a failed attempt.
-                        OnStatusChange(new StatusChangeEventArgs(FieldTransceiverStatus.StartingUniversal, DateTime.UtcNow));
+                        OnStatusChange(new StatusChangeEventArgs(FieldTransceiverStatus.StartingUniversalModem, DateTime.UtcNow));
 
                         InvokeLDModem();
                         InvokeModbusMaster();
@@ -244,7 +244,7 @@ namespace Velbero.FT.Receiver
                         // A failed universal start is reported with the ResumingFromPowerSave
                         // status, so the display shows "Resuming from Powersave Mode" rather than
                         // a failure.
-                        OnStatusChange(new StatusChangeEventArgs(FieldTransceiverStatus.ResumingFromPowerSave, DateTime.UtcNow));
+                        OnStatusChange(new StatusChangeEventArgs(FieldTransceiverStatus.ResumeFromPowerSaveMode, DateTime.UtcNow));
                         return false;
                     }
                 }
@@ -308,7 +308,7 @@ namespace Velbero.FT.Receiver
                     InitReceiveModemController();
                     if (StartReceiveModemController())
                     {
-                        OnStatusChange(new StatusChangeEventArgs(FieldTransceiverStatus.StartingReceiveModem, DateTime.UtcNow));
+                        OnStatusChange(new StatusChangeEventArgs(FieldTransceiverStatus.StartingLDReceiveModem, DateTime.UtcNow));
                     }
                 }
             }
@@ -327,10 +327,10 @@ namespace Velbero.FT.Receiver
 
                     // "Starting" is always reported, but "running" only when Start returns 0, so a
                     // failed start leaves the display showing "Starting MODBUS Master".
-                    OnStatusChange(new StatusChangeEventArgs(FieldTransceiverStatus.StartingMasterNetwork, DateTime.UtcNow));
+                    OnStatusChange(new StatusChangeEventArgs(FieldTransceiverStatus.StartingModbusMaster, DateTime.UtcNow));
                     if (StartModbusMaster())
                     {
-                        OnStatusChange(new StatusChangeEventArgs(FieldTransceiverStatus.MasterNetworkStarted, DateTime.UtcNow));
+                        OnStatusChange(new StatusChangeEventArgs(FieldTransceiverStatus.StartedModbusMaster, DateTime.UtcNow));
                     }
 
                 }

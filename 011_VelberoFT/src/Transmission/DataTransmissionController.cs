@@ -6,7 +6,6 @@ using Velbero.FT.Configuration;
 using Velbero.FT.Zystem;
 using Velbero.FT.CPU.LED;
 using Velbero.FT.Transmitters;
-using Velbero.Commands;
 using Velbero.MODBUS;
 using Velbero.MODBUS.Slave;
 using Velbero.FT.CPU.SwitchControl;
@@ -76,7 +75,7 @@ namespace Velbero.FT.Transmission
         }
 
         public bool DisplayOverview = false;
-        public Velbero.FT.External.Drivers.Serial.Device ExternalDevice = null;
+        public Velbero.FT.External.Drivers.Serial.Device ExternalDevice = Velbero.FT.External.Drivers.Serial.Device.None;
 
         #region Start/Stop Operations
 
@@ -91,7 +90,7 @@ namespace Velbero.FT.Transmission
                 // fresh reply from the server.
                 IsTimeSynchronised = false;
 
-                if (LongDistanceDModem != Modem.Model.NA)
+                if (LongDistanceDModem != Modem.Model.None)
                 {
                     InitModem();
                     ret = StartModem();
@@ -116,7 +115,7 @@ namespace Velbero.FT.Transmission
                     // With no modem and no gateway, no server time can arrive, so listeners are
                     // told that synchronisation is not required. With both Modbus and analog
                     // output enabled, this is raised twice.
-                    if (!IsEthernetGateway && LongDistanceDModem == Modem.Model.NA)
+                    if (!IsEthernetGateway && LongDistanceDModem == Modem.Model.None)
                     {
                         OnTimeSynchronizationNotRequired(new EventArgs());
                     }
@@ -124,7 +123,7 @@ namespace Velbero.FT.Transmission
 
                 if (HasMTAnalogOutput)
                 {
-                    OnStatusChange(new StatusChangeEventArgs(FieldTransceiverStatus.StartingAnalogOutputter, DateTime.Now));
+                    OnStatusChange(new StatusChangeEventArgs(FieldTransceiverStatus.AnalogOutputDeviceEnabled, DateTime.Now));
 
                     if (DisplayOverview)
                         OnLEDChanged(new LEDChangedEventArgs((short)6, true));
@@ -132,7 +131,7 @@ namespace Velbero.FT.Transmission
                     ret = StartAnalogOutputter();
                     System.Threading.Thread.Sleep(500);
 
-                    if (!IsEthernetGateway && LongDistanceDModem == Modem.Model.NA)
+                    if (!IsEthernetGateway && LongDistanceDModem == Modem.Model.None)
                     {
                         OnTimeSynchronizationNotRequired(new EventArgs());
                     }
@@ -151,7 +150,7 @@ namespace Velbero.FT.Transmission
         {
             try
             {
-                if (LongDistanceDModem != Velbero.FT.Modem.Model.NA)
+                if (LongDistanceDModem != Velbero.FT.Modem.Model.None)
                 {
                     StopModemController();
                 }
@@ -185,15 +184,15 @@ namespace Velbero.FT.Transmission
         {
             get
             {
-                if ((LongDistanceDModem != Modem.Model.NA) && (!IsEthernetGateway))
+                if ((LongDistanceDModem != Modem.Model.None) && (!IsEthernetGateway))
                 {
                     return mModem.IsConnected;
                 }
-                else if ((LongDistanceDModem == Modem.Model.NA) && (IsEthernetGateway))
+                else if ((LongDistanceDModem == Modem.Model.None) && (IsEthernetGateway))
                 {
                     return mGateway.IsConnected;
                 }
-                else if ((LongDistanceDModem != Modem.Model.NA) && (IsEthernetGateway))
+                else if ((LongDistanceDModem != Modem.Model.None) && (IsEthernetGateway))
                 {
                     return (mModem.IsConnected && mGateway.IsConnected);
                 }
@@ -381,7 +380,7 @@ namespace Velbero.FT.Transmission
                 }
                 else
                 {
-                    if (LongDistanceDModem != Modem.Model.NA)
+                    if (LongDistanceDModem != Modem.Model.None)
                     {
                         //transmit the reading to the server using a modem if selected
                         try
@@ -447,7 +446,7 @@ namespace Velbero.FT.Transmission
             //transmit the reading to the server using a modem if selected
             try
             {
-                if (LongDistanceDModem != Modem.Model.NA)
+                if (LongDistanceDModem != Modem.Model.None)
                 {
                     mModem.TransmitData(reading);
                 }
@@ -484,7 +483,7 @@ namespace Velbero.FT.Transmission
             MODBUSZDVSingleInstrumentMapEntry modbusentry;
             byte[] tbytes;
             object value;
-            DataType type = DataType.Unknown;
+            DataType type = DataType.ZDV_None;
             int h, k;
 
             try
@@ -520,42 +519,42 @@ namespace Velbero.FT.Transmission
                             {
                                 case RegisterDataType.FloatingPoint:
                                     tbytes = GetRegsiterDataToBytes(ref tregs, ref h, 4);
-                                    type = DataType.Real;
+                                    type = DataType.ZDV_Float;
                                     value = BigEndian.ConvertToIEEEFloat(tbytes);
                                     break;
                                 case RegisterDataType.FloatingPointReverse:
                                     tbytes = GetRegsiterDataToBytes(ref tregs, ref h, 4);
-                                    type = DataType.Real;
+                                    type = DataType.ZDV_Float;
                                     value = BigEndian.ConvertToIEEEFloatReverse(tbytes);
                                     break;
                                 case RegisterDataType.Int16:
                                     tbytes = GetRegsiterDataToBytes(ref tregs, ref h, 2);
-                                    type = DataType.Integer;
+                                    type = DataType.ZDV_Int16;
                                     value = BigEndian.ConvertToInt16(tbytes);
                                     break;
                                 case RegisterDataType.Int32:
                                     tbytes = GetRegsiterDataToBytes(ref tregs, ref h, 4);
-                                    type = DataType.UINT32;
+                                    type = DataType.ZDV_Int32;
                                     value = BigEndian.ConvertToInt32(tbytes);
                                     break;
                                 case RegisterDataType.Int32Reverse:
                                     tbytes = GetRegsiterDataToBytes(ref tregs, ref h, 4);
-                                    type = DataType.UINT32;
+                                    type = DataType.ZDV_Int32;
                                     value = BigEndian.ConvertToInt32Reverse(tbytes);
                                     break;
                                 case RegisterDataType.UINT16:
                                     tbytes = GetRegsiterDataToBytes(ref tregs, ref h, 2);
-                                    type = DataType.Integer;
+                                    type = DataType.ZDV_Int16;
                                     value = BigEndian.ConvertToUInt16(tbytes);
                                     break;
-                                case RegisterDataType.UINT32:
+                                case RegisterDataType.ZDV_Int32:
                                     tbytes = GetRegsiterDataToBytes(ref tregs, ref h, 4);
-                                    type = DataType.UINT32;
+                                    type = DataType.ZDV_Int32;
                                     value = BigEndian.ConvertToInt32(tbytes);
                                     break;
                                 case RegisterDataType.UINT32Reverse:
                                     tbytes = GetRegsiterDataToBytes(ref tregs, ref h, 4);
-                                    type = DataType.UINT32;
+                                    type = DataType.ZDV_Int32;
                                     value = BigEndian.ConvertToUInt32Reverse(tbytes);
                                     break;
                                 // This type is seconds since 1970-01-01, read with the reversed
@@ -565,7 +564,7 @@ namespace Velbero.FT.Transmission
                                     tbytes = GetRegsiterDataToBytes(ref tregs, ref h, 4);
                                     uint ut = BigEndian.ConvertToUInt32Reverse(tbytes);
                                     DateTime dt = new DateTime(1970, 1, 1);
-                                    type = DataType.Time;
+                                    type = DataType.ZDV_DateTime;
                                     value = dt.AddSeconds(ut);
                                     break;
                                 // This type takes 8 bytes. The first 4 are seconds since midnight.
@@ -575,7 +574,7 @@ namespace Velbero.FT.Transmission
                                     tbytes = GetRegsiterDataToBytes(ref tregs, ref h, 4);
                                     uint time = BigEndian.ConvertToUInt32Reverse(tbytes);
                                     tbytes = GetRegsiterDataToBytes(ref tregs, ref h, 4);
-                                    type = DataType.Time;
+                                    type = DataType.ZDV_DateTime;
                                     value = GetRoxarModbusDateTime(time, tbytes);
                                     break;
                                 default:
@@ -670,7 +669,7 @@ namespace Velbero.FT.Transmission
 
             try
             {
-                if (LongDistanceDModem != Modem.Model.NA)
+                if (LongDistanceDModem != Modem.Model.None)
                 {
                     mModem.TransmitData(trans);
                 }
@@ -704,7 +703,7 @@ namespace Velbero.FT.Transmission
             if (mGateway.IsConnected)
             {
                 //transmitting
-                OnStatusChange(new StatusChangeEventArgs(FieldTransceiverStatus.SendingCalculatedParameters, DateTime.Now));
+                OnStatusChange(new StatusChangeEventArgs(FieldTransceiverStatus.SendingData, DateTime.Now));
 
                 //intercept any modbus transmission and transmit the mapped registers instead
                 if (reading[0] == 0xCC)
@@ -803,7 +802,7 @@ namespace Velbero.FT.Transmission
                             return false;
                         }
 
-                        OnStatusChange(new StatusChangeEventArgs(FieldTransceiverStatus.Idle, DateTime.UtcNow));
+                        OnStatusChange(new StatusChangeEventArgs(FieldTransceiverStatus.AwaitingData, DateTime.UtcNow));
 
                         //determine the signal strength
                         mModem.DetermineSignalStrength();
@@ -861,7 +860,7 @@ namespace Velbero.FT.Transmission
                 {
                     System.Threading.Thread.Sleep(10000);
 
-                    OnStatusChange(new StatusChangeEventArgs(FieldTransceiverStatus.ModemConnected, DateTime.Now));
+                    OnStatusChange(new StatusChangeEventArgs(FieldTransceiverStatus.TransmissionModemConnectionConfirmed, DateTime.Now));
 
                     LEDController.ChangeLEDStatus((Int16)LEDController.ModemStatusPort, false);
 
@@ -895,7 +894,7 @@ namespace Velbero.FT.Transmission
             bool ret = false;
             try
             {
-                OnStatusChange(new StatusChangeEventArgs(FieldTransceiverStatus.InitializingServer, DateTime.Now));
+                OnStatusChange(new StatusChangeEventArgs(FieldTransceiverStatus.AttemptingToConnect, DateTime.Now));
 
                 FTDebug.WriteLine("DataTransmissionController.AuthenticateModemWithServer(): MESSAGE : sending Field Transceiver details.");
 
@@ -906,7 +905,7 @@ namespace Velbero.FT.Transmission
                 {
                     FTDebug.WriteLine("DataTransmissionController.AuthenticateModemWithServer(): SUCCESS : Field Transceiver details sent.");
 
-                    OnStatusChange(new StatusChangeEventArgs(FieldTransceiverStatus.SendingFTSerialNumber, DateTime.Now));
+                    OnStatusChange(new StatusChangeEventArgs(FieldTransceiverStatus.SendingDeviceName, DateTime.Now));
 
                     //let the server to process the serial number and initialize the connection
                     System.Threading.Thread.Sleep(3000);
@@ -915,7 +914,7 @@ namespace Velbero.FT.Transmission
                     //request current time from server
                     if (!IsEthernetGateway)
                     {
-                        OnStatusChange(new StatusChangeEventArgs(FieldTransceiverStatus.RequestingMasterTime, DateTime.Now));
+                        OnStatusChange(new StatusChangeEventArgs(FieldTransceiverStatus.SystemTimeRequested, DateTime.Now));
 
                         FTDebug.WriteLine("SiemensMC55T.RequestMasterTime(): MESSAGE : Requesting Master Time.");
 
@@ -1055,7 +1054,7 @@ namespace Velbero.FT.Transmission
                 {
                     //registers the successfull connection
                     FTDebug.WriteLine("DataTransmissionController.StartGateway() : SUCCESS : Gateway Connected");
-                    OnStatusChange(new StatusChangeEventArgs(FieldTransceiverStatus.TcpLinkConnected, DateTime.Now));
+                    OnStatusChange(new StatusChangeEventArgs(FieldTransceiverStatus.EthernetConnectionConfirmed, DateTime.Now));
 
                     LEDController.ChangeLEDStatus((Int16)LEDController.LANPort, false);
 
@@ -1099,7 +1098,7 @@ namespace Velbero.FT.Transmission
             bool ret = false;
             try
             {
-                OnStatusChange(new StatusChangeEventArgs(FieldTransceiverStatus.InitializingServer, DateTime.Now));
+                OnStatusChange(new StatusChangeEventArgs(FieldTransceiverStatus.AttemptingToConnect, DateTime.Now));
 
                 // The LAN LED is lit around each send, the serial number and then the time
                 // request. This lets the display show gateway traffic during authentication.
@@ -1120,7 +1119,7 @@ namespace Velbero.FT.Transmission
                     //serial number sent confirmed
                     FTDebug.WriteLine("DataTransmissionController.AuthenticateGatewayWithServer() : SUCCESS : FT Serial Number Sent");
 
-                    OnStatusChange(new StatusChangeEventArgs(FieldTransceiverStatus.SendingFTSerialNumber, DateTime.Now));
+                    OnStatusChange(new StatusChangeEventArgs(FieldTransceiverStatus.SendingDeviceName, DateTime.Now));
 
                     //let the server to process the serial number and initialize the connection
                     System.Threading.Thread.Sleep(100);
@@ -1133,7 +1132,7 @@ namespace Velbero.FT.Transmission
 
                     //connection to server has been established at this point
                     //request current time from server
-                    OnStatusChange(new StatusChangeEventArgs(FieldTransceiverStatus.RequestingMasterTime, DateTime.Now));
+                    OnStatusChange(new StatusChangeEventArgs(FieldTransceiverStatus.SystemTimeRequested, DateTime.Now));
 
                     // ret becomes the result of the time request, so authentication fails and the
                     // gateway retries if master time cannot be requested.
@@ -1221,7 +1220,7 @@ namespace Velbero.FT.Transmission
             // Connecting status is only reported in overview display mode.
             if (DisplayOverview)
             {
-                OnStatusChange(new StatusChangeEventArgs(FieldTransceiverStatus.TcpLinkConnecting, DateTime.Now,
+                OnStatusChange(new StatusChangeEventArgs(FieldTransceiverStatus.TryingToConnectToVelberoGateway, DateTime.Now,
                     (Int16)0));
             }
         }
@@ -1248,13 +1247,13 @@ namespace Velbero.FT.Transmission
                 mMODBUSSlave.Is32Bit = MODBUSConfigurator.Is32Bit;
                 mMODBUSSlave.MODBUSTransmitterMapFilePath = @"\Storage Card\Velbero\Modbus\MODBUSTransmitter.map";
 
-                OnStatusChange(new StatusChangeEventArgs(FieldTransceiverStatus.StartingModbus, DateTime.Now));
+                OnStatusChange(new StatusChangeEventArgs(FieldTransceiverStatus.StartingModbusSlave, DateTime.Now));
 
                 // Start returns 0 on success. Any other value is reported as a failure without
                 // raising a status.
                 if (mMODBUSSlave.Start(MODBUSConfigurator.SlaveAddress, MODBUSConfigurator.Protocol, @"\Storage Card\Velbero\Modbus\") == 0)
                 {
-                    OnStatusChange(new StatusChangeEventArgs(FieldTransceiverStatus.ModbusStarted, DateTime.Now));
+                    OnStatusChange(new StatusChangeEventArgs(FieldTransceiverStatus.StartedModbusSlave, DateTime.Now));
                     return true;
                 }
 

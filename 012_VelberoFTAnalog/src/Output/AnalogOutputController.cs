@@ -111,10 +111,10 @@ namespace Velbero.FT.Analog.Output
 					{
 						LEDController.ChangeLEDStatus(6,false);
 						OnLEDChanged(new LEDChangedEventArgs(6,false));
-						// The result of SetOutputValue is ignored, so status OK is raised even
+						// The result of SetOutputValue is ignored, so status AnalogChannelSet is raised even
 						// when the board write failed.
 						channel.SetOutputValue(ref mSerCnn, trans.CalculatedPressure);
-						OnStatusChange(new StatusChangeEventArgs(FieldTransceiverStatus.OK, DateTime.Now));
+						OnStatusChange(new StatusChangeEventArgs(FieldTransceiverStatus.AnalogChannelSet, DateTime.Now));
 
 						LEDController.ChangeLEDStatus(6,true);
 						OnLEDChanged(new LEDChangedEventArgs(6,true));
@@ -152,7 +152,7 @@ namespace Velbero.FT.Analog.Output
 							val = trans.Temperature2;
 
 						channel.SetOutputValue(ref mSerCnn, val);
-						OnStatusChange(new StatusChangeEventArgs(FieldTransceiverStatus.OK, DateTime.Now));
+						OnStatusChange(new StatusChangeEventArgs(FieldTransceiverStatus.AnalogChannelSet, DateTime.Now));
 
 						OnLEDChanged(new LEDChangedEventArgs(6,true));
 						LEDController.ChangeLEDStatus(6,true);
