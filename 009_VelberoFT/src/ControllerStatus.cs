@@ -54,6 +54,12 @@ namespace Velbero.FT
 	}
 	#endregion
 
+	#region ConnectedEventHandler
+
+	public delegate void ConnectedEventHandler(object sender, EventArgs e);
+
+	#endregion
+
 	#region DisconnectedEventHandler
 
 	public delegate void DisconnectedEventHandler(object sender, DisconnectedEventArgs e);

@@ -16,7 +16,7 @@ namespace Velbero.FT.Zystem
 		/// Maps a transmitter header code to a byte count; -1 marks an unknown header, and -32768
 		/// is returned for 204, 236 and 237.
 		/// </summary>
-		private static short NoOfBytes(short header)
+		public static short NoOfBytes(short header)
 		{
 			
 			switch(header)
