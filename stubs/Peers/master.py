@@ -47,7 +47,7 @@ def main():
     if not args.tcp:
         read, link['write'] = ftlink.open_serial(args.port, args.baud)
         ftlink.log('master on %s' % args.port)
-        ftlink.serve(read, link['write'], ftlink.Splitter(), on_packet)
+        ftlink.serve(read, link["write"], ftlink.Splitter(True), on_packet)
         return
     server = socket.socket()
     server.setsockopt(socket.SOL_SOCKET, socket.SO_REUSEADDR, 1)
