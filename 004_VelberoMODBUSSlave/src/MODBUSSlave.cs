@@ -673,19 +673,19 @@ namespace Velbero.MODBUS.Slave
 
 					switch(req.Function)
 					{
-						case MODBUSFunction.Read_Input_Registers:
-						case MODBUSFunction.Read_Holding_Registers:
+						case MODBUSFunction.ReadInputRegisters:
+						case MODBUSFunction.ReadHoldingRegisters:
 							DetermineDataRegisterResponse(req);
 							break;
 						
 						// not supported functions
-						case MODBUSFunction.Read_Coil_Status:
-						case MODBUSFunction.Read_Input_Status:
-						case MODBUSFunction.Force_Single_Coil:
-						case MODBUSFunction.Preset_Single_Register:
-						case MODBUSFunction.Force_Multiple_Coils:
-						case MODBUSFunction.Preset_Multiple_Registers:
-						case MODBUSFunction.Read_Write_Registers:
+						case MODBUSFunction.ReadCoilStatus:
+						case MODBUSFunction.ReadInputStatus:
+						case MODBUSFunction.ForceSingleCoil:
+						case MODBUSFunction.PresetSingleRegister:
+						case MODBUSFunction.ForceMultipleCoils:
+						case MODBUSFunction.PresetMultipleRegisters:
+						case MODBUSFunction.ReadWriteMultipleRegisters:
 						{
 							SendInvalidFunctionResponse(e);
 							break;
@@ -801,9 +801,9 @@ namespace Velbero.MODBUS.Slave
 			// its start register unchanged.
 			switch(func)
 			{
-				case MODBUSFunction.Read_Input_Registers:
+				case MODBUSFunction.ReadInputRegisters:
 					return 30001;
-				case MODBUSFunction.Read_Holding_Registers:
+				case MODBUSFunction.ReadHoldingRegisters:
 					return 40001;
 				default:
 					return 0;
