@@ -7,6 +7,7 @@ using Xunit;
 
 namespace Velbero.Tests
 {
+    [Collection("Storage Card")]
     public class DataTests : IDisposable
     {
         const string DATA_DIR = "/Storage Card/Velbero/Logs/Data";

@@ -104,7 +104,7 @@ namespace Velbero.FT.Analog.Forms
 				{
 					TransmitterAnalogOutputMapItem item = (TransmitterAnalogOutputMapItem)map.Transmitters[i];
 					
-					if(StackDaqBoardList.IsStackDaqDataModuleOfType(item.BoardAddress, StackDaqModuleType.IMA_pWA_24))
+					if(StackDaqBoardList.IsStackDaqDataModuleOfType(item.BoardAddress, StackDaqModuleType.AnalogOutput))
 					{
 						DataRow nr = tbChannels.NewRow();
 					
@@ -137,7 +137,7 @@ namespace Velbero.FT.Analog.Forms
 				if(((string)foundrow["Board"]==board)&&((short)foundrow["Channel"]==channel))
 				{
 					// Shown with two decimals, so 2.456 V appears as 2.46.
-					foundrow["Voltage"] = Math.Round(volts,2).ToString();
+					foundrow["Voltage"] = System.Math.Round(volts,2).ToString();
 					break;
 				}
 				

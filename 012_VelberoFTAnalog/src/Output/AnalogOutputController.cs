@@ -52,9 +52,9 @@ namespace Velbero.FT.Analog.Output
 				for(int i = 0; i < mTransAOMap.Transmitters.Count; i++)
 				{
 					TransmitterAnalogOutputMapItem item = (TransmitterAnalogOutputMapItem)mTransAOMap.Transmitters[i];
-					// Map entries whose board is not of type IMA_pWA_24 are skipped without
-					// notice.
-					if(StackDaqBoardList.IsStackDaqDataModuleOfType(item.BoardAddress, StackDaqModuleType.IMA_pWA_24))
+					// Map entries whose board is not an SD-DAC analog output board are skipped
+					// without notice.
+					if(StackDaqBoardList.IsStackDaqDataModuleOfType(item.BoardAddress, StackDaqModuleType.AnalogOutput))
 					{
 						AnalogOutputChannel0To10V channel = new AnalogOutputChannel0To10V(item.TransmitterAddress, item.MinValue, item.MaxValue, item.AOChannel,item.DefaultVoltage, (StackDaqAnalogOutputModule)StackDaqBoardList.GetStackDaqDataModuleByAddress(item.BoardAddress));
 						channel.AnalogOutputValueChanged += new AnalogOutputChannelValueChange(channel_AnalogOutputValueChanged);
@@ -111,10 +111,10 @@ namespace Velbero.FT.Analog.Output
 					{
 						LEDController.ChangeLEDStatus(6,false);
 						OnLEDChanged(new LEDChangedEventArgs(6,false));
-						// The result of SetOutputValue is ignored, so status OK is raised even
+						// The result of SetOutputValue is ignored, so status AnalogChannelSet is raised even
 						// when the board write failed.
 						channel.SetOutputValue(ref mSerCnn, trans.CalculatedPressure);
-						OnStatusChange(new StatusChangeEventArgs(FieldTransceiverStatus.OK, DateTime.Now));
+						OnStatusChange(new StatusChangeEventArgs(FieldTransceiverStatus.AnalogChannelSet, DateTime.Now));
 
 						LEDController.ChangeLEDStatus(6,true);
 						OnLEDChanged(new LEDChangedEventArgs(6,true));
@@ -152,7 +152,7 @@ namespace Velbero.FT.Analog.Output
 							val = trans.Temperature2;
 
 						channel.SetOutputValue(ref mSerCnn, val);
-						OnStatusChange(new StatusChangeEventArgs(FieldTransceiverStatus.OK, DateTime.Now));
+						OnStatusChange(new StatusChangeEventArgs(FieldTransceiverStatus.AnalogChannelSet, DateTime.Now));
 
 						OnLEDChanged(new LEDChangedEventArgs(6,true));
 						LEDController.ChangeLEDStatus(6,true);
