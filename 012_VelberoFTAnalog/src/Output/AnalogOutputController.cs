@@ -52,9 +52,9 @@ namespace Velbero.FT.Analog.Output
 				for(int i = 0; i < mTransAOMap.Transmitters.Count; i++)
 				{
 					TransmitterAnalogOutputMapItem item = (TransmitterAnalogOutputMapItem)mTransAOMap.Transmitters[i];
-					// Map entries whose board is not of type IMA_pWA_24 are skipped without
-					// notice.
-					if(StackDaqBoardList.IsStackDaqDataModuleOfType(item.BoardAddress, StackDaqModuleType.IMA_pWA_24))
+					// Map entries whose board is not an SD-DAC analog output board are skipped
+					// without notice.
+					if(StackDaqBoardList.IsStackDaqDataModuleOfType(item.BoardAddress, StackDaqModuleType.AnalogOutput))
 					{
 						AnalogOutputChannel0To10V channel = new AnalogOutputChannel0To10V(item.TransmitterAddress, item.MinValue, item.MaxValue, item.AOChannel,item.DefaultVoltage, (StackDaqAnalogOutputModule)StackDaqBoardList.GetStackDaqDataModuleByAddress(item.BoardAddress));
 						channel.AnalogOutputValueChanged += new AnalogOutputChannelValueChange(channel_AnalogOutputValueChanged);
