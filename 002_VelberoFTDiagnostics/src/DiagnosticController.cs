@@ -69,14 +69,14 @@ namespace Velbero.FT.Diagnostics
 			// The first tick comes after one minute; with the count at zero, that tick runs a full
 			// reading cycle at once.
 			mTimer = new Timer(mTimerCallback, null, 60000, 60000);
-            OnStatusChange(new StatusChangeEventArgs(FieldTransceiverStatus.DiagnosticControllerStarted, DateTime.Now));
+            OnStatusChange(new StatusChangeEventArgs(FieldTransceiverStatus.StartingDiagnosticController, DateTime.Now));
 		}
 
 		public void Stop()
 		{
 			// Start must have run first, since the timer is created only there.
 			mTimer.Dispose();
-            OnStatusChange(new StatusChangeEventArgs(FieldTransceiverStatus.DiagnosticControllerStopped, DateTime.Now));
+            OnStatusChange(new StatusChangeEventArgs(FieldTransceiverStatus.StoppingDiagnosticController, DateTime.Now));
 		}
 
         /// <summary>
@@ -330,7 +330,7 @@ namespace Velbero.FT.Diagnostics
 				AnalogDigitalConverter.GetVoltageOnChannel(3));
 
             // Rounded to one decimal place, for example 12.46 becomes 12.5.
-            return (float)Math.Round(volt, 1);
+            return (float)System.Math.Round(volt, 1);
 		}
 
         public float GetInternalBatteryVoltage()
@@ -338,7 +338,7 @@ namespace Velbero.FT.Diagnostics
 			float volt = CPUVoltageTransmitter.CalculateVoltageFromADCVoltage(
 				AnalogDigitalConverter.GetVoltageOnChannel(2));
 
-            return (float)Math.Round(volt, 1);
+            return (float)System.Math.Round(volt, 1);
 		}
 
         public float GetSolarPanelVoltage()
@@ -346,7 +346,7 @@ namespace Velbero.FT.Diagnostics
 			float volt = CPUVoltageTransmitter.CalculateVoltageFromADCVoltage(
 				AnalogDigitalConverter.GetVoltageOnChannel(1));
 
-            return (float)Math.Round(volt, 1);
+            return (float)System.Math.Round(volt, 1);
 		}
 
         public float GetFTEnclosureTemperature()
@@ -354,7 +354,7 @@ namespace Velbero.FT.Diagnostics
 			float temp = CPUTemperatureTransmitter.CalculateTemperatureFromADCVoltage(
 				AnalogDigitalConverter.GetVoltageOnChannel(4));
 
-            return (float)Math.Round(temp, 1);
+            return (float)System.Math.Round(temp, 1);
         }
 
         /// <summary>
