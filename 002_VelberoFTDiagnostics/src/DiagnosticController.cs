@@ -203,7 +203,7 @@ namespace Velbero.FT.Diagnostics
         /// <summary>
         /// Hysteresis: amber-level voltage keeps an existing green status, but reaching green again
         /// needs the green threshold. With green 12.5, amber 12.0 and red 11.5, a reading of 12.2
-        /// stays green if already green and stays amber if amber.
+        /// stays green if already green and is amber otherwise.
         /// </summary>
         private Diagnostics.Power.Status DetermineStatus()
         {
@@ -222,13 +222,14 @@ namespace Velbero.FT.Diagnostics
                         return Diagnostics.Power.Status.PowerGreen;
                 }
 
-                if (((mExtBattery.Voltage >= PowerRedVoltage) && (mExtBattery.Voltage < PowerAmberVoltage)) ||
-                    ((mIntBattery.Voltage >= PowerRedVoltage) && (mIntBattery.Voltage < PowerAmberVoltage) && (mPwrStatus != Diagnostics.Power.Status.PowerGreen)))
+                // Anything left from the red threshold up is amber, also between amber and green.
+                if ((mExtBattery.Voltage >= PowerRedVoltage) ||
+                    ((mIntBattery.Voltage >= PowerRedVoltage) && (mPwrStatus != Diagnostics.Power.Status.PowerGreen)))
                 {
                         return Diagnostics.Power.Status.PowerAmber;
                 }
 
-                // Falls through to red when neither battery qualifies for green or amber under the
+                // Falls through to red when neither battery reaches the red threshold under the
                 // rules above.
                 return Diagnostics.Power.Status.PowerRed;
             }
