@@ -852,7 +852,7 @@ namespace Velbero.FT.Forms
         [STAThread]
         static void Main()
         {
-            Application.Run(new frmMain());
+            System.Windows.Forms.Application.Run(new frmMain());
         }
 
         #endregion

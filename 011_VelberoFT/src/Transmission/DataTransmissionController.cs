@@ -547,7 +547,7 @@ namespace Velbero.FT.Transmission
                                     type = DataType.ZDV_Int16;
                                     value = BigEndian.ConvertToUInt16(tbytes);
                                     break;
-                                case RegisterDataType.ZDV_Int32:
+                                case RegisterDataType.UINT32:
                                     tbytes = GetRegsiterDataToBytes(ref tregs, ref h, 4);
                                     type = DataType.ZDV_Int32;
                                     value = BigEndian.ConvertToInt32(tbytes);
