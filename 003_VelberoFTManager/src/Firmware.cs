@@ -22,6 +22,7 @@ namespace Velbero.FT.Manager
         private static ConfigurationReader mReader;
         
 
+        [StructLayout(LayoutKind.Sequential)]
         private sealed class ProcessInfo
         {
             public IntPtr hProcess = IntPtr.Zero;
