@@ -12,7 +12,7 @@ mkdir -p "/Storage Card/Startup" "$top/run/board"
 cp -rn "$top/StorageCard/." "/Storage Card/"
 cp -r "$top/bin/." "/Storage Card/Startup/"
 cd "$top/run"
-[ -f board/adc.txt ] || printf '1=3.0\n3=2.56\n4=0.75\n' > board/adc.txt
+[ -f board/adc.txt ] || printf '1=3.0\n2=2.5\n3=2.56\n4=0.75\n' > board/adc.txt
 export MONO_IOMAP=all LD_PRELOAD="$top/bin/libptyshim.so"
 peers=()
 trap 'kill ${peers[@]+"${peers[@]}"} 2>/dev/null || true' EXIT
