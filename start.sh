@@ -22,7 +22,7 @@ peer() { local log=$1; shift; /usr/bin/python3 -u "$top/stubs/Peers/$@" > "$log.
 if [ "${1:-}" = ft ]; then
 	ld=$(setting LD_MODEM_COMPORT)
 	if [ "$(setting RTCOM_UNIVERSAL)" = true ]; then
-		port 1; peer universal universal.py COM1.peer --every 30 pressure:1001:152.5:410:3650 temperature:1002:21.5:22
+		port 1; peer universal universal.py COM1.peer --every 30 pressure:1001:152.5:410:3650 temperature:1002:21.5:22 pressure:1001:60:380:3640 pressure:1003:75:400:3600
 	fi
 	if [ "$(setting TRANSMIT_MODEM_TYPE)" != NONE ]; then
 		port "$ld"; peer master master.py "COM$ld.peer" --delay 20 time alive well:WELL-2

@@ -39,7 +39,7 @@ namespace Velbero.Tests
 			File.Delete(Dir + "/powersave.cnt");
 			File.Delete("board/adc.txt");
 			if (mMadeBoard) Directory.Delete("board", true);
-			if (mMadeDir) Directory.Delete("/Storage Card", true);
+			if (mMadeDir) Directory.Delete(Dir, true);
 		}
 
 		static void Adc(float battery, float degrees = 25)
