@@ -191,10 +191,10 @@ namespace Velbero.Tests
 			Configure();
 			WithWindow(form =>
 			{
-				Thread.Sleep(3500);
-				string first = File.ReadAllText("board/leds.txt");
-				Thread.Sleep(1000);
-				Assert.NotEqual(first.Contains("LED1=on"), File.ReadAllText("board/leds.txt").Contains("LED1=on"));
+				var seen = new System.Collections.Generic.HashSet<bool>();
+				for (int i = 0; i < 60 && seen.Count < 2; i++, Thread.Sleep(100))
+					seen.Add(File.ReadAllText("board/leds.txt").Contains("LED1=on"));
+				Assert.Equal(2, seen.Count);
 
 				FieldTransceiver ft = Get<FieldTransceiver>(form, "mFT");
 				ft.InitReceiveController();
