@@ -51,12 +51,12 @@ namespace Velbero.MODBUS
 		}
 		#endregion
 
-		#region Internal Members
+		#region CRC
 
 		/// <summary>
 		/// True when the last two bytes are the CRC-16 (low byte first) of the bytes before them.
 		/// </summary>
-		internal static bool HasValidCRC(byte[] frame)
+		public static bool HasValidCRC(byte[] frame)
 		{
 			byte lo = 0, hi = 0;
 			byte[] body = new byte[frame.Length - 2];
@@ -70,7 +70,7 @@ namespace Velbero.MODBUS
 		/// <summary>
 		/// Returns body followed by its CRC-16, low byte first.
 		/// </summary>
-		internal static byte[] AppendCRC(byte[] body)
+		public static byte[] AppendCRC(byte[] body)
 		{
 			byte lo = 0, hi = 0;
 			byte[] frame = new byte[body.Length + 2];

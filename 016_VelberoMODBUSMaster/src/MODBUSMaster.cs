@@ -5,7 +5,6 @@ using System.Threading;
 using Charon.Communications;
 using Velbero.FT;
 using Velbero.FT.CPU.LED;
-using Velbero.RTComCRC;
 
 namespace Velbero.MODBUS.Master
 {
@@ -143,7 +142,7 @@ namespace Velbero.MODBUS.Master
 		{
 			try
 			{
-				byte[] request = AppendCRC(new byte[] { (byte)slave, (byte)function, (byte)(startReg >> 8), (byte)startReg, (byte)(count >> 8), (byte)count });
+				byte[] request = MODBUSFunctionRequest.AppendCRC(new byte[] { (byte)slave, (byte)function, (byte)(startReg >> 8), (byte)startReg, (byte)(count >> 8), (byte)count });
 
 				SetLED(true);
 				mSerCnn.Flush(true);
@@ -161,7 +160,7 @@ namespace Velbero.MODBUS.Master
 
 				SetLED(false);
 
-				if(read < response.Length || response[0] != slave || response[1] != function || response[2] != 2 * count || IsValidCRC(response) == false)
+				if(read < response.Length || response[0] != slave || response[1] != function || response[2] != 2 * count || MODBUSFunctionRequest.HasValidCRC(response) == false)
 				{
 					mSerCnn.ReadToEnd();
 					return;
@@ -173,7 +172,7 @@ namespace Velbero.MODBUS.Master
 				reading[2] = (byte)transmitterId;
 				Array.Copy(response, 1, reading, 3, response.Length - 3);
 
-				OnMODBUSDataReceived(new MODBUSTransmitterDataAvailableEventArgs(AppendCRC(reading)));
+				OnMODBUSDataReceived(new MODBUSTransmitterDataAvailableEventArgs(MODBUSFunctionRequest.AppendCRC(reading)));
 			}
 			catch
 			{
@@ -218,30 +217,6 @@ namespace Velbero.MODBUS.Master
 		{
 			LEDController.ChangeLEDStatus(MODBUSLED, on);
 			OnLEDChanged(new LEDChangedEventArgs(MODBUSLED, on));
-		}
-
-		private static byte[] AppendCRC(byte[] body)
-		{
-			byte lo = 0, hi = 0;
-			byte[] frame = new byte[body.Length + 2];
-
-			CRC16.GetCRC16(body, ref lo, ref hi);
-			Array.Copy(body, frame, body.Length);
-			frame[body.Length] = lo;
-			frame[body.Length + 1] = hi;
-
-			return frame;
-		}
-
-		private static bool IsValidCRC(byte[] frame)
-		{
-			byte[] body = new byte[frame.Length - 2];
-
-			Array.Copy(frame, body, body.Length);
-
-			byte[] check = AppendCRC(body);
-
-			return check[body.Length] == frame[body.Length] && check[body.Length + 1] == frame[body.Length + 1];
 		}
 		#endregion
 
