@@ -10,7 +10,7 @@ top=$(cd "$(dirname "$0")" && pwd)
 [ -f "$top/bin/Velbero.FT.exe" ] || dotnet build "$top/Velbero.slnx"
 mkdir -p "/Storage Card/Startup" "$top/run/board"
 cp -rn "$top/StorageCard/." "/Storage Card/"
-cp -r "$top/bin/." "/Storage Card/Startup/"
+cp -r --remove-destination "$top/bin/." "/Storage Card/Startup/"
 cd "$top/run"
 [ -f board/adc.txt ] || printf '1=3.0\n2=2.5\n3=2.56\n4=0.75\n' > board/adc.txt
 export MONO_IOMAP=all LD_PRELOAD="$top/bin/libptyshim.so"
