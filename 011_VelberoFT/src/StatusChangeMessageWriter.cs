@@ -144,8 +144,6 @@ namespace Velbero.FT
                     {
                         return mTime.ToLongTimeString() + " Device name successfully sent.";
                     }
-                // This phrase and the one for LogReceived talk about time synchronisation, not log
-                // transfer; the shown text is what appears on screen.
                 case (FieldTransceiverStatus.SynchronizingTime):
                     {
                         return mTime.ToLongTimeString() + " Synchronising time, please wait.";

@@ -50,7 +50,7 @@ namespace Velbero.FT.Modem
 			{
 				Disconnect();
 
-				if (!Open(true))
+				if (!Open())
 				{
 					return false;
 				}
@@ -63,9 +63,8 @@ namespace Velbero.FT.Modem
 
 				return true;
 			}
-			catch (Exception ex)
+			catch (Exception)
 			{
-				Console.WriteLine(GetType().Name + ".Connect() : EXCEPTION : " + ex.Message);
 				return false;
 			}
 		}
@@ -111,9 +110,8 @@ namespace Velbero.FT.Modem
 					port.Write(data, 0, data.Length);
 					return true;
 				}
-				catch (Exception ex)
+				catch (Exception)
 				{
-					Console.WriteLine(GetType().Name + ".Write() : EXCEPTION : " + ex.Message);
 				}
 			}
 
@@ -145,7 +143,7 @@ namespace Velbero.FT.Modem
 				{
 					Thread.Sleep(1000);
 
-					if (mRunning && Open(false))
+					if (mRunning && Open())
 					{
 						stream = new PacketStream(false);
 						mIsConnected = true;
@@ -183,9 +181,8 @@ namespace Velbero.FT.Modem
 					{
 						OnPacketReceived(packet);
 					}
-					catch (Exception ex)
+					catch (Exception)
 					{
-						Console.WriteLine(GetType().Name + ".Receive() : EXCEPTION : " + ex.Message);
 					}
 
 					OnEndReceive(EventArgs.Empty);
@@ -193,7 +190,7 @@ namespace Velbero.FT.Modem
 			}
 		}
 
-		private bool Open(bool report)
+		private bool Open()
 		{
 			string name = "COM" + COMPort.ToString();
 
@@ -214,12 +211,8 @@ namespace Velbero.FT.Modem
 					mOpenPorts[name] = this;
 					return true;
 				}
-				catch (Exception ex)
+				catch (Exception)
 				{
-					if (report)
-					{
-						Console.WriteLine(GetType().Name + ".Open() : EXCEPTION : " + ex.Message);
-					}
 					return false;
 				}
 			}

@@ -150,9 +150,8 @@ namespace Velbero.FT.Modem
 					Send(data);
 				}
 			}
-			catch (Exception ex)
+			catch (Exception)
 			{
-				Console.WriteLine("TransmissionModemController.TransmitTimerElapsed() : EXCEPTION : " + ex.Message);
 			}
 			finally
 			{

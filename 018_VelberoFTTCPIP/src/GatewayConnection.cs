@@ -80,10 +80,8 @@ namespace Velbero.FT.TCPIP
 
 				return true;
 			}
-			catch (Exception ex)
+			catch (Exception)
 			{
-				Console.WriteLine("GatewayConnection.Connect() : EXCEPTION : " + ex.Message);
-
 				if (client != null)
 				{
 					client.Close();
@@ -137,9 +135,9 @@ namespace Velbero.FT.TCPIP
 
 			if (client != null)
 			{
-				Thread listener = new Thread(delegate() { Listen(client); });
+				Thread listener = new Thread(new ParameterizedThreadStart(Listen));
 				listener.IsBackground = true;
-				listener.Start();
+				listener.Start(client);
 			}
 		}
 
@@ -163,17 +161,17 @@ namespace Velbero.FT.TCPIP
 					client.GetStream().Write(data, 0, data.Length);
 					return true;
 				}
-				catch (Exception ex)
+				catch (Exception)
 				{
-					Console.WriteLine("GatewayConnection.Send() : EXCEPTION : " + ex.Message);
 					client.Close();
 					return false;
 				}
 			}
 		}
 
-		private void Listen(TcpClient client)
+		private void Listen(object state)
 		{
+			TcpClient client = (TcpClient)state;
 			byte[] buffer = new byte[1024];
 			PacketStream stream = new PacketStream(true);
 			bool lost;
@@ -198,9 +196,8 @@ namespace Velbero.FT.TCPIP
 							else
 								OnTransmitterData(new TransmitterDataEventArgs(packet[0], packet));
 						}
-						catch (Exception ex)
+						catch (Exception)
 						{
-							Console.WriteLine("GatewayConnection.Listen() : EXCEPTION : " + ex.Message);
 						}
 					}
 				}

@@ -1,5 +1,5 @@
 using System;
-using System.Collections.Generic;
+using System.Collections;
 using System.Globalization;
 using System.IO;
 using System.Threading;
@@ -89,7 +89,9 @@ namespace Velbero.FT.Data
             {
                 Directory.CreateDirectory(LOG_DIRECTORY);
                 DateTime now = DateTime.UtcNow;
-                WriteRecords(now, new List<KeyValuePair<long, byte[]>> { new KeyValuePair<long, byte[]>(now.Ticks, reading) });
+                ArrayList records = new ArrayList();
+                records.Add(new LogRecord(now.Ticks, reading, 0));
+                WriteRecords(now, records);
             }
         }
 
@@ -111,10 +113,10 @@ namespace Velbero.FT.Data
                             continue;
                         }
 
-                        List<KeyValuePair<long, byte[]>> records = ReadRecords(file);
-                        for (int i = 0; i < records.Count; i++)
+                        ArrayList records = ReadRecords(file);
+                        foreach (LogRecord record in records)
                         {
-                            records[i] = new KeyValuePair<long, byte[]>(now.Ticks, records[i].Value);
+                            record.Ticks = now.Ticks;
                         }
 
                         WriteRecords(now, records);
@@ -131,20 +133,26 @@ namespace Velbero.FT.Data
         /// </summary>
         public void TransmitDowntimeData(DateTime from, DateTime to)
         {
-            Thread resend = new Thread(delegate() { TransmitDowntimeReadings(from, to); });
+            Thread resend = new Thread(new ParameterizedThreadStart(TransmitDowntimeReadings));
             resend.IsBackground = true;
-            resend.Start();
+            resend.Start(new DateTime[] { from, to });
         }
 
         #endregion
 
         #region Private Methods
 
-        private void TransmitDowntimeReadings(DateTime from, DateTime to)
+        /// <summary>
+        /// The thread method of TransmitDowntimeData; period holds from and to.
+        /// </summary>
+        private void TransmitDowntimeReadings(object period)
         {
+            DateTime from = ((DateTime[])period)[0];
+            DateTime to = ((DateTime[])period)[1];
+
             lock (mResendLock)
             {
-                List<KeyValuePair<long, byte[]>> readings = new List<KeyValuePair<long, byte[]>>();
+                ArrayList readings = new ArrayList();
 
                 try
                 {
@@ -155,10 +163,11 @@ namespace Velbero.FT.Data
                             DateTime day;
                             if (TryGetFileDate(file, out day) && day >= from.Date && day <= to.Date)
                             {
-                                foreach (KeyValuePair<long, byte[]> record in ReadRecords(file))
+                                foreach (LogRecord record in ReadRecords(file))
                                 {
-                                    if (record.Key >= from.Ticks && record.Key <= to.Ticks)
+                                    if (record.Ticks >= from.Ticks && record.Ticks <= to.Ticks)
                                     {
+                                        record.Order = readings.Count;
                                         readings.Add(record);
                                     }
                                 }
@@ -166,14 +175,14 @@ namespace Velbero.FT.Data
                         }
                     }
 
-                    // Stable sort, so readings logged in the same tick keep their order.
-                    readings = new List<KeyValuePair<long, byte[]>>(System.Linq.Enumerable.OrderBy(readings, r => r.Key));
+                    // Readings logged in the same tick keep their order.
+                    readings.Sort(new LogRecordComparer());
 
-                    foreach (KeyValuePair<long, byte[]> reading in readings)
+                    foreach (LogRecord reading in readings)
                     {
                         try
                         {
-                            OnDowntimeReadingTransmit(new DowntimeReadingTransmitEventArgs(reading.Value[0], reading.Value));
+                            OnDowntimeReadingTransmit(new DowntimeReadingTransmitEventArgs(reading.Reading[0], reading.Reading));
                         }
                         catch { }
 
@@ -197,15 +206,15 @@ namespace Velbero.FT.Data
             return LOG_DIRECTORY + day.ToString(FILE_DATE_FORMAT, CultureInfo.InvariantCulture) + FILE_EXTENSION;
         }
 
-        private static void WriteRecords(DateTime day, List<KeyValuePair<long, byte[]>> records)
+        private static void WriteRecords(DateTime day, ArrayList records)
         {
             using (BinaryWriter bw = new BinaryWriter(new FileStream(GetFileName(day), FileMode.Append, FileAccess.Write)))
             {
-                foreach (KeyValuePair<long, byte[]> record in records)
+                foreach (LogRecord record in records)
                 {
-                    bw.Write(record.Key);
-                    bw.Write((short)record.Value.Length);
-                    bw.Write(record.Value);
+                    bw.Write(record.Ticks);
+                    bw.Write((short)record.Reading.Length);
+                    bw.Write(record.Reading);
                 }
             }
         }
@@ -213,9 +222,9 @@ namespace Velbero.FT.Data
         /// <summary>
         /// A record cut short by a power loss ends the file.
         /// </summary>
-        private static List<KeyValuePair<long, byte[]>> ReadRecords(string file)
+        private static ArrayList ReadRecords(string file)
         {
-            List<KeyValuePair<long, byte[]>> records = new List<KeyValuePair<long, byte[]>>();
+            ArrayList records = new ArrayList();
 
             using (BinaryReader br = new BinaryReader(new FileStream(file, FileMode.Open, FileAccess.Read)))
             {
@@ -229,11 +238,50 @@ namespace Velbero.FT.Data
                     {
                         break;
                     }
-                    records.Add(new KeyValuePair<long, byte[]>(ticks, br.ReadBytes(count)));
+                    records.Add(new LogRecord(ticks, br.ReadBytes(count), records.Count));
                 }
             }
 
             return records;
+        }
+
+        #endregion
+
+        #region Private Classes
+
+        /// <summary>
+        /// One logged reading; Order is its place among the readings read, for equal Ticks.
+        /// </summary>
+        private class LogRecord
+        {
+            public long Ticks;
+            public byte[] Reading;
+            public int Order;
+
+            public LogRecord(long ticks, byte[] reading, int order)
+            {
+                Ticks = ticks;
+                Reading = reading;
+                Order = order;
+            }
+        }
+
+        /// <summary>
+        /// Orders records by Ticks, then by Order.
+        /// </summary>
+        private class LogRecordComparer : IComparer
+        {
+            public int Compare(object x, object y)
+            {
+                LogRecord a = (LogRecord)x;
+                LogRecord b = (LogRecord)y;
+
+                if (a.Ticks != b.Ticks)
+                {
+                    return a.Ticks.CompareTo(b.Ticks);
+                }
+                return a.Order.CompareTo(b.Order);
+            }
         }
 
         #endregion

@@ -16,8 +16,10 @@ COMMANDS = {0: 'SerialNumber', 1: 'TimeRequest', 2: 'TimeResponse', 3: 'SignalSt
 READINGS = {'cputemp': (117, '<fh'), 'cpuvolt': (118, '<fh'), 'batterysoc': (119, '<fh'),
             'pulsecount': (120, '<Ih'), 'enclosuretemp': (217, '<fh'), 'extbattery': (218, '<fh'),
             'soc': (219, '<fh'), 'solar': (220, '<fh'), 'pressure': (129, '<fhh'),
-            'temperature': (130, '<ff'), 'pulseflow': (133, '<II')}
-LENGTHS = dict([(h, 16) for h in (117, 118, 119, 120, 217, 218, 219, 220)] + [(h, 18) for h in (129, 130, 133, 141)])
+            'temperature': (130, '<ff'), 'pulseflow': (133, '<II'), 'rssi': (207, '<i')}
+# 209-211: calculated parameters (014 UpstreamTransmitters.cs), source type and 1-3 doubles
+LENGTHS = dict([(h, 16) for h in (117, 118, 119, 120, 217, 218, 219, 220)] + [(h, 18) for h in (129, 130, 133, 141)]
+               + [(207, 14), (209, 19), (210, 27), (211, 35)])
 EPOCH_TICKS = 621355968000000000  # .NET ticks of 1970-01-01
 
 
@@ -90,6 +92,16 @@ def describe(packet):
         elif packet[1] == CHANGE_WELL:
             text += ' well %r' % data.decode('latin-1')
         return text
+    if h == 0xCC and len(packet) >= 7:
+        ok = 'CRC ok' if packet[-2:] == crc16(packet[:-2]) else 'BAD CRC'
+        registers = struct.unpack('>%dH' % (packet[4] // 2), packet[5:5 + packet[4] // 2 * 2])
+        return 'MODBUS (204) transmitter %d function %d registers %s %s' % (
+            struct.unpack('>H', packet[1:3])[0], packet[3], list(registers), ok)
+    if h in (209, 210, 211) and len(packet) == LENGTHS[h]:
+        _, address, secs, flags, source = struct.unpack('<BiIBB', packet[:11])
+        values = struct.unpack('<%dd' % (h - 208), packet[11:])
+        return 'calculated (%d) source %d type %d time %s flags %d values %s' % (
+            h, address, source, datetime.datetime.utcfromtimestamp(secs), flags, list(values))
     for name, (header, layout) in READINGS.items():
         if header == h and len(packet) == LENGTHS[h]:
             _, address, secs, flags = struct.unpack('<BiIB', packet[:10])
@@ -116,6 +128,10 @@ class Splitter:
                     break
                 n = b[2] if b[0] == 0xED else struct.unpack('<h', b[1:3])[0]
                 n = n if n >= (7 if b[0] == 0xED else 6) else -1
+            elif b[0] == 0xCC:
+                if len(b) < 5:
+                    break
+                n = b[4] + 7
             else:
                 n = LENGTHS.get(b[0], -1)
             if n < 0:

@@ -1595,7 +1595,7 @@ namespace Velbero.FT.Forms
         {
             // The string written here is what the configuration stores. At the next start
             // SetFTOperatingMode checks the menu from Reader.OperationMode.
-            Writer.UpdateConfigurationParameter(Parameter.OperatingMode, "FT_NETWORK_BUFF");
+            Writer.UpdateConfigurationParameter(Parameter.OperatingMode, "FT_BUFF");
             SelectLDBufferedFieldTransceiver();				
         }
 
