@@ -25,6 +25,8 @@ namespace Velbero.Tests
         [DllImport("libc")] static extern int close(int fd);
 
         readonly int mBoard;
+        readonly string[] mCardFiles = { IO_DIR + "/ioboards.cfg", IO_DIR + "/AO/TransmitterAO.map" };
+        readonly string[] mSaved = new string[2];
 
         /// <summary>
         /// The StackDaq board is the master side of a pseudo-terminal, linked as COM87 where the
@@ -33,6 +35,8 @@ namespace Velbero.Tests
         public AnalogTests()
         {
             Directory.CreateDirectory(IO_DIR + "/AO");
+            for (int i = 0; i < 2; i++)
+                mSaved[i] = File.Exists(mCardFiles[i]) ? File.ReadAllText(mCardFiles[i]) : null;
             File.WriteAllText(IO_DIR + "/ioboards.cfg", "SD-ADC 00001\nSD-DAC 01010\n");
             File.WriteAllText(IO_DIR + "/AO/TransmitterAO.map",
                 "1001,0,200,01010,3,2.5\n1005,0,10,00001,1,1\n\n1002,0,100,01010,4,0\nbad line\n1003,0,10,01010,5,1\n");
@@ -47,8 +51,8 @@ namespace Velbero.Tests
         public void Dispose()
         {
             File.Delete("COM" + PORT);
-            File.Delete(IO_DIR + "/ioboards.cfg");
-            File.Delete(IO_DIR + "/AO/TransmitterAO.map");
+            for (int i = 0; i < 2; i++)
+                if (mSaved[i] != null) File.WriteAllText(mCardFiles[i], mSaved[i]); else File.Delete(mCardFiles[i]);
             foreach (string dir in new[] { IO_DIR + "/AO", IO_DIR, "/Storage Card/Velbero", "/Storage Card" })
             {
                 try { Directory.Delete(dir); } catch { }

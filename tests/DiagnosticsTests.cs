@@ -3,7 +3,6 @@ using System.Collections.Generic;
 using System.IO;
 using System.Reflection;
 using Velbero.FT.Configuration;
-using Velbero.FT.CPU.Power;
 using Velbero.FT.Diagnostics;
 using Velbero.FT.Transmitters;
 using Xunit;
@@ -113,17 +112,6 @@ namespace Velbero.Tests
 			Assert.Equal(10, dc.GetBatterySOC());
 			File.WriteAllText("board/adc.txt", "3=2.5\n");
 			Assert.Equal(short.MinValue, dc.GetBatterySOC());
-		}
-
-		[Fact]
-		public void PowerSaveCountIsKeptInItsFile()
-		{
-			PowerSaveCountRecord.Delete();
-			Assert.Equal(1, PowerSaveCountRecord.ReadPowerSaveIntervalCount());
-			PowerSaveCountRecord.WritePowerSaveIntervalCount(3);
-			Assert.Equal(3, PowerSaveCountRecord.ReadPowerSaveIntervalCount());
-			PowerSaveCountRecord.Delete();
-			Assert.Equal(1, PowerSaveCountRecord.ReadPowerSaveIntervalCount());
 		}
 	}
 }

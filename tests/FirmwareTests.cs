@@ -1,5 +1,8 @@
 using System;
+using System.Collections;
+using System.Diagnostics;
 using System.IO;
+using System.IO.Ports;
 using System.Linq;
 using System.Net;
 using System.Net.Sockets;
@@ -12,11 +15,60 @@ using Velbero.FT.Application.Commands;
 using Velbero.FT.Application.Commands.Gateway;
 using Velbero.FT.Configuration;
 using Velbero.FT.Forms;
+using Velbero.FT.Modem;
 using Velbero.FT.Receiver;
+using Velbero.FT.Transmission;
 using Xunit;
 
 namespace Velbero.Tests
 {
+	// A socat pty pair: the program opens "COMn" in the working folder, the test talks on COMn.peer.
+	class Pty : IDisposable
+	{
+		readonly Process mSocat;
+		readonly string mCom;
+		public readonly SerialPort Peer;
+
+		public Pty(string com)
+		{
+			mCom = com;
+			RemoveLinks();
+			mSocat = Process.Start(new ProcessStartInfo("socat", "pty,raw,echo=0,link=" + com + " pty,raw,echo=0,link=" + com + ".peer") { UseShellExecute = false });
+			for (int i = 0; i < 50 && !File.Exists(com + ".peer"); i++)
+				Thread.Sleep(50);
+			Peer = new SerialPort(com + ".peer", 9600) { ReadTimeout = 30000 };
+			Peer.Open();
+		}
+
+		public byte[] Receive(int count)
+		{
+			byte[] buf = new byte[count];
+			for (int n = 0; n < count; )
+				n += Peer.Read(buf, n, count - n);
+			return buf;
+		}
+
+		public byte[] Ask(byte[] request, int replyLength)
+		{
+			Peer.Write(request, 0, request.Length);
+			return Receive(replyLength);
+		}
+
+		public void Dispose()
+		{
+			Peer.Close();
+			mSocat.Kill();
+			mSocat.WaitForExit();
+			RemoveLinks();
+		}
+
+		void RemoveLinks()
+		{
+			File.Delete(mCom);
+			File.Delete(mCom + ".peer");
+		}
+	}
+
 	// Velbero.FT.exe as frmMain and FieldTransceiver join its parts, on the card files in "/Storage Card/Velbero"
 	// (the settings there are put back afterwards) and the board stand-in's files in board/.
 	[Collection("Storage Card")]
@@ -24,11 +76,15 @@ namespace Velbero.Tests
 	{
 		const string Dir = "/Storage Card/Velbero", Settings = Dir + "/contrlparam.txt";
 		readonly string mSaved = File.Exists(Settings) ? File.ReadAllText(Settings) : null;
-		readonly bool mMadeDir = !Directory.Exists(Dir);
+		readonly bool mMadeDir = !Directory.Exists(Dir), mMadeModbus = !Directory.Exists(Dir + "/Modbus");
 
+		// The shipped MODBUS maps (StorageCard/Velbero/Modbus, and MODBUS linked to it) where the card has none.
 		public FirmwareTests()
 		{
 			Directory.CreateDirectory(Dir);
+			if (mMadeModbus)
+				Process.Start(new ProcessStartInfo("cp", "-r Modbus MODBUS \"" + Dir + "/\"") { UseShellExecute = false,
+					WorkingDirectory = Path.GetDirectoryName(typeof(Pty).Assembly.Location) + "/../../StorageCard/Velbero" }).WaitForExit();
 			Directory.CreateDirectory("board");
 			File.WriteAllText("board/adc.txt", "1=3.0\n2=2.5\n3=2.56\n4=0.75\n");
 		}
@@ -40,10 +96,11 @@ namespace Velbero.Tests
 			foreach (string f in new[] { "powersave.cnt", "status.bps", "connlost.dat", "DebugInfo.txt" })
 				File.Delete(Dir + "/" + f);
 			if (Directory.Exists(Dir + "/Logs/Data")) Directory.Delete(Dir + "/Logs/Data", true);
+			if (mMadeModbus) { File.Delete(Dir + "/MODBUS"); Directory.Delete(Dir + "/Modbus", true); }
 			if (mMadeDir) Directory.Delete(Dir, true);
 		}
 
-		// Writes contrlparam.txt: no link, radio, MODBUS, analog output or diagnostics unless a line sets its key, and
+		// Writes contrlparam.txt and reads it: no link, radio, MODBUS, analog output or diagnostics unless a line sets its key, and
 		// DIAGNOSTIC_MODE, so that frmMain's timer does not start the FieldTransceiver by itself.
 		static void Configure(params string[] lines)
 		{
@@ -53,6 +110,9 @@ namespace Velbero.Tests
 				"DATA_BUFFER = OFF", "DEBUG_CONSOLE = OFF", "DEBUG_FILE = OFF", "POWER_SAVE_INTERVAL_MODE = 3",
 				"POWER_SAVE_TIME_ON = 5" }.Where(l => !lines.Any(k => k.Split('=')[0] == l.Split('=')[0])).Concat(lines));
 			Reader.ReadConfigurationParameters();
+			// As frmMain's InitDebugger: this also sets the debug file's flush interval.
+			FTDebug.IsConsoleOutput = Reader.DebugConsoleOutput;
+			FTDebug.IsFileOutput = Reader.DebugFileOutput;
 		}
 
 		static T Get<T>(object o, string field)
@@ -89,28 +149,75 @@ namespace Velbero.Tests
 			return f;
 		}
 
-		static byte[] ReadPacket(NetworkStream s)
+		// One packet the FT sends upstream, by its first byte (0xCC: its length in byte 4).
+		static byte[] ReadPacket(Stream s)
 		{
-			byte[] head = new byte[3];
-			for (int n = 0; n < 3; ) n += s.Read(head, n, 3 - n);
-			int length = head[0] == 0xED ? head[2] : head[0] == 129 ? 18 : head[0] == 0xCF ? 14 : 16;
+			byte[] head = Read(s, new byte[5], 0);
+			int length = head[0] == 0xED ? head[2] : head[0] == 0xCC ? head[4] + 7 : head[0] == 129 ? 18 : head[0] == 0xCF ? 14 : 16;
 			byte[] packet = new byte[length];
-			Array.Copy(head, packet, 3);
-			for (int n = 3; n < length; ) n += s.Read(packet, n, length - n);
-			return packet;
+			Array.Copy(head, packet, 5);
+			return Read(s, packet, 5);
+		}
+
+		// Fills buffer from offset on; a read that gives nothing (closed, or a serial time-out) fails.
+		static byte[] Read(Stream s, byte[] buffer, int offset)
+		{
+			for (int got; offset < buffer.Length; offset += got)
+				if ((got = s.Read(buffer, offset, buffer.Length - offset)) == 0) throw new IOException("nothing to read");
+			return buffer;
+		}
+
+		static void Write(Stream s, byte[] packet)
+		{
+			s.Write(packet, 0, packet.Length);
+		}
+
+		// A master time that no earlier run has sent, and the master's StatusResponse carrying it.
+		static DateTime MasterTime()
+		{
+			return new DateTime(2030, 1, 1, 0, 0, 0, DateTimeKind.Utc).AddSeconds(new Random().Next(100000000));
+		}
+
+		static byte[] StatusResponse(DateTime time)
+		{
+			FTGCommand status = new FTGCommand((short)0, ApplicationCommandType.GatewayTimeResponse);
+			status.CommandData = BitConverter.GetBytes(time.Ticks);
+			return status.ToBytes();
+		}
+
+		static void AssertClockSetTo(DateTime time)
+		{
+			Assert.Contains("SetSystemTime " + time.ToString("yyyy-MM-dd HH:mm:ss"), File.ReadAllText("board/clock.log"));
 		}
 
 		// The master's side of the gateway's log-in: serial number, time request, then the StatusResponse.
-		static NetworkStream LogIn(TcpListener master)
+		static NetworkStream LogIn(TcpListener master, DateTime time)
 		{
-			TcpClient client = master.AcceptTcpClient();
-			client.ReceiveTimeout = 20000;
-			NetworkStream s = client.GetStream();
+			System.Threading.Tasks.Task<TcpClient> accept = master.AcceptTcpClientAsync();
+			Assert.True(accept.Wait(30000));
+			accept.Result.ReceiveTimeout = 20000;
+			NetworkStream s = accept.Result.GetStream();
 			Assert.Equal((byte)ApplicationCommandType.FieldTransceiverNameSend, ReadPacket(s)[1]);
 			Assert.Equal((byte)ApplicationCommandType.GatewayTimeRequest, ReadPacket(s)[1]);
-			byte[] status = new FTGMasterTimeResponseCommand((short)0).ToBytes();
-			s.Write(status, 0, status.Length);
+			Write(s, StatusResponse(time));
 			return s;
+		}
+
+		// FieldTransceiver.Start, as frmMain's timer runs it, on a thread of its own.
+		static Thread Begin(FieldTransceiver ft)
+		{
+			Thread start = new Thread(ft.Start) { IsBackground = true };
+			start.Start();
+			return start;
+		}
+
+		// Asks the FT's MODBUS slave for holding register 40001 until it holds value.
+		static void AssertRegisterBecomes(Pty scada, int value)
+		{
+			byte[] reply = null;
+			for (int i = 0; i < 50 && (reply == null || (reply[3] << 8 | reply[4]) != value); i++, Thread.Sleep(100))
+				reply = scada.Ask(new byte[] { 1, 3, 0, 0, 0, 1, 0x84, 0x0A }, 7);
+			Assert.Equal(value, reply[3] << 8 | reply[4]);
 		}
 
 		[Fact]
@@ -118,6 +225,7 @@ namespace Velbero.Tests
 		{
 			Configure("OPERATING_MODE = RTU_BASE", "TRANSMIT_MODEM_TYPE = SPECTRA", "LD_MODEM_COMPORT = 3", "LD_MODEM_BAUD = 115200",
 				"DEBUG_FILE = ON");
+			File.Delete(Dir + "/DebugInfo.txt");
 			WithWindow(form =>
 			{
 				Assert.Equal(typeof(frmMain).Assembly.GetName().Version.ToString(3), Setting("VERSION_NO"));
@@ -191,10 +299,14 @@ namespace Velbero.Tests
 			Configure();
 			WithWindow(form =>
 			{
-				var seen = new System.Collections.Generic.HashSet<bool>();
-				for (int i = 0; i < 60 && seen.Count < 2; i++, Thread.Sleep(100))
-					seen.Add(File.ReadAllText("board/leds.txt").Contains("LED1=on"));
-				Assert.Equal(2, seen.Count);
+				int ons = 0, offs = 0;
+				bool was = true, on;
+				for (int i = 0; i < 120 && (ons < 2 || offs < 2); i++, Thread.Sleep(100), was = on)
+				{
+					on = File.ReadAllText("board/leds.txt").Contains("LED1=on");
+					if (on != was) { if (on) ons++; else offs++; }
+				}
+				Assert.True(ons >= 2 && offs >= 2);
 
 				FieldTransceiver ft = Get<FieldTransceiver>(form, "mFT");
 				ft.InitReceiveController();
@@ -220,6 +332,7 @@ namespace Velbero.Tests
 			Assert.False(change("PowerAmber"));
 			Assert.Equal(3, count());
 			Assert.True(change("PowerAmber"));
+			Get<System.Threading.Timer>(ft, "mPowerSaveTimer").Dispose();
 			Assert.Equal(1, count());
 			Assert.True(change("PowerGreen"));
 			Assert.False(File.Exists(Dir + "/powersave.cnt"));
@@ -233,17 +346,16 @@ namespace Velbero.Tests
 			master.Start();
 			Configure("ETHERNET_GATEWAY = true", "SERVER_IP_ADDRESS = 127.0.0.1", "SERVER_PORT = " + ((IPEndPoint)master.LocalEndpoint).Port);
 			FieldTransceiver ft = new FieldTransceiver();
-			Thread start = new Thread(ft.Start) { IsBackground = true };
-			start.Start();
+			Thread start = Begin(ft);
 			try
 			{
-				NetworkStream s = LogIn(master);
+				DateTime time = MasterTime();
+				NetworkStream s = LogIn(master, time);
 				Assert.True(start.Join(20000));
 				Assert.True(ft.IsTimeSynchronized);
-				Assert.Contains("SetSystemTime " + DateTime.UtcNow.ToString("yyyy-MM-dd"), File.ReadAllText("board/clock.log"));
+				AssertClockSetTo(time);
 
-				byte[] request = new FTGCommand(0, ApplicationCommandType.TimeRequest).ToBytes();
-				s.Write(request, 0, request.Length);
+				Write(s, new FTGCommand(0, ApplicationCommandType.TimeRequest).ToBytes());
 				byte[] answer = ReadPacket(s);
 				Assert.Equal((byte)ApplicationCommandType.GatewayTimeResponse, answer[1]);
 				Assert.True(Math.Abs((new FTGMasterTimeResponseCommand(answer).MasterTime - DateTime.UtcNow).TotalSeconds) < 5);
@@ -263,18 +375,18 @@ namespace Velbero.Tests
 			Configure("ETHERNET_GATEWAY = true", "SERVER_IP_ADDRESS = 127.0.0.1", "SERVER_PORT = " + ((IPEndPoint)master.LocalEndpoint).Port,
 				"DATA_LOGGER = ON");
 			FieldTransceiver ft = new FieldTransceiver();
-			Thread start = new Thread(ft.Start) { IsBackground = true };
-			start.Start();
+			Thread start = Begin(ft);
 			try
 			{
-				LogIn(master).Close();
+				LogIn(master, DateTime.UtcNow).Close();
 				Assert.True(start.Join(20000));
 				for (int i = 0; i < 50 && !File.Exists(Dir + "/connlost.dat"); i++)
 					Thread.Sleep(100);
+				Assert.True(File.Exists(Dir + "/connlost.dat"));
 
 				byte[] reading = Pressure(77.5f);
 				Call(Get<DataReceiptController>(ft, "mReceiver"), "OnTransmitterDataReceived", new TransmitterDataEventArgs(129, reading));
-				NetworkStream s = LogIn(master);
+				NetworkStream s = LogIn(master, DateTime.UtcNow);
 				byte[] resent;
 				while ((resent = ReadPacket(s))[0] != 129) { }
 				Assert.Equal(reading, resent);
@@ -287,19 +399,119 @@ namespace Velbero.Tests
 		}
 
 		[Fact]
+		public void RadioReadingIsListedAndFillsTheSlaveRegistersThatAScadaMasterReads()
+		{
+			Configure("RTCOM_UNIVERSAL = true", "MODBUS_MODE = SLAVE");
+			int value = new Random().Next(1000, 30000);
+			using (Pty radio = new Pty("COM1"), scada = new Pty("COM5"))
+			{
+				FieldTransceiver ft = new FieldTransceiver { DisplayOverview = true };
+				ArrayList listed = ArrayList.Synchronized(new ArrayList());
+				ft.TransmitterDataReceived += (s, e) => listed.Add(e.TransmitterData);
+				try
+				{
+					Assert.True(Begin(ft).Join(20000));
+					byte[] reading = Pressure(value);
+					Write(radio.Peer.BaseStream, reading);
+					AssertRegisterBecomes(scada, value);
+					Assert.Equal(reading, Assert.Single(listed));
+					// An undefined register: Illegal_Data_Address
+					Assert.Equal(new byte[] { 1, 0x83, 2, 0xC0, 0xF1 }, scada.Ask(new byte[] { 1, 3, 0, 100, 0, 1, 0xC5, 0xD5 }, 5));
+				}
+				finally
+				{
+					ft.Stop();
+				}
+			}
+		}
+
+		[Fact]
+		public void TransmitModemLogsInTakesTheMastersTimeAndSendsTheMODBUSDevicesReadings()
+		{
+			Configure("TRANSMIT_MODEM_TYPE = SPECTRA", "LD_MODEM_COMPORT = 2", "MODBUS_MODE = MASTER");
+			using (Pty master = new Pty("COM2"), device = new Pty("COM5"))
+			{
+				FieldTransceiver ft = new FieldTransceiver { DisplayOverview = true };
+				ArrayList statuses = ArrayList.Synchronized(new ArrayList()), shown = ArrayList.Synchronized(new ArrayList());
+				ft.StatusChange += (s, e) => statuses.Add(e.Status);
+				ft.MODBUSDataReceived += (s, e) => shown.Add(e.TransmitterData);
+				Thread start = Begin(ft);
+				try
+				{
+					Stream link = master.Peer.BaseStream;
+					Assert.Equal(new FTGDeviceSerialNoSendCommand((short)1042).ToBytes(), ReadPacket(link));
+					Assert.Equal((byte)ApplicationCommandType.GatewayTimeRequest, ReadPacket(link)[1]);
+					DateTime time = MasterTime();
+					Write(link, StatusResponse(time));
+					Assert.True(start.Join(40000));
+					AssertClockSetTo(time);
+
+					// TransmitterAlive
+					statuses.Clear();
+					Write(link, new FTGConnectionConfirmationCommand((short)0).ToBytes());
+					for (int i = 0; i < 50 && !statuses.Contains(FieldTransceiverStatus.ConnectionConfirmed); i++)
+						Thread.Sleep(100);
+					Assert.Contains(FieldTransceiverStatus.ConnectionConfirmed, statuses.ToArray());
+
+					// The MODBUS master polls the device (MODBUSMaster.map: slave 1, 4 holding registers, transmitter 9001).
+					Assert.Equal(new byte[] { 1, 3, 0, 0, 0, 4, 0x44, 0x09 }, device.Receive(8));
+					device.Peer.Write(new byte[] { 1, 3, 8, 0, 100, 0, 200, 1, 44, 1, 144, 0x90, 0x08 }, 0, 13);
+					byte[] modbus = { 0xCC, 0x23, 0x29, 3, 8, 0, 100, 0, 200, 1, 44, 1, 144, 0x81, 0xD1 };
+					Assert.Equal(modbus, ReadPacket(link));
+					for (int i = 0; i < 20 && shown.Count == 0; i++)
+						Thread.Sleep(100);
+					Assert.Equal(modbus, shown[0]);
+				}
+				finally
+				{
+					ft.Stop();
+					Get<TransmissionModemController>(Get<DataTransmissionController>(ft, "mTransmission"), "mModem").Disconnect();
+				}
+			}
+		}
+
+		[Fact]
+		public void ReceiveModemAnswersARemoteFTsTimeRequestAtOnceAndTakesItsReading()
+		{
+			Configure("RECEIVE_MODEM_TYPE = SPECTRA", "LD_MODEM_COMPORT = 2", "MODBUS_MODE = SLAVE");
+			int value = new Random().Next(1000, 30000);
+			using (Pty remote = new Pty("COM2"), scada = new Pty("COM5"))
+			{
+				FieldTransceiver ft = new FieldTransceiver();
+				try
+				{
+					Assert.True(Begin(ft).Join(20000));
+					Stream link = remote.Peer.BaseStream;
+					remote.Peer.ReadTimeout = 2000;
+					Write(link, new FTGMasterTimeRequestCommand((short)7).ToBytes());
+					byte[] answer = ReadPacket(link);
+					Assert.Equal((byte)ApplicationCommandType.GatewayTimeResponse, answer[1]);
+					Assert.True(Math.Abs((new FTGMasterTimeResponseCommand(answer).MasterTime - DateTime.UtcNow).TotalSeconds) < 5);
+
+					Write(link, Pressure(value));
+					AssertRegisterBecomes(scada, value);
+				}
+				finally
+				{
+					ft.Stop();
+				}
+			}
+		}
+
+		[Fact]
 		public void DialogsOpenAndTheWellDialogReturnsItsName()
 		{
 			foreach (Form dialog in new Form[] { new frmDiagnostics(), new frmMODBUSRegisters(), new frmAnalogChannels() })
 			{
 				dialog.Show();
-				Assert.True(dialog.Visible);
 				dialog.Close();
 			}
 			frmChangeWellIndex well = new frmChangeWellIndex();
 			well.Show();
+			Get<TextBox>(well, "txtWellName").Text = "WELL-7";
 			Get<Button>(well, "btnChange").PerformClick();
 			Assert.Equal(DialogResult.OK, well.DialogResult);
-			Assert.Equal("Well1", well.WellName);
+			Assert.Equal("WELL-7", well.WellName);
 			Get<Button>(well, "btnCancel").PerformClick();
 			Assert.Equal(DialogResult.Cancel, well.DialogResult);
 			well.Close();

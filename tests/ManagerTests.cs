@@ -165,7 +165,7 @@ namespace Velbero.Tests
             return reply[1] == 1;
         }
 
-        static void Upgrade(FTClient client, byte[] firmware, params FirmwareUpgradeHeaders[] expected)
+        static void Upgrade(FTClient client, byte[] firmware, FirmwareUpgradeHeaders action, params FirmwareUpgradeHeaders[] expected)
         {
             List<FirmwareUpgradeHeaders> replies = new List<FirmwareUpgradeHeaders>();
             Func<FirmwareUpgradeHeaders> next = () => { byte[] r = client.Receive(); replies.Add((FirmwareUpgradeHeaders)r[5]); return (FirmwareUpgradeHeaders)r[5]; };
@@ -180,7 +180,7 @@ namespace Velbero.Tests
             client.Request(SocketCommand.FirmwareUpgrade, part);
             Assert.Equal(0, client.Send(new FirmwareCommand(FirmwareUpgradeHeaders.FirmwareTransferComplete).ToBytes()));
             next();
-            Assert.Equal(0, client.Send(new FirmwareCommand(FirmwareUpgradeHeaders.ApplyUpgrade).ToBytes()));
+            Assert.Equal(0, client.Send(new FirmwareCommand(action).ToBytes()));
             while (next() == FirmwareUpgradeHeaders.UpgradeApplied) { }
             client.Complete();
             Assert.Equal(expected, replies.ToArray());
@@ -269,7 +269,7 @@ namespace Velbero.Tests
             File.WriteAllBytes(ManagerServer.Firmware, old);
             using (FTClient client = new FTClient())
             {
-                Upgrade(client, upgrade, FirmwareUpgradeHeaders.ReadyToReceiveUpgrade, FirmwareUpgradeHeaders.ReadyToApplyUpgrade,
+                Upgrade(client, upgrade, FirmwareUpgradeHeaders.ApplyUpgrade, FirmwareUpgradeHeaders.ReadyToReceiveUpgrade, FirmwareUpgradeHeaders.ReadyToApplyUpgrade,
                         FirmwareUpgradeHeaders.UpgradeApplied, FirmwareUpgradeHeaders.UpgradeSuccessful);
                 Assert.Equal(upgrade, File.ReadAllBytes(ManagerServer.Firmware));
                 Assert.Equal(old, File.ReadAllBytes(ManagerServer.Startup + "/Backup/Velbero.FT.exe"));
@@ -285,11 +285,30 @@ namespace Velbero.Tests
             File.WriteAllBytes(ManagerServer.Firmware, old);
             using (FTClient client = new FTClient())
             {
-                Upgrade(client, Encoding.ASCII.GetBytes("not a program"), FirmwareUpgradeHeaders.ReadyToReceiveUpgrade,
+                Upgrade(client, Encoding.ASCII.GetBytes("not a program"), FirmwareUpgradeHeaders.ApplyUpgrade, FirmwareUpgradeHeaders.ReadyToReceiveUpgrade,
                         FirmwareUpgradeHeaders.ReadyToApplyUpgrade, FirmwareUpgradeHeaders.UpgradeApplied, FirmwareUpgradeHeaders.UpgradeFailed);
                 for (int i = 0; i < 50 && !FirmwareRunning(client); i++) Thread.Sleep(100); // restored after the reply
+                Assert.True(FirmwareRunning(client));
                 Assert.Equal(old, File.ReadAllBytes(ManagerServer.Firmware));
                 Thread.Sleep(1500); // the server checks the restored firmware each second: let that end before the next test
+            }
+        }
+
+        [Fact]
+        public void M5_CancelledUpgradeAppliesNothing()
+        {
+            Directory.CreateDirectory(ManagerServer.Startup);
+            byte[] old = ManagerServer.MakeFirmware("1");
+            File.WriteAllBytes(ManagerServer.Firmware, old);
+            Velbero.FT.Manager.Firmware.KillProcess();
+            string[] files = Directory.GetFiles(ManagerServer.Startup);
+            using (FTClient client = new FTClient())
+            {
+                Upgrade(client, ManagerServer.MakeFirmware("2"), FirmwareUpgradeHeaders.CancelUpgrade,
+                        FirmwareUpgradeHeaders.ReadyToReceiveUpgrade, FirmwareUpgradeHeaders.ReadyToApplyUpgrade, FirmwareUpgradeHeaders.UpgradeFailed);
+                Assert.Equal(old, File.ReadAllBytes(ManagerServer.Firmware));
+                Assert.Equal(files, Directory.GetFiles(ManagerServer.Startup));
+                Assert.False(FirmwareRunning(client));
             }
         }
 
@@ -312,6 +331,8 @@ namespace Velbero.Tests
                 client.Request(SocketCommand.RequestFile, FTClient.Ascii(@"\Storage Card\mgrtest\none.bin"));
                 Assert.Throws<IOException>(() => client.Receive());
             }
+            using (FTClient client = new FTClient())
+                Assert.Equal("\u00154.5.6", Reply(client, SocketCommand.ConfigParameterRequest, new byte[] { 21 }, SocketCommand.ConfigParameterResponse));
         }
     }
 }
