@@ -90,7 +90,7 @@ namespace Velbero.FT.Data
                 Directory.CreateDirectory(LOG_DIRECTORY);
                 DateTime now = DateTime.UtcNow;
                 ArrayList records = new ArrayList();
-                records.Add(new LogRecord(now.Ticks, reading, 0));
+                records.Add(new LogRecord(now.Ticks, reading));
                 WriteRecords(now, records);
             }
         }
@@ -238,7 +238,7 @@ namespace Velbero.FT.Data
                     {
                         break;
                     }
-                    records.Add(new LogRecord(ticks, br.ReadBytes(count), records.Count));
+                    records.Add(new LogRecord(ticks, br.ReadBytes(count)));
                 }
             }
 
@@ -250,7 +250,7 @@ namespace Velbero.FT.Data
         #region Private Classes
 
         /// <summary>
-        /// One logged reading; Order is its place among the readings read, for equal Ticks.
+        /// One logged reading; Order is its place among the readings to resend, for equal Ticks.
         /// </summary>
         private class LogRecord
         {
@@ -258,11 +258,10 @@ namespace Velbero.FT.Data
             public byte[] Reading;
             public int Order;
 
-            public LogRecord(long ticks, byte[] reading, int order)
+            public LogRecord(long ticks, byte[] reading)
             {
                 Ticks = ticks;
                 Reading = reading;
-                Order = order;
             }
         }
 
