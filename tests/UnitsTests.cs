@@ -11,6 +11,7 @@ namespace Velbero.Tests
         {
             Assert.Equal(14.696f, UnitsConverter.Convert(1f, Pressure.atm, UnitsConverter.GetPressureUnitFromSymbol("psi")), 3);
             Assert.Equal(212f, UnitsConverter.Convert(100f, Temperature.Celsius, Temperature.Farenheit), 3);
+            Assert.Equal(1f, UnitsConverter.Convert(3600f, VolumeFlow.bblph, UnitsConverter.GetVolumeFlowUnitFromSymbol("bbl/s")), 3);
         }
     }
 }

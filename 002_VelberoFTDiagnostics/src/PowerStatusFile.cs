@@ -52,10 +52,15 @@ namespace Velbero.FT.Diagnostics
                 fs = new FileStream(FILE_NAME, FileMode.Open);
                 br = new BinaryReader(fs);
 
-                val = br.ReadInt32();
-
-                br.Close();
-                fs.Close();
+                try
+                {
+                    val = br.ReadInt32();
+                }
+                finally
+                {
+                    br.Close();
+                    fs.Close();
+                }
 
                 // The cast does not check range, so a value outside 0 to 2 passes through
                 // unchanged.

@@ -114,9 +114,9 @@ namespace Velbero.FT.Units
 				// When both periods match, the volume conversion alone is the answer and no period
 				// scaling is done.
 				if (fromrate == torate) return v;
-				// The two periods are cast to int and divided as integers before the float
-				// multiply.
-				return (float)(v*((int)torate/(int)fromrate));
+				// The period ratio is taken in floating point, so a longer period to a shorter one
+				// (per hour to per second) scales down instead of truncating to 0.
+				return (float)(v*((double)(int)torate/(int)fromrate));
 			}
 			catch 
 			{
