@@ -263,6 +263,16 @@ namespace Velbero.Tests
 				Call(form, "mnuDiagConsole_Click", form, EventArgs.Empty);
 				Assert.False(FTDebug.IsConsoleOutput);
 			});
+
+			// A write replaces only its own key's line, a parameter with no key writes nothing, and the port is sent whole.
+			Configure("VOLTAGE_POWER_SAVE_RESUME = 12.5", "VOLTAGE_POWER_SAVE = 12.0", "SERVER_PORT = 40000");
+			Assert.True(Writer.UpdateConfigurationParameter(Parameter.PowerSaveOnVoltage, "11.8"));
+			Assert.Equal(new[] { "12.5", "11.8" }, new[] { Setting("VOLTAGE_POWER_SAVE_RESUME"), Setting("VOLTAGE_POWER_SAVE") });
+			Assert.False(Writer.UpdateConfigurationParameter(Parameter.PowerSaveOnTimeOut, "9"));
+			Assert.Equal("VFT-1042", Setting("SERIAL NO"));
+			ConfigurationParameter port = new ConfigurationParameter(Parameter.HostServerPort);
+			port.ReadValue();
+			Assert.Equal(40000, new ConfigurationParameter(port.ToBytes()).ParameterValue);
 		}
 
 		[Fact]

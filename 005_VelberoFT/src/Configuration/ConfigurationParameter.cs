@@ -337,7 +337,7 @@ namespace Velbero.FT.Configuration
                     case Parameter.HostServerIPAddress:
                         return System.Text.Encoding.Default.GetBytes(Configuration.Reader.HostServerIPAddress.ToString());
                     case Parameter.HostServerPort:
-                        return BitConverter.GetBytes((short)Configuration.Reader.HostServerPort);
+                        return BitConverter.GetBytes(Configuration.Reader.HostServerPort);
                     case Parameter.PowerSaveFTOffVoltage:
                         return BitConverter.GetBytes((float)Configuration.Reader.PowerOffVoltage);
                     case Parameter.PowerSaveOffVoltage:
@@ -831,8 +831,9 @@ namespace Velbero.FT.Configuration
 		}
 
 		/// <summary>
-		/// The first line starting with the key is replaced in place; if none matches, i equals
-		/// Count and the line is appended. The line is written as "KEY = value", which Reader trims
+		/// The first line whose key, the text before '=', equals the key is replaced in place; if
+		/// none matches, i equals Count and the line is appended. A parameter with no key writes
+		/// nothing and returns false. The line is written as "KEY = value", which Reader trims
 		/// back apart. Example: OperatingMode with "TCP_BASE" writes "OPERATING_MODE = TCP_BASE".
 		/// </summary>
 		public static bool UpdateConfigurationParameter(Parameter param, string text)
@@ -841,15 +842,14 @@ namespace Velbero.FT.Configuration
 			try
 			{
 				string startText = cw.GetParameterText(param);
-				if(cw.Open())
+				if(startText.Length > 0 && cw.Open())
 				{
                     int i = 0;
                     foreach (string currText in mParameters)
 					{
-						// This is a prefix match, so VOLTAGE_POWER_SAVE also matches a
-						// VOLTAGE_POWER_SAVE_RESUME line, and whichever of them comes first in the
-						// file is replaced.
-						if(currText.StartsWith(startText))
+						// The whole key is compared, so VOLTAGE_POWER_SAVE does not match a
+						// VOLTAGE_POWER_SAVE_RESUME line.
+						if(currText.Split('=')[0].Trim() == startText)
 						{
                             break;
 						}
@@ -875,7 +875,7 @@ namespace Velbero.FT.Configuration
 
 		/// <summary>
 		/// Maps a parameter to the key text Reader recognises. Any parameter not listed returns an
-		/// empty string.
+		/// empty string, which UpdateConfigurationParameter does not write.
 		/// </summary>
 		private string GetParameterText(Parameter param)
 		{

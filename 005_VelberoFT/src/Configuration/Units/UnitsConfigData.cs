@@ -30,19 +30,26 @@ namespace Velbero.FT.Configuration.Units
                     char[] spchar = { '=' };
                     string contents;
                     StreamReader sr = new StreamReader(@"\Storage Card\Velbero\units.cfg");
-                    while ((contents = sr.ReadLine()) != null)
+                    // The finally block closes the file even if reading a line throws.
+                    try
                     {
-                        sp = new string[2] { "", "" };
-                        // Splits on every '='. A line with no '=' gives a single element, so sp[1]
-                        // throws and the catch below skips that line.
-                        sp = contents.Split(spchar);
-                        try
+                        while ((contents = sr.ReadLine()) != null)
                         {
-                            ProcessParameter(sp[0].Trim(), sp[1].Trim());
+                            sp = new string[2] { "", "" };
+                            // Splits on every '='. A line with no '=' gives a single element, so sp[1]
+                            // throws and the catch below skips that line.
+                            sp = contents.Split(spchar);
+                            try
+                            {
+                                ProcessParameter(sp[0].Trim(), sp[1].Trim());
+                            }
+                            catch { }
                         }
-                        catch { }
                     }
-                    sr.Close();
+                    finally
+                    {
+                        sr.Close();
+                    }
                 }
             }
             catch { }
