@@ -25,7 +25,7 @@ namespace Velbero.FT.Zystem
 		#region IDisposable Members
 
 		/// <summary>
-		/// mReset exists only after WaitOne has run; Dispose before that throws.
+		/// mReset exists only after WaitOne has run; before that there is no event to close.
 		/// </summary>
 		public void Dispose()
 		{
@@ -34,7 +34,8 @@ namespace Velbero.FT.Zystem
 			if(mTimer  != null)
 				mTimer.Dispose();
 			
-			mReset.Close();
+			if(mReset != null)
+				mReset.Close();
 		}
 
 		#endregion
@@ -52,17 +53,20 @@ namespace Velbero.FT.Zystem
 			{
 				mThreadSuccess = false;
 
+				// Setting the disposed to safe-state
+				mIsDisposed = false;
+
+				// The event is made, and the one before it closed, before the timer starts, so even
+				// a zero timeout finds it.
+				if(mReset != null)
+					mReset.Close();
+				mReset = new ManualResetEvent(false);
+
 				mTimerCallback = new TimerCallback(TimerElapsed);
 				// Fires once after timeout milliseconds; the period is infinite, so there is no
 				// repeat.
 				mTimer = new Timer(mTimerCallback, null, timeout, Timeout.Infinite);
 
-				// Setting the disposed to safe-state
-				mIsDisposed = false;
-
-				// The event is created after the timer starts, so a very short timeout can fire
-				// before mReset exists.
-				mReset = new ManualResetEvent(false);
 				mReset.WaitOne();
 
 				return mThreadSuccess;
@@ -117,6 +121,7 @@ namespace Velbero.FT.Zystem
 			try{
 				mThreadSuccess = false;
 				mTimer.Dispose();
+				mReset.Close();
 				mReset = new ManualResetEvent(false);
 			}
 			catch{}

@@ -36,9 +36,13 @@ namespace Velbero.FT.Zystem.Debug
 
 		public static void Close()
 		{
-			mFile.Close();
-			// After Close, Write fails because mFile is null.
-			mFile = null;
+			// Taken under the writers' lock, so no Write is left halfway on a closed stream.
+			lock (mFile)
+			{
+				mFile.Close();
+				// After Close, Write fails because mFile is null.
+				mFile = null;
+			}
 		}
 
 	}
