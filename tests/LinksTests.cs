@@ -93,6 +93,10 @@ namespace Velbero.Tests
             answer[14] ^= 0xFF;
             Assert.False(new FTGCommand(answer).IsValid);
             Assert.Equal(DateTime.MinValue, new FTGMasterTimeResponseCommand(answer).MasterTime);
+
+            // A command read from its packet sends the same packet again.
+            byte[] name = new FTSerialNumberSendCommand((short)12).ToBytes();
+            Assert.Equal(name, new Command(name).ToBytes());
         }
     }
 }

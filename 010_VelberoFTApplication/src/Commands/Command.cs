@@ -71,6 +71,7 @@ namespace Velbero.FT.Application.Commands
 
         public Command(byte[] data)
         {
+            CommandString = string.Empty;
             this.ProcessBytes(data);
         }
 
@@ -152,8 +153,8 @@ namespace Velbero.FT.Application.Commands
         }
         /// <summary>
         /// Mirror of ToBytes: skips the marker and length, then splits the string at the first '/'
-        /// into serial and command string. A parse failure is swallowed, which can leave
-        /// CommandString null.
+        /// into serial and command string. A parse failure is swallowed, and a packet with no '/'
+        /// leaves CommandString empty.
         /// </summary>
         protected virtual void ProcessBytes(byte[] bytes)
         {
@@ -276,8 +277,8 @@ namespace Velbero.FT.Application.Commands
         }
 
         /// <summary>
-        /// Does not chain to base(bytes), so only this override's ProcessBytes runs, and
-        /// CommandString stays null.
+        /// Does not chain to base(bytes), so only this override's ProcessBytes runs; base() leaves
+        /// CommandString empty.
         /// </summary>
         public FTMasterTimeResponseCommand(byte[] bytes)
         {
