@@ -155,7 +155,7 @@ namespace Velbero.MODBUS.Slave
         /// </summary>
         static private int CreateRegisterList(string filepath, ref ArrayList registers, ref int startReg)
         {
-            StreamReader sr;
+            StreamReader sr = null;
             string data;
             int numRegs = 0;
             MODBUSRegisterEntry entry;
@@ -174,9 +174,13 @@ namespace Velbero.MODBUS.Slave
                     while (sr.Peek() != -1)
                     {
                        data = sr.ReadLine();
-                       // An unparsable line yields an entry with Register and NoOfRegisters at 0.
-                       // It still adds 0 to the count and may pull startReg down to 0.
+                       // An unparsable line, such as a trailing blank one, is skipped.
                        entry = CreateRegister(data);
+                       if (!entry.IsValid)
+                       {
+                           continue;
+                       }
+
                        numRegs += entry.NoOfRegisters;
                        startReg = Math.Min(startReg, entry.Register);
                        lock (registers.SyncRoot)
@@ -191,6 +195,11 @@ namespace Velbero.MODBUS.Slave
             }
             catch (Exception ex)
             {
+                if ((object)sr != null)
+                {
+                    sr.Close();
+                }
+
                 return 0;
             }
         }

@@ -127,12 +127,16 @@ namespace Velbero.MODBUS.Slave
             }
             catch (Exception ex)
             {
+                if ((object)mFs != null)
+                {
+                    mFs.Close();
+                }
             }
         }
 
         /// <summary>
-        /// A saved file shorter than the store replaces mValues with a shorter array, so later
-        /// offsets past its end fail. A missing or unreadable file leaves all values at zero.
+        /// A saved file shorter than the store fills only the registers it holds; the rest stay
+        /// as they are. A missing or unreadable file leaves all values at zero.
         /// </summary>
         public void ReadFromFile()
         {
@@ -146,9 +150,8 @@ namespace Velbero.MODBUS.Slave
                     mBr = new BinaryReader(mFs);
                     lock (mValues.SyncRoot)
                     {
-                        // Replaces the array, so the lock is held on the old buffer while this
-                        // runs.
-                        mValues = mBr.ReadBytes(mValues.Length);
+                        byte[] saved = mBr.ReadBytes(mValues.Length);
+                        Array.Copy(saved, mValues, saved.Length);
                         mBr.Close();
                         mFs.Close();
                     }
@@ -163,6 +166,11 @@ namespace Velbero.MODBUS.Slave
             }
             catch (Exception ex)
             {
+                if ((object)mFs != null)
+                {
+                    mFs.Close();
+                }
+
                 for (i = 0; i < mValues.Length; i++)
                 {
                     mValues[i] = 0;
@@ -252,7 +260,10 @@ namespace Velbero.MODBUS.Slave
                     index = Convert.ToInt32(mHash[startReg]);
                 }
 
-                Array.Copy(mValues, index, bytes, 0, bytes.Length);
+                lock (mValues.SyncRoot)
+                {
+                    Array.Copy(mValues, index, bytes, 0, bytes.Length);
+                }
                 return 0;
             }
             catch (Exception ex)

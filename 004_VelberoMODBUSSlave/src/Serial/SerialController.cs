@@ -49,6 +49,17 @@ namespace Velbero.MODBUS.Slave.Serial
 
         public void Dispose()
         {
+            if ((object)mPortTimer != null)
+            {
+                mPortTimer.Dispose();
+                mPortTimer = null;
+            }
+
+            if ((object)mTimer != null)
+            {
+                mTimer.Dispose();
+            }
+
             if ((object)mSerCnn != null && mSerCnn.IsOpen)
             {
                 mSerCnn.Close();
@@ -84,12 +95,20 @@ namespace Velbero.MODBUS.Slave.Serial
         }
 
         /// <summary>
-        /// Watchdog: if no data arrives for 10 seconds, the port is closed and reopened.
+        /// Watchdog: if no data arrives for 10 seconds, the port is closed and reopened. ClosePort
+        /// stops it and OpenPort starts it again.
         /// </summary>
         private void StartPortTimer()
         {
-            mPortTimerCallback = new TimerCallback(PortTimerElapsed);
-            mPortTimer = new Timer(mPortTimerCallback, null, (int)10000, 0);
+            if ((object)mPortTimer == null)
+            {
+                mPortTimerCallback = new TimerCallback(PortTimerElapsed);
+                mPortTimer = new Timer(mPortTimerCallback, null, (int)10000, 0);
+            }
+            else
+            {
+                mPortTimer.Change((int)10000, 0);
+            }
         }
 
         private void PortTimerElapsed(object state)
@@ -145,6 +164,11 @@ namespace Velbero.MODBUS.Slave.Serial
         {
             try
             {
+                if ((object)mPortTimer != null)
+                {
+                    mPortTimer.Change(Timeout.Infinite, 0);
+                }
+
                 if ((object)mSerCnn != null && mSerCnn.IsOpen)
                 {
                     mSerCnn.Close();
