@@ -29,12 +29,20 @@ namespace Velbero.FT.StackDaq
             // A missing file leaves the list empty, so every lookup returns null or false.
             if(File.Exists("\\Storage Card\\Velbero\\IO\\ioboards.cfg") == true)
             {
-		        // If Read throws, for example on a duplicate address, the reader is not closed and
-		        // the exception leaves the static constructor. Every later use of this class then
-		        // fails with TypeInitializationException.
+		        // If Read throws, for example on a duplicate address, reading stops there: the
+		        // boards read before that line are kept and the reader is closed.
 		        StreamReader sr = new StreamReader("\\Storage Card\\Velbero\\IO\\ioboards.cfg");
-                Read(ref sr);
-                sr.Close();
+                try
+                {
+                    Read(ref sr);
+                }
+                catch
+                {
+                }
+                finally
+                {
+                    sr.Close();
+                }
             }
         }
         #endregion
@@ -81,8 +89,7 @@ namespace Velbero.FT.StackDaq
                 //Parse the line of the file and create the boards for the system
                 line = sr.ReadLine();
                 // The first model found wins and lines naming no known model are skipped. The
-                // model must begin the line, because GetAddress cuts that many leading characters:
-                // "SD-DAC 01010" gives address "01010".
+                // address is what follows the model: "SD-DAC 01010" gives address "01010".
                 if(line.IndexOf("SD-ADC") >= 0)
                 {
                     address = GetAddress(line,"SD-ADC");
@@ -136,9 +143,8 @@ namespace Velbero.FT.StackDaq
         /// <returns>Address of the stackdaq</returns>
         private static String GetAddress(String line, String model)
         {
-            // The line always contains the model, so it is at least that long and Remove cannot
-            // run past its end.
-            return line.Remove(0,model.Length).Trim();
+            // The line always contains the model, so the cut cannot run past its end.
+            return line.Substring(line.IndexOf(model) + model.Length).Trim();
         }
         #endregion
     }
