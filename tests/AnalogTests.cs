@@ -92,15 +92,15 @@ namespace Velbero.Tests
             try
             {
                 Assert.True(aoc.Start());
-                // The SD-ADC board's entry is skipped; reading the map stops at the bad line.
-                Assert.Equal("KDC250\r\nKDD0\r\n", Commands());
+                // The SD-ADC board's entry and the bad line are skipped.
+                Assert.Equal("KDC250\r\nKDD0\r\nKDE100\r\n", Commands());
 
                 foreach (float value in new[] { 50f, 250f, -20f })
                 {
                     PressureTransmitter reading = Pressure(1001, value);
                     aoc.WriteVelberoPressureReadingToAO(ref reading);
                 }
-                PressureTransmitter unmapped = Pressure(1003, 5);
+                PressureTransmitter unmapped = Pressure(1004, 5);
                 aoc.WriteVelberoPressureReadingToAO(ref unmapped);
 
                 Assert.Equal("KVC250\r\nKVC1000\r\nKVC0\r\n", Commands());

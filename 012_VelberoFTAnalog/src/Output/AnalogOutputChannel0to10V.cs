@@ -97,6 +97,17 @@ namespace Velbero.FT.Analog.Output
 		}
 
 		/// <summary>
+		/// Stops the reset timer; the controller's next Start makes new channels with new timers.
+		/// </summary>
+		public void Stop()
+		{
+			if (mTimer != null)
+			{
+				mTimer.Change(System.Threading.Timeout.Infinite, -1);
+			}
+		}
+
+		/// <summary>
 		/// Set the analog output value
 		/// </summary>
 		/// <param name="cnn">The serial connection to use</param>

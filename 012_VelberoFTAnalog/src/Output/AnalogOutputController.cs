@@ -87,6 +87,14 @@ namespace Velbero.FT.Analog.Output
 
 		public void Stop()
 		{
+			if (mChannels != null)
+			{
+				foreach (AnalogOutputChannel0To10V channel in mChannels.Values)
+				{
+					channel.Stop();
+				}
+			}
+
 			if (mSerCnn.IsOpen)
 			{
 				mSerCnn.Close();

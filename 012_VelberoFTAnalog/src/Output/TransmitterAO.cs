@@ -54,7 +54,7 @@ namespace Velbero.FT.Analog.Output
 			string line = null;
 			try
 			{
-				// One bad line stops reading; entries before it are kept, the rest are skipped.
+				// A bad line is skipped; the entries before and after it are kept.
 				while (sr.Peek() != -1)
 				{
 					// get the value as we read along
@@ -63,8 +63,14 @@ namespace Velbero.FT.Analog.Output
 
 					if (values != null)
 					{
-						TransmitterAnalogOutputMapItem item = new TransmitterAnalogOutputMapItem(values);
-						Transmitters.Add(item);
+						try
+						{
+							TransmitterAnalogOutputMapItem item = new TransmitterAnalogOutputMapItem(values);
+							Transmitters.Add(item);
+						}
+						catch
+						{
+						}
 					}
 				}
 			}
