@@ -20,7 +20,7 @@ namespace Velbero.Tests
         public const string Work = Card + "/mgrtest", Config = Card + "/Velbero/contrlparam.txt";
         public readonly TimeSpan ListeningAfter;
 
-        // The server keeps contrlparam.txt open, as the firmware's own reader does: move it with the C library.
+        // The firmware's own reader keeps contrlparam.txt open: move it with the C library.
         [System.Runtime.InteropServices.DllImport("libc")] static extern int rename(string from, string to);
         [System.Runtime.InteropServices.DllImport("libc")] static extern int unlink(string path);
 
@@ -92,19 +92,22 @@ namespace Velbero.Tests
             return Encoding.ASCII.GetBytes(text);
         }
 
-        /// <summary>Sends a packet; returns the status of the server's ack (0 valid, 1 invalid).</summary>
-        public byte Send(byte[] packet)
+        /// <summary>Sends a packet, its first <paramref name="split"/> bytes apart from the rest when given;
+        /// returns the status of the server's ack (0 valid, 1 invalid).</summary>
+        public byte Send(byte[] packet, int split = 0)
         {
-            mStream.Write(packet, 0, packet.Length);
+            mStream.Write(packet, 0, split);
+            Thread.Sleep(split > 0 ? 200 : 0);
+            mStream.Write(packet, split, packet.Length - split);
             byte[] ack = Read(4);
             Assert.Equal((byte)SocketCommand.CRCReturn, ack[0]);
             Assert.True(CRC16.CheckCRC16(ack));
             return ack[1];
         }
 
-        public void Request(SocketCommand command, byte[] payload)
+        public void Request(SocketCommand command, byte[] payload, int split = 0)
         {
-            Assert.Equal(0, Send(Packet(command, payload)));
+            Assert.Equal(0, Send(Packet(command, payload), split));
         }
 
         /// <summary>Receives and acks the server's next packet; returns it without its CRC.</summary>
@@ -201,19 +204,25 @@ namespace Velbero.Tests
             using (FTClient client = new FTClient())
             {
                 byte[] path = FTClient.Ascii(@"\Storage Card\mgrtest\up.bin");
-                for (int n = 1; n <= 3; n++)
+                // an upload into a folder that is not there writes nothing, and the next upload is written whole;
+                // part 2 and the file request reach the server in two pieces
+                foreach (byte[] to in new[] { FTClient.Ascii(@"\Storage Card\mgrtest\nofolder\up.bin"), path })
                 {
-                    int start = (n - 1) * 1000, size = Math.Min(1000, data.Length - start);
-                    MemoryStream part = new MemoryStream();
-                    part.Write(new byte[] { 3, (byte)n }, 0, 2); // 3 parts, this one n
-                    if (n == 1) { part.Write(BitConverter.GetBytes(path.Length), 0, 4); part.Write(path, 0, path.Length); }
-                    part.Write(data, start, size);
-                    client.Request(SocketCommand.FileTransfer, part.ToArray());
+                    for (int n = 1; n <= 3; n++)
+                    {
+                        int start = (n - 1) * 1000, size = Math.Min(1000, data.Length - start);
+                        MemoryStream part = new MemoryStream();
+                        part.Write(new byte[] { 3, (byte)n }, 0, 2); // 3 parts, this one n
+                        if (n == 1) { part.Write(BitConverter.GetBytes(to.Length), 0, 4); part.Write(to, 0, to.Length); }
+                        part.Write(data, start, size);
+                        client.Request(SocketCommand.FileTransfer, part.ToArray(), n == 2 ? 9 : 0);
+                    }
+                    client.Complete();
                 }
-                client.Complete();
+                Assert.False(Directory.Exists(ManagerServer.Work + "/nofolder"));
                 Assert.Equal(data, File.ReadAllBytes(ManagerServer.Work + "/up.bin"));
 
-                client.Request(SocketCommand.RequestFile, path);
+                client.Request(SocketCommand.RequestFile, path, 9);
                 MemoryStream download = new MemoryStream();
                 for (byte[] p = client.Receive(); p[0] == (byte)SocketCommand.FileTransfer; p = client.Receive())
                 {
@@ -242,6 +251,7 @@ namespace Velbero.Tests
         {
             using (FTClient client = new FTClient())
                 Assert.Equal("\u00154.5.6", Reply(client, SocketCommand.ConfigParameterRequest, new byte[] { 21 }, SocketCommand.ConfigParameterResponse));
+            File.AppendAllText(ManagerServer.Config, "DEBUG_FILE = false\n"); // read and closed: the firmware can write it
         }
 
         [Fact]
@@ -291,6 +301,15 @@ namespace Velbero.Tests
                 Assert.True(FirmwareRunning(client));
                 Assert.Equal(old, File.ReadAllBytes(ManagerServer.Firmware));
                 Thread.Sleep(1500); // the server checks the restored firmware each second: let that end before the next test
+
+                // an apply with no upgrade received fails, and the firmware it stopped runs again
+                Directory.Delete(ManagerServer.Startup + "/Upgrade", true);
+                Assert.Equal(0, client.Send(new FirmwareCommand(FirmwareUpgradeHeaders.ApplyUpgrade).ToBytes()));
+                Assert.Equal((byte)FirmwareUpgradeHeaders.UpgradeFailed, client.Receive()[5]);
+                client.Complete();
+                for (int i = 0; i < 50 && !FirmwareRunning(client); i++) Thread.Sleep(100);
+                Assert.True(FirmwareRunning(client));
+                Thread.Sleep(1500);
             }
         }
 
@@ -317,9 +336,14 @@ namespace Velbero.Tests
         {
             byte[] packet = FTClient.Packet(SocketCommand.CreateNewDirectoryRequest, FTClient.Ascii(@"\Storage Card\mgrtest\crc"));
             packet[packet.Length - 1] ^= 0xFF;
-            using (FTClient client = new FTClient())
+            using (FTClient client = new FTClient(3000))
+            {
                 Assert.Equal(1, client.Send(packet));
-            Assert.False(Directory.Exists(ManagerServer.Work + "/crc"));
+                Assert.False(Directory.Exists(ManagerServer.Work + "/crc"));
+                // sent again whole, as the client does after an invalid ack, it is read and carried out
+                Assert.Equal("\u0001", Reply(client, SocketCommand.CreateNewDirectoryRequest, FTClient.Ascii(@"\Storage Card\mgrtest\crc"), SocketCommand.CreateNewDirectoryResponse));
+            }
+            Assert.True(Directory.Exists(ManagerServer.Work + "/crc"));
         }
 
         [Fact]

@@ -44,7 +44,7 @@ namespace Velbero.FT.Manager
                     byte[] buffertemp = new byte[Buffer.Length];
                     Array.Copy(Buffer, 0, buffertemp, 0, buffertemp.Length);
                     Buffer = new byte[value];
-                    Array.Copy(buffertemp, 0, Buffer, 0, buffertemp.Length);
+                    Array.Copy(buffertemp, 0, Buffer, 0, Math.Min(buffertemp.Length, value));
                 }
                 else
                 {

@@ -36,7 +36,7 @@ namespace Velbero.FT.Manager
                     mDirectoryName = mDirectoryName.Remove(mDirectoryName.Length - 1, 1);
 
                 DirectoryInfo dirinfo = new DirectoryInfo(mDirectoryName);
-                if (dirinfo.Exists)
+                if (dirinfo.Exists && FileManager.FilePaths.IsOnStorageCard(mDirectoryName))
                 {
                     foreach (FileSystemInfo fsinfo in dirinfo.GetFileSystemInfos())
                     {

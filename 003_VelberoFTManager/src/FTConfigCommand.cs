@@ -54,19 +54,18 @@ namespace Velbero.FT.Manager
         {
             try
             {
-                // Reads the lengths at offset 3 and 5, and the text from 7. These offsets do not
-                // match the layout ToBytes writes, where the lengths sit at 5 and 7 and the text
-                // at 9.
-                Int16 paramLength = System.BitConverter.ToInt16(pBytes, 3);
-                Int16 valueLength = System.BitConverter.ToInt16(pBytes, 5);
+                // Reads the lengths at offset 5 and 7, and the text from 9, the layout ToBytes
+                // writes.
+                Int16 paramLength = System.BitConverter.ToInt16(pBytes, 5);
+                Int16 valueLength = System.BitConverter.ToInt16(pBytes, 7);
 
                 char[] paramChars = new char[paramLength];
                 char[] valueChars = new char[valueLength];
 
                 // Any exception, such as a short buffer, leaves earlier values in place and is
                 // swallowed.
-                mParameter = System.Text.Encoding.ASCII.GetString(pBytes, 7, paramLength);
-                mValue = System.Text.Encoding.ASCII.GetString(pBytes, 7 + paramLength, valueLength);
+                mParameter = System.Text.Encoding.ASCII.GetString(pBytes, 9, paramLength);
+                mValue = System.Text.Encoding.ASCII.GetString(pBytes, 9 + paramLength, valueLength);
 
             }
             catch (Exception)

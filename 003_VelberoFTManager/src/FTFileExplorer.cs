@@ -50,6 +50,10 @@ namespace Velbero.FT.Manager
                     {
                         try
                         {
+                            if (!FileManager.FilePaths.IsOnStorageCard(recievedCommand.FilePath) || !FileManager.FilePaths.IsOnStorageCard(recievedCommand.NewFilePath))
+                            {
+                                throw new ArgumentException("Invalid path: " + recievedCommand.FilePath + " or " + recievedCommand.NewFilePath);
+                            }
                             /// Rename the file
                             file.MoveTo(recievedCommand.NewFilePath);
 
@@ -105,6 +109,10 @@ namespace Velbero.FT.Manager
                         /// If the file exists then delete it
                         try
                         {
+                            if (!FileManager.FilePaths.IsOnStorageCard(recievedCommand.FilePath))
+                            {
+                                throw new ArgumentException("Invalid path: " + recievedCommand.FilePath);
+                            }
                             file.Delete();
                             if (!File.Exists(recievedCommand.FilePath))
                             {
@@ -147,6 +155,10 @@ namespace Velbero.FT.Manager
 
                     try
                     {
+                        if (!FileManager.FilePaths.IsOnStorageCard(recievedCommand.DirectoryPath))
+                        {
+                            throw new ArgumentException("Invalid path: " + recievedCommand.DirectoryPath);
+                        }
                         Directory.CreateDirectory(recievedCommand.DirectoryPath);
 
                         if(Directory.Exists(recievedCommand.DirectoryPath))

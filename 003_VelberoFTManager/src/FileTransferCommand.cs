@@ -39,12 +39,14 @@ namespace Velbero.FT.Manager
             ArrayList finalFileParts = new ArrayList();
             byte[] bFilePath = System.Text.Encoding.ASCII.GetBytes(mFilePath);
 
-            if (bFilePath.Length > 870400)
+            if (bFilePath.Length > 870400 || !FileManager.FilePaths.IsOnStorageCard(mFilePath))
                 return null;
 
             byte[] filedata = ReadAllBytes(mFilePath);
             double l = (double)filedata.Length;
-            double tf = l / MAX_PART_SIZE;
+            // The part count and numbers are one byte each: a file of more than 255 parts is sent in bigger parts
+            int partSize = Math.Max(MAX_PART_SIZE, (int)Math.Ceiling(l / 255));
+            double tf = l / partSize;
             tf = Math.Ceiling(tf);
 
             int totalfiles = (int)tf;
@@ -53,7 +55,7 @@ namespace Velbero.FT.Manager
             int counted = 0;
             for (int i = 0; i < totalfiles; i++)
             {
-                int pSize = ((flength - counted) > this.MAX_PART_SIZE) ? this.MAX_PART_SIZE : (flength - counted);
+                int pSize = ((flength - counted) > partSize) ? partSize : (flength - counted);
                 byte[] pData = new byte[pSize];
                 byte[] bFilePart = null;
                 int j = 0;
@@ -166,6 +168,10 @@ namespace Velbero.FT.Manager
 
                             if (i == 1)
                             {
+                                if (!FileManager.FilePaths.IsOnStorageCard(mFilePath))
+                                {
+                                    throw new ArgumentException("Invalid path: " + mFilePath);
+                                }
                                 if (File.Exists(mFilePath))
                                 {
                                     String backup_path = mFilePath + ".bak";
@@ -205,7 +211,11 @@ namespace Velbero.FT.Manager
             }
             catch (Exception)
             {
-
+                // The transfer is dropped, so that the next one starts with its own parts
+                mFilePath = "";
+                mTotalParts = 0;
+                mPartsReceived = 0;
+                mFileParts = null;
             }
         }
 

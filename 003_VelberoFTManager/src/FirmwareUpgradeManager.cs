@@ -16,6 +16,7 @@ namespace Velbero.FT.Manager
         int mTotalParts = 0;
         int mPartsReceived = 0;
         FilePart[] mFileParts;
+        bool mIsFileTransferFailed = false;
 
         SocketServer mSocketServer;
         System.Threading.Timer mFirmwareStatusTimer;
@@ -145,6 +146,9 @@ namespace Velbero.FT.Manager
             catch (Exception ex)
             {            
                 SendCommandToClient(FirmwareUpgradeHeaders.UpgradeFailed );
+
+                //Restore firmware to the old version and restart it
+                RestoreBackupFirmware();
             }
 
             return false;
@@ -286,12 +290,13 @@ namespace Velbero.FT.Manager
 
         bool ProcessFirmwareTransferComplete()
         {
-            return SendCommandToClient(FirmwareUpgradeHeaders.ReadyToApplyUpgrade);
+            return SendCommandToClient(mIsFileTransferFailed ? FirmwareUpgradeHeaders.UpgradeFailed : FirmwareUpgradeHeaders.ReadyToApplyUpgrade);
         }
 
         bool StartFirmwareUpgrade(short pTotalFilesExpected)
         {
             mTotalFilesExpected = pTotalFilesExpected;
+            mIsFileTransferFailed = false;
 
             //Copy current firmware to Backup folder
             BackupFirmware();
@@ -420,7 +425,13 @@ namespace Velbero.FT.Manager
                 }
             }
             catch (Exception ex)
-            { }
+            {
+                //The upgrade is not complete: the next file starts with its own parts
+                mIsFileTransferFailed = true;
+                mTotalParts = 0;
+                mPartsReceived = 0;
+                mFileParts = null;
+            }
         }
 
         FilePart GetFilePart(int pPartNumber)

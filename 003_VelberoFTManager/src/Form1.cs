@@ -166,6 +166,13 @@ namespace Velbero.FT.Manager
 
         private void StartServerTimerElapsed(Object state)
         {
+            // The timer ticks on a thread-pool thread: start listening on the form's own thread, which owns its controls
+            if (InvokeRequired)
+            {
+                Invoke(mTimerCallback, new object[] { state });
+                return;
+            }
+
             if (!mSocketServer.IsListening)
             {
                 StartListening();

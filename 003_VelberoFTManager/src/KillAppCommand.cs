@@ -38,12 +38,11 @@ namespace Velbero.FT.Manager
                 // declared length may not run past the buffer.
                 if (packetLength < 5 || packetLength > pBytes.Length)
                     return null;
-                // The array is sized to the full packet length, so the name keeps trailing '\0'
-                // chars after the decoded text.
+                // The array is sized to the full packet length; the name is only the decoded chars.
                 char[] tempCharArray = new char[packetLength];
                 System.Text.Decoder decoder = System.Text.Encoding.UTF8.GetDecoder();
-                decoder.GetChars(pBytes, 5, packetLength - 5, tempCharArray, 0);
-                mApplicationName = new String(tempCharArray);
+                int charCount = decoder.GetChars(pBytes, 5, packetLength - 5, tempCharArray, 0);
+                mApplicationName = new String(tempCharArray, 0, charCount);
             }
             catch (Exception)
             {

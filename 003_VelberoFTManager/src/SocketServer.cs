@@ -152,6 +152,8 @@ namespace Velbero.FT.Manager
             catch (SocketException se)
             {
                 mLastErrorMessage = se.Message;
+                // Keep accepting the clients that come after this one
+                mMainSocket.BeginAccept(new AsyncCallback(OnClientConnect), null);
                 return;
             }
         }
@@ -437,6 +439,14 @@ namespace Velbero.FT.Manager
                     return;
                 }
 
+                /// A packet can arrive in pieces: wait for the rest of the buffer
+                pkt.StartIndex += bytesReceived;
+                if (pkt.StartIndex < pkt.Buffer.Length)
+                {
+                    WaitForDataAsync(pkt);
+                    return;
+                }
+
                 /// Check whether we have received a variable length packet, 
                 /// if we have received a variable length packet then the GetVariableLength
                 /// method will set up another packet to received the data 
@@ -466,9 +476,9 @@ namespace Velbero.FT.Manager
                 
                 /// Check if more data is expected for the socket command, this is a call back from 
                 /// the Firmware Serial Port method because the incoming packet was transferred 
-                /// via that mechanism..
+                /// via that mechanism.. A packet with an invalid CRC is sent again by the client.
                 bool isMoreData = OnMoreDataExpected(pkt.Buffer);
-                if (isMoreData)
+                if (isMoreData || !isValidCRC)
                 {
                     /// Find out what the command is
                     SocketCommand command = GetSocketCommand(pkt.Buffer);
@@ -481,6 +491,11 @@ namespace Velbero.FT.Manager
                     /// Wait until data begins..
                     WaitForData();
                 }
+            }
+            catch (SocketException)
+            {
+                /// The connection is lost (e.g. reset by the client)
+                Disconnect();
             }
             catch
             {
@@ -515,6 +530,13 @@ namespace Velbero.FT.Manager
                 {
                     Disconnect();
                     return false;
+                }
+
+                /// A packet can arrive in pieces: wait for the rest of the buffer
+                pkt.StartIndex += bytesReceived;
+                if (pkt.StartIndex < pkt.Buffer.Length)
+                {
+                    return WaitForData(pkt);
                 }
 
                 /// Process the data here...
@@ -567,9 +589,9 @@ namespace Velbero.FT.Manager
 
                 /// Check if more data is expected for the socket command, this is a call back from 
                 /// the Firmware Serial Port method because the incoming packet was transferred 
-                /// via that mechanism..
+                /// via that mechanism.. A packet with an invalid CRC is sent again by the client.
                 bool isMoreData = OnMoreDataExpected(pPacket.Buffer);
-                if (isMoreData)
+                if (isMoreData || !isValidCRC)
                 {
                     /// Wait until data begins..
                     WaitForData();

@@ -37,11 +37,11 @@ namespace Velbero.FT.Manager
                 // Rejects lengths below the 5-byte header or beyond the received buffer.
                 if (packetLength < 5 || packetLength > pBytes.Length)
                     return null;
-                // Sized to the whole packet, so the name carries trailing '\0' chars.
+                // Sized to the whole packet; the name is only the decoded chars.
                 char[] tempCharArray = new char[packetLength];
                 System.Text.Decoder decoder = System.Text.Encoding.UTF8.GetDecoder();
-                decoder.GetChars(pBytes, 5, packetLength - 5, tempCharArray, 0);
-                mApplicationName = new String(tempCharArray);
+                int charCount = decoder.GetChars(pBytes, 5, packetLength - 5, tempCharArray, 0);
+                mApplicationName = new String(tempCharArray, 0, charCount);
              }
             catch (Exception)
             {

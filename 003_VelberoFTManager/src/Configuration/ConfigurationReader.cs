@@ -53,8 +53,6 @@ namespace Velbero.FT.Manager.Configuration
                     string[] paramvalue;
                     char[] splitter = { '=' };
                     string strLine;
-                    // The reader is never closed, so the file handle stays open for the object's
-                    // lifetime.
                     mReader = new StreamReader(@"\Storage Card\Velbero\contrlparam.txt");
 
                     while ((strLine = mReader.ReadLine()) != null)
@@ -72,6 +70,8 @@ namespace Velbero.FT.Manager.Configuration
                         catch
                         { }
                     }
+                    // Closed once read, so that the file can be written again.
+                    mReader.Close();
                 }
             }
             catch (Exception)

@@ -1,3 +1,6 @@
+using System;
+using System.IO;
+
 namespace Velbero.FT.Manager.FileManager
 {
     public class FilePaths
@@ -24,5 +27,14 @@ namespace Velbero.FT.Manager.FileManager
         public const string SOFTWARE_DIRECTORY = @"\Storage Card\Startup\";
         public const string SOFTWARE_UPGRADE_DIRECTORY = @"\Storage Card\Startup\Upgrade";
         public const string SOFTWARE_BACKUP_DIRECTORY = @"\Storage Card\Startup\Backup";
+        /// <summary>
+        /// The folder the server serves: a path a client names is used only inside it.
+        /// </summary>
+        public const string STORAGE_CARD_DIRECTORY = @"\Storage Card\";
+
+        public static bool IsOnStorageCard(string pPath)
+        {
+            return (Path.GetFullPath(pPath) + Path.DirectorySeparatorChar).StartsWith(Path.GetFullPath(STORAGE_CARD_DIRECTORY), StringComparison.OrdinalIgnoreCase);
+        }
     }
 }
