@@ -196,9 +196,10 @@ namespace Velbero.FT.Manager
 
                             if (fs != null)
                             {
-                                BinaryWriter writer = new BinaryWriter(fs);
-                                writer.Write(fpart.Data, 0, fpart.Data.Length);
-                                writer.Close();
+                                using (BinaryWriter writer = new BinaryWriter(fs))
+                                {
+                                    writer.Write(fpart.Data, 0, fpart.Data.Length);
+                                }
                             }
                         }
                     }

@@ -12,6 +12,7 @@ namespace Velbero.FT.Manager
         public bool IsSuccess
         {
             get { return mIsSuccess; }
+            set { mIsSuccess = value; }
         }
 
         public String FilePath

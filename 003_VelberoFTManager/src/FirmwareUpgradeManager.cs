@@ -213,6 +213,8 @@ namespace Velbero.FT.Manager
             }
             catch (Exception ex)
             {
+                //Restart the firmware that is there
+                OnStartFirmware();
             }
         }
 
@@ -409,10 +411,10 @@ namespace Velbero.FT.Manager
 
                             if (fileStream != null)
                             {
-                                BinaryWriter writer = new BinaryWriter(fileStream);
-                                writer.Write(part.Data, 0, part.Data.Length);
-                                
-                                writer.Close();
+                                using (BinaryWriter writer = new BinaryWriter(fileStream))
+                                {
+                                    writer.Write(part.Data, 0, part.Data.Length);
+                                }
                             }
                         }
                     }

@@ -187,7 +187,7 @@ namespace Velbero.FT.Manager
             else
             {
                 //Try Again
-                mTimer = new System.Threading.Timer(mTimerCallback, null, 2000, Timeout.Infinite);
+                mTimer.Change(2000, Timeout.Infinite);
             }
         }
 

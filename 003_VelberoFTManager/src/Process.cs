@@ -336,6 +336,8 @@ namespace Velbero.FT.Manager
 				}
 				catch(Exception e)
 				{
+					//close the handle
+					CloseToolhelp32Snapshot( hSnapshot );
 					throw new Exception("Exception: " + e.Message);
 				}
 				//close the handle
@@ -388,6 +390,8 @@ namespace Velbero.FT.Manager
 				}
 				catch(Exception e)
 				{
+					//close the handle
+					CloseToolhelp32Snapshot( hSnapshot );
 					throw new Exception("Exception: " + e.Message);
 				}
 				//close the handle 

@@ -58,9 +58,8 @@ namespace Velbero.FT.Manager.Configuration
                     while ((strLine = mReader.ReadLine()) != null)
                     {
                         paramvalue = new string[2];
-                        // Split happens on every '='. A value that contains '=' is cut at the
-                        // first one, because only element 1 is used.
-                        paramvalue = strLine.Split(splitter);
+                        // Split happens on the first '=' only, so a value keeps any '=' it contains.
+                        paramvalue = strLine.Split(splitter, 2);
                         try
                         {
                             // A line with no '=' throws IndexOutOfRange. The throw is caught so
