@@ -16,6 +16,7 @@ namespace Velbero.FT.Manager
         int mTotalParts = 0;
         int mPartsReceived = 0;
         FilePart[] mFileParts;
+        bool mIsFileTransferFailed = false;
 
         SocketServer mSocketServer;
         System.Threading.Timer mFirmwareStatusTimer;
@@ -145,6 +146,9 @@ namespace Velbero.FT.Manager
             catch (Exception ex)
             {            
                 SendCommandToClient(FirmwareUpgradeHeaders.UpgradeFailed );
+
+                //Restore firmware to the old version and restart it
+                RestoreBackupFirmware();
             }
 
             return false;
@@ -209,6 +213,8 @@ namespace Velbero.FT.Manager
             }
             catch (Exception ex)
             {
+                //Restart the firmware that is there
+                OnStartFirmware();
             }
         }
 
@@ -286,12 +292,13 @@ namespace Velbero.FT.Manager
 
         bool ProcessFirmwareTransferComplete()
         {
-            return SendCommandToClient(FirmwareUpgradeHeaders.ReadyToApplyUpgrade);
+            return SendCommandToClient(mIsFileTransferFailed ? FirmwareUpgradeHeaders.UpgradeFailed : FirmwareUpgradeHeaders.ReadyToApplyUpgrade);
         }
 
         bool StartFirmwareUpgrade(short pTotalFilesExpected)
         {
             mTotalFilesExpected = pTotalFilesExpected;
+            mIsFileTransferFailed = false;
 
             //Copy current firmware to Backup folder
             BackupFirmware();
@@ -404,10 +411,10 @@ namespace Velbero.FT.Manager
 
                             if (fileStream != null)
                             {
-                                BinaryWriter writer = new BinaryWriter(fileStream);
-                                writer.Write(part.Data, 0, part.Data.Length);
-                                
-                                writer.Close();
+                                using (BinaryWriter writer = new BinaryWriter(fileStream))
+                                {
+                                    writer.Write(part.Data, 0, part.Data.Length);
+                                }
                             }
                         }
                     }
@@ -420,7 +427,13 @@ namespace Velbero.FT.Manager
                 }
             }
             catch (Exception ex)
-            { }
+            {
+                //The upgrade is not complete: the next file starts with its own parts
+                mIsFileTransferFailed = true;
+                mTotalParts = 0;
+                mPartsReceived = 0;
+                mFileParts = null;
+            }
         }
 
         FilePart GetFilePart(int pPartNumber)

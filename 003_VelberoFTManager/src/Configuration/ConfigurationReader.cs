@@ -53,16 +53,13 @@ namespace Velbero.FT.Manager.Configuration
                     string[] paramvalue;
                     char[] splitter = { '=' };
                     string strLine;
-                    // The reader is never closed, so the file handle stays open for the object's
-                    // lifetime.
                     mReader = new StreamReader(@"\Storage Card\Velbero\contrlparam.txt");
 
                     while ((strLine = mReader.ReadLine()) != null)
                     {
                         paramvalue = new string[2];
-                        // Split happens on every '='. A value that contains '=' is cut at the
-                        // first one, because only element 1 is used.
-                        paramvalue = strLine.Split(splitter);
+                        // Split happens on the first '=' only, so a value keeps any '=' it contains.
+                        paramvalue = strLine.Split(splitter, 2);
                         try
                         {
                             // A line with no '=' throws IndexOutOfRange. The throw is caught so
@@ -72,6 +69,8 @@ namespace Velbero.FT.Manager.Configuration
                         catch
                         { }
                     }
+                    // Closed once read, so that the file can be written again.
+                    mReader.Close();
                 }
             }
             catch (Exception)
