@@ -81,8 +81,8 @@ namespace Velbero.FT.Transmission
 
         public bool Start()
         {
-            // ret holds the result of the last subsystem started, not of all of them. For example,
-            // a modem failure is overwritten by a successful Modbus start.
+            // ret is false when any subsystem started here fails. Each one is still started, so a
+            // modem failure is not hidden by a successful Modbus start.
             bool ret = true;
             try
             {
@@ -109,7 +109,7 @@ namespace Velbero.FT.Transmission
 
                 if (IsModbusSlave)
                 {
-                    ret = StartModbusSlave();
+                    ret = StartModbusSlave() && ret;
                     System.Threading.Thread.Sleep(500);
 
                     // With no modem and no gateway, no server time can arrive, so listeners are
@@ -128,7 +128,7 @@ namespace Velbero.FT.Transmission
                     if (DisplayOverview)
                         OnLEDChanged(new LEDChangedEventArgs((short)6, true));
 
-                    ret = StartAnalogOutputter();
+                    ret = StartAnalogOutputter() && ret;
                     System.Threading.Thread.Sleep(500);
 
                     if (!IsEthernetGateway && LongDistanceDModem == Modem.Model.None)
@@ -258,7 +258,7 @@ namespace Velbero.FT.Transmission
                             mMODBUSSlave.WriteVelberoTemperatureReadingToMODBUS(ref temperature);
 
                             TransmitCalculatedParameters(new DoubleCalculatedParameterTransmitter(temperature.Address,
-                                TransmitterType.Temperature, Convert.ToDouble(temperature.Temperature2),
+                                TransmitterType.Temperature, Convert.ToDouble(temperature.Temperature1),
                                 Convert.ToDouble(temperature.Temperature2),
                                 temperature.LowBattery, temperature.Time).ToBytes());
 
@@ -353,7 +353,7 @@ namespace Velbero.FT.Transmission
                             if (IsConnected)
                             {
                                 TransmitCalculatedParameters(new SingleCalculatedParameterTransmitter(pulsecntr.Address,
-                                    TransmitterType.PulseFlow, Convert.ToDouble(pulsecntr.PulseCount),
+                                    TransmitterType.PulseCount, Convert.ToDouble(pulsecntr.PulseCount),
                                     pulsecntr.LowBattery, pulsecntr.Time).ToBytes());
                             }
 
@@ -550,7 +550,7 @@ namespace Velbero.FT.Transmission
                                 case RegisterDataType.UINT32:
                                     tbytes = GetRegsiterDataToBytes(ref tregs, ref h, 4);
                                     type = DataType.ZDV_Int32;
-                                    value = BigEndian.ConvertToInt32(tbytes);
+                                    value = (uint)BigEndian.ConvertToInt32(tbytes);
                                     break;
                                 case RegisterDataType.UINT32Reverse:
                                     tbytes = GetRegsiterDataToBytes(ref tregs, ref h, 4);
@@ -927,16 +927,18 @@ namespace Velbero.FT.Transmission
                             FTDebug.WriteLine("SiemensMC55T.RequestMasterTime(): FAILURE : Master Time not received.");
                         }
 
-                        // There is no timeout here. If IsTimeSynchronised is never set to true by
-                        // the code that handles the server's time reply, this loop blocks start-up
-                        // indefinitely.
-                        while (!IsTimeSynchronised)
+                        // The server's time reply is awaited for 30 s, the window StartModem allows
+                        // it. Without it authentication fails, so StartModem fails and start-up
+                        // goes on; a later reply still sets the time.
+                        DateTime stdt = DateTime.Now.AddSeconds(30);
+
+                        while (!IsTimeSynchronised && (DateTime.Now < stdt))
                         {
                             FTDebug.WriteLine("DataTransmissionController.AuthenticateModemWithServer(): MESSAGE : waiting to synchronize time.");
                             System.Threading.Thread.Sleep(1000);
                         }
 
-                        ret = true;
+                        ret = IsTimeSynchronised;
                     }
                 }
 
@@ -1035,9 +1037,9 @@ namespace Velbero.FT.Transmission
         }
 
         /// <summary>
-        /// StartGateway calls itself again after every failed connect or failed authentication,
-        /// each attempt waiting 3 s first. The recursion has no limit, so an outage that lasts long
-        /// enough makes the stack grow with every retry. Only an exception returns false.
+        /// StartGateway tries again after every failed connect or failed authentication, each
+        /// attempt waiting 3 s first, until one succeeds. It goes back to the start in place, so a
+        /// long outage does not grow the stack. Only an exception returns false.
         /// </summary>
         private bool StartGateway()
         {
@@ -1045,6 +1047,7 @@ namespace Velbero.FT.Transmission
 
             try
             {
+            Retry:
                 System.Threading.Thread.Sleep(3000);
 
                 FTDebug.WriteLine("GatewayConnection.Connect() : MESSAGE : Connecting to " +
@@ -1074,7 +1077,7 @@ namespace Velbero.FT.Transmission
 
                     mGateway.Disconnect();
                 }
-                return StartGateway();
+                goto Retry;
             }
             catch (Exception ex)
             {
