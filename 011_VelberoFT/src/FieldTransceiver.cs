@@ -452,8 +452,13 @@ namespace Velbero.FT
                     case Velbero.FT.Diagnostics.Power.Status.PowerGreen:
 
                         // OK and PowerOff both clear the stored count, so the next PowerFail
-                        // sequence starts from the beginning.
+                        // sequence starts from the beginning. OK also cancels a stay-awake timer
+                        // that a PowerFail armed, as power save is no longer due.
                         PowerSaveCountRecord.Delete();
+                        if (mPowerSaveTimer != null)
+                        {
+                            mPowerSaveTimer.Dispose();
+                        }
                         return true;
 
                     case Velbero.FT.Diagnostics.Power.Status.PowerAmber:
@@ -474,8 +479,8 @@ namespace Velbero.FT
                             // The period 0 makes the timer fire only once.
                             powerSaveTimerIntervalPeriod = Reader.PowerSaveOnTimeOut * 60 * 1000;
                             mPowerSaveTimerCallback = new TimerCallback(PowerSaveTimerElapsed);
-                            // The timer is only reassigned and never disposed here. On expiry it
-                            // calls EnterPowerSaveMode on a thread-pool thread.
+                            // The timer is reassigned here and disposed when power is OK again. On
+                            // expiry it calls EnterPowerSaveMode on a thread-pool thread.
                             mPowerSaveTimer = new Timer(mPowerSaveTimerCallback, null, powerSaveTimerIntervalPeriod, 0);
                             PowerSaveCountRecord.WritePowerSaveIntervalCount(1);
                             return true;
