@@ -1,6 +1,7 @@
 using System;
 using System.Collections;
 using System.IO;
+using System.Runtime.CompilerServices;
 using System.Threading;
 
 namespace Velbero.FT
@@ -11,11 +12,11 @@ namespace Velbero.FT
 
         private static StreamWriter mWriter;
 
-        private static Queue mMessageList = new Queue();
+        private static Queue mMessageList = Queue.Synchronized(new Queue());
 
         /// <summary>
         /// Static fields initialize in textual order, so FlushInterval is still 0 here and this
-        /// first one-shot timer fires at once. Later runs reschedule themselves.
+        /// first one-shot timer fires at once. Each run then re-arms this same timer.
         /// </summary>
         private static Timer mFlushTimer = new Timer(FlushToFile, null, FlushInterval, -1);
 
@@ -33,10 +34,10 @@ namespace Velbero.FT
             set
             {
                 // Setting the property always resets the interval to 30 seconds (30 * 1000 ms) and
-                // starts a further one-shot timer.
+                // re-arms the one flush timer with it.
                 FlushInterval = 30 * 1000;
                 mIsFileOutput = value;
-                mFlushTimer = new Timer(FlushToFile, null, FlushInterval, -1);
+                mFlushTimer.Change(FlushInterval, -1);
             }
         }
 
@@ -71,14 +72,15 @@ namespace Velbero.FT
         }
 
         /// <summary>
-        /// The period of -1 makes each timer fire once, so every path must create the next timer to
-        /// keep flushing.
+        /// The period of -1 makes the timer fire once, so every path must re-arm it to keep
+        /// flushing. One flush runs at a time, whether from the timer or from FlushToFile().
         /// </summary>
+        [MethodImpl(MethodImplOptions.Synchronized)]
         private static void FlushToFile(object state)
         {
             if (!IsFileOutput || mMessageList.Count == 0)
             {
-                mFlushTimer = new Timer(FlushToFile, null, FlushInterval, -1);
+                mFlushTimer.Change(FlushInterval, -1);
                 return;
             }
 
@@ -105,7 +107,7 @@ namespace Velbero.FT
                     mWriter.Close();                    
                 }
 
-                mFlushTimer = new Timer(FlushToFile, null, FlushInterval, -1);
+                mFlushTimer.Change(FlushInterval, -1);
             }
         }
     }
