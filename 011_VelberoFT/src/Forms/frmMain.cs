@@ -883,13 +883,13 @@ namespace Velbero.FT.Forms
                 
                 // The LED flips on every tick, so it blinks with a 2-second period while the timer
                 // is running. The on-screen panel only follows it while the display is switched
-                // on.
+                // on, set by mFT_LEDChanged on the window's own thread.
                 if (IsAppLEDOn)
                 {
                     LEDController.ChangeLEDStatus(1, false);
                     if (mnuDisplayOn.Checked)
                     {
-                        pnlLED1.BackColor = System.Drawing.Color.Black;
+                        BeginInvoke(new LEDChangedEventHandler(mFT_LEDChanged), new object[] { this, new LEDChangedEventArgs(1, false) });
                     }
                     IsAppLEDOn = false;
                 }
@@ -898,7 +898,7 @@ namespace Velbero.FT.Forms
                     LEDController.ChangeLEDStatus(1, true);
                     if (mnuDisplayOn.Checked)
                     {
-                        pnlLED1.BackColor = System.Drawing.Color.Red;
+                        BeginInvoke(new LEDChangedEventHandler(mFT_LEDChanged), new object[] { this, new LEDChangedEventArgs(1, true) });
                     }
                     IsAppLEDOn = true;
                 }
@@ -1202,7 +1202,7 @@ namespace Velbero.FT.Forms
             {
                 // The mutex serialises LED updates that come in from several threads. The 50 ms
                 // sleep below is held inside it, so bursts of LED changes are spaced at least 50
-                // ms apart.
+                // ms apart. The release in finally runs whether or not the body throws.
                 mMutex.WaitOne();
 
                 System.Drawing.Color colour;
@@ -1254,13 +1254,13 @@ namespace Velbero.FT.Forms
                 }
 
                 System.Threading.Thread.Sleep(50);
-
-                // This release is reached only if nothing above throws.
-                mMutex.ReleaseMutex();
-
             }
             catch
             {
+            }
+            finally
+            {
+                mMutex.ReleaseMutex();
             }
         }
         
@@ -1693,8 +1693,11 @@ namespace Velbero.FT.Forms
         private void frmMain_Closed(object sender, EventArgs e)
         {
             // The timer is stopped after the form has closed, so no further ticks start from then
-            // on.
-            mTimer.Dispose();
+            // on. It is unset when the constructor failed before creating it.
+            if (mTimer != null)
+            {
+                mTimer.Dispose();
+            }
         }
 
         private void frmMain_Closing(object sender, CancelEventArgs e)
