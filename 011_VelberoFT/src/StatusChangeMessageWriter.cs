@@ -4,8 +4,8 @@ namespace Velbero.FT
 {
     /// <summary>
     /// Turns a status value and its time into a single display line. Every public entry point
-    /// writes shared static fields and then formats them through one shared instance, so two
-    /// threads calling at once can mix one call's status with another call's time.
+    /// writes shared static fields and then formats them through one shared instance, under a
+    /// lock on that instance, so two threads calling at once each get their own status and time.
     /// </summary>
     public class StatusChangeMessageWriter
     {
@@ -35,10 +35,13 @@ namespace Velbero.FT
         /// </summary>
         public static string ToString(FieldTransceiverStatus status, DateTime time)
         {
-            mStatus = status;
-            mTime = time;
+            lock (sw)
+            {
+                mStatus = status;
+                mTime = time;
 
-            return sw.ToString();
+                return sw.ToString();
+            }
         }
 
         /// <summary>
@@ -47,11 +50,14 @@ namespace Velbero.FT
         /// </summary>
         public static string ToString(FieldTransceiverStatus status, DateTime time, short count)
         {
-            mStatus = status;
-            mTime = time;
-            mCount = count;
+            lock (sw)
+            {
+                mStatus = status;
+                mTime = time;
+                mCount = count;
 
-            return sw.ToString();
+                return sw.ToString();
+            }
         }
         /// <summary>
         /// Formats whatever status and time the last static call stored. Called straight on the
