@@ -138,22 +138,30 @@ namespace Velbero.Tests
 			try { job(form); } finally { form.Close(); }
 		}
 
-		// 129 pressure reading of transmitter 1001: 18 bytes, little-endian.
-		static byte[] Pressure(float value)
+		// A reading of the given type and address stamped now, little-endian: the values from byte 10 on.
+		static byte[] Reading(byte type, int address, int length, params byte[][] values)
 		{
-			byte[] f = new byte[18];
-			f[0] = 129;
-			Array.Copy(BitConverter.GetBytes(1001), 0, f, 1, 4);
+			byte[] f = new byte[length];
+			f[0] = type;
+			Array.Copy(BitConverter.GetBytes(address), 0, f, 1, 4);
 			Array.Copy(BitConverter.GetBytes((uint)(DateTime.UtcNow - new DateTime(1970, 1, 1)).TotalSeconds), 0, f, 5, 4);
-			Array.Copy(BitConverter.GetBytes(value), 0, f, 10, 4);
+			for (int i = 0, at = 10; i < values.Length; at += values[i++].Length)
+				Array.Copy(values[i], 0, f, at, values[i].Length);
 			return f;
 		}
 
-		// One packet the FT sends upstream, by its first byte (0xCC: its length in byte 4).
+		// 129 pressure reading of transmitter 1001: 18 bytes.
+		static byte[] Pressure(float value)
+		{
+			return Reading(129, 1001, 18, BitConverter.GetBytes(value));
+		}
+
+		// One packet the FT sends upstream, by its first byte (0xCC: its length in byte 4; 209-211: 1-3 calculated doubles).
 		static byte[] ReadPacket(Stream s)
 		{
 			byte[] head = Read(s, new byte[5], 0);
-			int length = head[0] == 0xED ? head[2] : head[0] == 0xCC ? head[4] + 7 : head[0] == 129 ? 18 : head[0] == 0xCF ? 14 : 16;
+			int length = head[0] == 0xED ? head[2] : head[0] == 0xCC ? head[4] + 7 : head[0] >= 209 && head[0] <= 211 ? 11 + 8 * (head[0] - 208)
+				: head[0] == 129 ? 18 : head[0] == 0xCF ? 14 : 16;
 			byte[] packet = new byte[length];
 			Array.Copy(head, packet, 5);
 			return Read(s, packet, 5);
@@ -236,6 +244,22 @@ namespace Velbero.Tests
 				Assert.False(Get<MenuItem>(form, "mnuDiagConsole").Checked);
 			});
 			Assert.Contains("STARTING FIRMWARE", File.ReadAllText(Dir + "/DebugInfo.txt"));
+
+			// Lines written from several threads, each also flushing the file now and then, all reach it once.
+			Thread[] writers = Enumerable.Range(0, 4).Select(t => new Thread(() =>
+			{
+				for (int i = 0; i < 2000; i++)
+				{
+					FTDebug.WriteLine("line " + t + "-" + i);
+					if (i % 100 == 0) FTDebug.FlushToFile();
+				}
+			})).ToArray();
+			foreach (Thread writer in writers) writer.Start();
+			foreach (Thread writer in writers) writer.Join();
+			FTDebug.FlushToFile();
+			string[] lines = File.ReadAllLines(Dir + "/DebugInfo.txt").Where(l => l.Contains(" : line ")).ToArray();
+			Assert.Equal(8000, lines.Length);
+			Assert.Equal(8000, lines.Distinct().Count());
 		}
 
 		[Fact]
@@ -285,6 +309,19 @@ namespace Velbero.Tests
 				Assert.EndsWith(" System time updated.", (string)Get<ListBox>(form, "lbEventLog").Items[0]);
 				Call(ft, "OnLEDChanged", new LEDChangedEventArgs(5, true));
 				Assert.Equal(System.Drawing.Color.Red, Get<Panel>(form, "pnlLED5").BackColor);
+				// An LED change that fails on its way to the panel (from another thread, with cross-thread calls checked)
+				// leaves the next one, from a third thread, free to show while the first thread lives on.
+				ManualResetEvent failed = new ManualResetEvent(false), end = new ManualResetEvent(false);
+				Control.CheckForIllegalCrossThreadCalls = true;
+				new Thread(() => { Call(ft, "OnLEDChanged", new LEDChangedEventArgs(5, false)); failed.Set(); end.WaitOne(); }).Start();
+				failed.WaitOne();
+				Control.CheckForIllegalCrossThreadCalls = false;
+				Thread next = new Thread(() => Call(ft, "OnLEDChanged", new LEDChangedEventArgs(5, false)));
+				next.Start();
+				bool free = next.Join(5000);
+				end.Set();
+				Assert.True(free);
+				Assert.Equal(System.Drawing.Color.Black, Get<Panel>(form, "pnlLED5").BackColor);
 
 				Call(form, "mnuDisplayOff_Click", form, EventArgs.Empty);
 				Assert.False(ft.DisplayOverview);
@@ -299,14 +336,23 @@ namespace Velbero.Tests
 			Configure();
 			WithWindow(form =>
 			{
+				// With the display on, pnlLED1 follows the blink, changed on the window's own thread only.
+				Call(form, "mnuDisplayOn_Click", form, EventArgs.Empty);
+				Thread window = Thread.CurrentThread;
+				int shown = 0, elsewhere = 0;
+				Get<Panel>(form, "pnlLED1").BackColorChanged += (s, e) => { shown++; if (Thread.CurrentThread != window) elsewhere++; };
 				int ons = 0, offs = 0;
 				bool was = true, on;
 				for (int i = 0; i < 120 && (ons < 2 || offs < 2); i++, Thread.Sleep(100), was = on)
 				{
+					Application.DoEvents();
 					on = File.ReadAllText("board/leds.txt").Contains("LED1=on");
 					if (on != was) { if (on) ons++; else offs++; }
 				}
 				Assert.True(ons >= 2 && offs >= 2);
+				Application.DoEvents();
+				Assert.True(shown >= 3);
+				Assert.Equal(0, elsewhere);
 
 				FieldTransceiver ft = Get<FieldTransceiver>(form, "mFT");
 				ft.InitReceiveController();
@@ -332,28 +378,42 @@ namespace Velbero.Tests
 			Assert.False(change("PowerAmber"));
 			Assert.Equal(3, count());
 			Assert.True(change("PowerAmber"));
-			Get<System.Threading.Timer>(ft, "mPowerSaveTimer").Dispose();
+			System.Threading.Timer stayAwake = Get<System.Threading.Timer>(ft, "mPowerSaveTimer");
 			Assert.Equal(1, count());
 			Assert.True(change("PowerGreen"));
 			Assert.False(File.Exists(Dir + "/powersave.cnt"));
+			// Power is back: the stay-awake timer is cancelled and cannot put the unit into power save.
+			Assert.Throws<ObjectDisposedException>(() => stayAwake.Change(Timeout.Infinite, Timeout.Infinite));
 			Assert.False(change("PowerRed"));
 		}
 
 		[Fact]
 		public void GatewaySetsTheClockFromTheMasterAndAnswersItsTimeRequest()
 		{
+			// The master is down when the FT starts.
 			TcpListener master = new TcpListener(IPAddress.Loopback, 0);
 			master.Start();
-			Configure("ETHERNET_GATEWAY = true", "SERVER_IP_ADDRESS = 127.0.0.1", "SERVER_PORT = " + ((IPEndPoint)master.LocalEndpoint).Port);
-			FieldTransceiver ft = new FieldTransceiver();
+			int port = ((IPEndPoint)master.LocalEndpoint).Port;
+			master.Stop();
+			Configure("ETHERNET_GATEWAY = true", "SERVER_IP_ADDRESS = 127.0.0.1", "SERVER_PORT = " + port);
+			FieldTransceiver ft = new FieldTransceiver { DisplayOverview = true };
+			ArrayList depths = ArrayList.Synchronized(new ArrayList());
+			ft.StatusChange += (s, e) => { if (e.Status == FieldTransceiverStatus.TryingToConnectToVelberoGateway) depths.Add(new StackTrace().FrameCount); };
 			Thread start = Begin(ft);
 			try
 			{
+				// It tries again without going deeper into its stack, and logs in once the master is up.
+				for (int i = 0; i < 150 && depths.Count < 2; i++)
+					Thread.Sleep(100);
+				master = new TcpListener(IPAddress.Loopback, port);
+				master.Start();
 				DateTime time = MasterTime();
 				NetworkStream s = LogIn(master, time);
 				Assert.True(start.Join(20000));
 				Assert.True(ft.IsTimeSynchronized);
 				AssertClockSetTo(time);
+				Assert.True(depths.Count >= 3);
+				Assert.Single(depths.ToArray().Distinct());
 
 				Write(s, new FTGCommand(0, ApplicationCommandType.TimeRequest).ToBytes());
 				byte[] answer = ReadPacket(s);
@@ -401,26 +461,41 @@ namespace Velbero.Tests
 		[Fact]
 		public void RadioReadingIsListedAndFillsTheSlaveRegistersThatAScadaMasterReads()
 		{
-			Configure("RTCOM_UNIVERSAL = true", "MODBUS_MODE = SLAVE");
+			TcpListener master = new TcpListener(IPAddress.Loopback, 0);
+			master.Start();
+			Configure("RTCOM_UNIVERSAL = true", "MODBUS_MODE = SLAVE", "ETHERNET_GATEWAY = true", "SERVER_IP_ADDRESS = 127.0.0.1",
+				"SERVER_PORT = " + ((IPEndPoint)master.LocalEndpoint).Port);
 			int value = new Random().Next(1000, 30000);
 			using (Pty radio = new Pty("COM1"), scada = new Pty("COM5"))
 			{
 				FieldTransceiver ft = new FieldTransceiver { DisplayOverview = true };
 				ArrayList listed = ArrayList.Synchronized(new ArrayList());
 				ft.TransmitterDataReceived += (s, e) => listed.Add(e.TransmitterData);
+				Thread start = Begin(ft);
 				try
 				{
-					Assert.True(Begin(ft).Join(20000));
+					NetworkStream upstream = LogIn(master, DateTime.UtcNow);
+					Assert.True(start.Join(20000));
 					byte[] reading = Pressure(value);
 					Write(radio.Peer.BaseStream, reading);
 					AssertRegisterBecomes(scada, value);
 					Assert.Equal(reading, Assert.Single(listed));
 					// An undefined register: Illegal_Data_Address
 					Assert.Equal(new byte[] { 1, 0x83, 2, 0xC0, 0xF1 }, scada.Ask(new byte[] { 1, 3, 0, 100, 0, 1, 0xC5, 0xD5 }, 5));
+
+					// Upstream each reading goes as its source type's calculated values: both temperatures, a pulse count as such.
+					Write(radio.Peer.BaseStream, Reading(130, 1002, 18, BitConverter.GetBytes(21.5f), BitConverter.GetBytes(22f)));
+					Write(radio.Peer.BaseStream, Reading(120, 1004, 16, BitConverter.GetBytes(42u)));
+					byte[] sent;
+					while ((sent = ReadPacket(upstream))[0] != 210) { }
+					Assert.Equal(new[] { 130.0, 21.5, 22.0 }, new[] { sent[10], BitConverter.ToDouble(sent, 11), BitConverter.ToDouble(sent, 19) });
+					while ((sent = ReadPacket(upstream))[0] != 209) { }
+					Assert.Equal(new[] { 120.0, 42.0 }, new[] { sent[10], BitConverter.ToDouble(sent, 11) });
 				}
 				finally
 				{
 					ft.Stop();
+					master.Stop();
 				}
 			}
 		}
@@ -428,7 +503,7 @@ namespace Velbero.Tests
 		[Fact]
 		public void TransmitModemLogsInTakesTheMastersTimeAndSendsTheMODBUSDevicesReadings()
 		{
-			Configure("TRANSMIT_MODEM_TYPE = SPECTRA", "LD_MODEM_COMPORT = 2", "MODBUS_MODE = MASTER");
+			Configure("TRANSMIT_MODEM_TYPE = SPECTRA", "LD_MODEM_COMPORT = 2", "MODBUS_MODE = MASTER", "DEBUG_FILE = ON");
 			using (Pty master = new Pty("COM2"), device = new Pty("COM5"))
 			{
 				FieldTransceiver ft = new FieldTransceiver { DisplayOverview = true };
@@ -441,6 +516,14 @@ namespace Velbero.Tests
 					Stream link = master.Peer.BaseStream;
 					Assert.Equal(new FTGDeviceSerialNoSendCommand((short)1042).ToBytes(), ReadPacket(link));
 					Assert.Equal((byte)ApplicationCommandType.GatewayTimeRequest, ReadPacket(link)[1]);
+					// The time answer is lost: start-up goes on without it, and a later one still sets the clock.
+					bool gaveUp = false;
+					for (int i = 0; i < 45 && !gaveUp; i++, Thread.Sleep(1000))
+					{
+						FTDebug.FlushToFile();
+						gaveUp = File.Exists(Dir + "/DebugInfo.txt") && File.ReadAllText(Dir + "/DebugInfo.txt").Contains("TransmissionController not started");
+					}
+					Assert.True(gaveUp);
 					DateTime time = MasterTime();
 					Write(link, StatusResponse(time));
 					Assert.True(start.Join(40000));
