@@ -19,8 +19,9 @@ namespace Velbero.FT.Engineering.Calculators.Diagnostic
         /// </summary>
         public static float BatteryTerminalCorrection = 0.1f;
 
-        // Return SOC percentage bounded between [0, 100]
-
+        /// <summary>
+        /// Returns the SOC percentage bounded between [0, 100].
+        /// </summary>
         /// <param name="voltage"> Battery Voltage in V </param>
         /// <param name="temperature"> Battery Temperature in Deg Celsius </param>
         public static float BatteryPercentageSOC(float voltage, float temperature)
