@@ -79,17 +79,17 @@ namespace Velbero.FT.Diagnostics
         private void SetStatus(Power.Status status)
         {
             FileStream fw;
-            BinaryWriter br;
+            BinaryWriter bw;
 
             try
             {
                 // Create replaces any earlier contents, leaving exactly one 4-byte value.
                 fw = new FileStream(FILE_NAME, FileMode.Create);
-                br = new BinaryWriter(fw);
+                bw = new BinaryWriter(fw);
 
-                br.Write(BitConverter.GetBytes((int)status));
+                bw.Write(BitConverter.GetBytes((int)status));
 
-                br.Close();
+                bw.Close();
                 fw.Close();
             }
             catch { }

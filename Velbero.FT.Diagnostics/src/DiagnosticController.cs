@@ -164,8 +164,8 @@ namespace Velbero.FT.Diagnostics
 		{
 			if (mTimer == null) return;
 
-			// With mPollMin at 3, readings run on ticks 1, 4, 7 and so on. A value of 0 or 1 runs
-			// them on every tick.
+			// With mPollMin at 3, readings run on ticks 1, 4, 7 and so on. A value of 1 runs them on
+			// every tick, and 0 only on the first.
 			if ((mPollCount == mPollMin) || (mPollCount == 0))
 			{
 				CheckDiagnosticReadings();
@@ -177,7 +177,7 @@ namespace Velbero.FT.Diagnostics
 			}
 		}
 
-        private Diagnostics.Power.Status CalculatePowerStatus()
+        private Power.Status CalculatePowerStatus()
         {
             try
             {
@@ -205,37 +205,37 @@ namespace Velbero.FT.Diagnostics
         /// needs the green threshold. With green 12.5, amber 12.0 and red 11.5, a reading of 12.2
         /// stays green if already green and is amber otherwise.
         /// </summary>
-        private Diagnostics.Power.Status DetermineStatus()
+        private Power.Status DetermineStatus()
         {
             try
             {
                 // Either battery at or above the green threshold restores green from amber or red.
                 if (mExtBattery.Voltage >= PowerGreenVoltage || mIntBattery.Voltage >= PowerGreenVoltage)
                 {
-                    if (mPwrStatus != Diagnostics.Power.Status.PowerGreen)
-                        return Diagnostics.Power.Status.PowerGreen;
+                    if (mPwrStatus != Power.Status.PowerGreen)
+                        return Power.Status.PowerGreen;
                 }
 
                 if (mExtBattery.Voltage >= PowerAmberVoltage || mIntBattery.Voltage >= PowerAmberVoltage)
                 {
-                    if (mPwrStatus == Diagnostics.Power.Status.PowerGreen)
-                        return Diagnostics.Power.Status.PowerGreen;
+                    if (mPwrStatus == Power.Status.PowerGreen)
+                        return Power.Status.PowerGreen;
                 }
 
                 // Anything left from the red threshold up is amber, also between amber and green.
                 if ((mExtBattery.Voltage >= PowerRedVoltage) ||
-                    ((mIntBattery.Voltage >= PowerRedVoltage) && (mPwrStatus != Diagnostics.Power.Status.PowerGreen)))
+                    ((mIntBattery.Voltage >= PowerRedVoltage) && (mPwrStatus != Power.Status.PowerGreen)))
                 {
-                        return Diagnostics.Power.Status.PowerAmber;
+                        return Power.Status.PowerAmber;
                 }
 
                 // Falls through to red when neither battery reaches the red threshold under the
                 // rules above.
-                return Diagnostics.Power.Status.PowerRed;
+                return Power.Status.PowerRed;
             }
             catch
             {
-                return Diagnostics.Power.Status.PowerGreen;
+                return Power.Status.PowerGreen;
             }
         }
 
@@ -273,8 +273,8 @@ namespace Velbero.FT.Diagnostics
         public void CheckSolarPanelVoltage()
 		{
             mSolarPanel = new SolarPanelVoltageTransmitter(mSerialNo);
-            mSolarPanel.Voltage = Convert.ToSingle(CPUVoltageTransmitter.CalculateVoltageFromADCVoltage(
-                AnalogDigitalConverter.GetVoltageOnChannel(1)));
+            mSolarPanel.Voltage = CPUVoltageTransmitter.CalculateVoltageFromADCVoltage(
+                AnalogDigitalConverter.GetVoltageOnChannel(1));
 
             OnDiagnosticTransmitterDataReceived(new DiagnosticTransmitterEventArgs((short)TransmitterType.SolarPanelVoltage, mSolarPanel.ToBytes()));
 		}
@@ -314,9 +314,7 @@ namespace Velbero.FT.Diagnostics
 
                 BatterySOCCalculator.TemperatureCompensationFactor = Reader.BatteryTemperatureVoltageCompensationFactor;
                 BatterySOCCalculator.BatteryTerminalCorrection = Reader.BatteryTerminalCorrectionFactor;
-                short soc = BatterySOCCalculator.BatteryIndicatorSOC(volt, temp);
-
-                return soc;
+                return BatterySOCCalculator.BatteryIndicatorSOC(volt, temp);
             }
             catch
             {
