@@ -57,11 +57,11 @@ namespace Velbero.FT.Manager
             {
                 byte[] mlen = new byte[4];
                 Array.Copy(pBytes, 1, mlen, 0, 4);
-                Int32 mLength = BitConverter.ToInt32(mlen, 0);
-                Int32 count = mLength - 5;
+                Int32 length = BitConverter.ToInt32(mlen, 0);
+                Int32 count = length - 5;
                 byte[] filepathbytes = new byte[count];
                 Array.Copy(pBytes, 5, filepathbytes, 0, count);
-                this.mFilePath = System.Text.Encoding.ASCII.GetString(filepathbytes, 0, (int)filepathbytes.Length);
+                this.mFilePath = System.Text.Encoding.ASCII.GetString(filepathbytes, 0, filepathbytes.Length);
 
                 return true;
             }

@@ -45,7 +45,7 @@ namespace Velbero.FT.Manager
                     RenameFileResponseCommand cmd = new RenameFileResponseCommand();
 
                     /// Check whether the file exists
-                    FileInfo file = new FileInfo(recievedCommand.FilePath); ;
+                    FileInfo file = new FileInfo(recievedCommand.FilePath);
                     if (file.Exists)
                     {
                         try

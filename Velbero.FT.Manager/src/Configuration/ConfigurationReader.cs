@@ -79,24 +79,24 @@ namespace Velbero.FT.Manager.Configuration
 
         }
 
-        private void ProcessParameter(string param1, string param2)
+        private void ProcessParameter(string key, string value)
         {
             try
             {
                 // Keys match case-sensitively after trimming. Unknown keys are ignored, and a
                 // later duplicate key overwrites an earlier one.
-                switch (param1)
+                switch (key)
                 {
                     case "SERIAL NO":
-                        SerialNo = param2;
+                        SerialNo = value;
                         break;
                     case "VERSION_NO":
-                        VersionInfo = param2;
+                        VersionInfo = value;
                         break;
                     case "RECEIVE_MODEM_TYPE":
                         // Values must be exactly "SPECTRA" or "TDC55". Anything else, including
                         // lowercase, becomes "None".
-                        switch (param2)
+                        switch (value)
                         {
                             case "SPECTRA":
                                 LDReceiveModemModel = "Spectra";
@@ -110,7 +110,7 @@ namespace Velbero.FT.Manager.Configuration
                         }
                         break;
                     case "TRANSMIT_MODEM_TYPE":
-                        switch (param2)
+                        switch (value)
                         {
                             case "SPECTRA":
                                 LDTransmitModemModel = "Spectra";
@@ -124,43 +124,43 @@ namespace Velbero.FT.Manager.Configuration
                         }
                         break;
                     case "LD_MODEM_COMPORT":
-                        LDCOMPort = param2;
+                        LDCOMPort = value;
                         break;
                     case "LD_MODEM_BAUD":
-                        LDBaudRate = param2;
+                        LDBaudRate = value;
                         break;
                     case "VOLTAGE_POWER_SAVE":
-                        PowerSaveModeOnVoltage = param2;
+                        PowerSaveModeOnVoltage = value;
                         break;
                     case "VOLTAGE_POWER_OFF":
-                        PowerOffVoltage = param2;
+                        PowerOffVoltage = value;
                         break;
                     case "VOLTAGE_POWER_SAVE_RESUME":
-                        ResumeFromPowerSave = param2;
+                        ResumeFromPowerSave = value;
                         break;
                     case "SERVER_IP_ADDRESS":
-                        ZDVListenerIPAddress = param2;
+                        ZDVListenerIPAddress = value;
                         break;
                     case "SERVER_PORT":
-                        ZDVListenerPort = param2;
+                        ZDVListenerPort = value;
                         break;
                     case "GPRS_APN":
-                        GPRSAPNName = param2;
+                        GPRSAPNName = value;
                         break;
                     case "GPRS_USER":
-                        GPRSUserID = param2;
+                        GPRSUserID = value;
                         break;
                     case "GPRS_PWD":
-                        GPRSPassword = param2;
+                        GPRSPassword = value;
                         break;
                     case "RTCOM_UNIVERSAL":
                         // Boolean.Parse accepts "true" or "false" in any case. Other text throws,
                         // which is swallowed, and the field is left unchanged.
-                        MTReceivingModem = Boolean.Parse(param2);
+                        MTReceivingModem = Boolean.Parse(value);
                         break;
                     case "MODBUS_MODE":
                         // Any value other than exact "SLAVE" or "MASTER" maps to "None".
-                        switch (param2)
+                        switch (value)
                         {
                             case "SLAVE":
                                 MODBUSMode = "Slave";
@@ -176,34 +176,34 @@ namespace Velbero.FT.Manager.Configuration
                     case "DATA_LOGGER":
                         // Only "off" in any case disables the logger. Every other value, including
                         // an empty one, means on.
-                        if(param2.ToUpper().CompareTo("OFF") == 0)
+                        if(value.ToUpper().CompareTo("OFF") == 0)
                             DataLoggerOn = "Off";
                         else
                             DataLoggerOn = "On";
                         break;
                     case "BUFFER_DISCONNECT":
-                        if(param2.ToUpper().CompareTo("OFF") == 0)
+                        if(value.ToUpper().CompareTo("OFF") == 0)
                             TransmitBufferedData = "No";
                         else
                             TransmitBufferedData = "Yes";
                         break;
                     case "RS-485":
                         // "OFF" selects RS232, and any other value selects RS485.
-                        if (param2.ToUpper().CompareTo("OFF") == 0)
+                        if (value.ToUpper().CompareTo("OFF") == 0)
                             ModbusSerialConnection = "RS232";
                         else
                             ModbusSerialConnection = "RS485";
                         break;
                     case "RUN_FT_DIAGNOSTICS":
-                        TransmitFTDiagnostics = Boolean.Parse(param2);
+                        TransmitFTDiagnostics = Boolean.Parse(value);
                         break;
                     case "DIAG_INSTRUMENT_INTERVAL":
-                        TransmitFTDiagnosticInterval = param2;
+                        TransmitFTDiagnosticInterval = value;
                         break;
                     case "ETHERNET_GATEWAY":
                         // FTMode is set only when this key is present. "TRUE" in any case gives
                         // Gateway; anything else gives FT.
-                        if (param2.ToUpper().CompareTo("TRUE") == 0)
+                        if (value.ToUpper().CompareTo("TRUE") == 0)
                             FTMode = "Gateway";
                         else
                             FTMode = "FT";
@@ -211,7 +211,7 @@ namespace Velbero.FT.Manager.Configuration
                     case "FIRMWARE_MONITOR":
                         // Only "OFF" disables the monitor. IsEthernetGateway is never set by this
                         // reader.
-                        if (param2.ToUpper().CompareTo("OFF") == 0)
+                        if (value.ToUpper().CompareTo("OFF") == 0)
                             FirmwareMonitor = false;
                         else
                             FirmwareMonitor = true;

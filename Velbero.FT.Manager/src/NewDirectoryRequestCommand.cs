@@ -4,32 +4,33 @@ using System.Text;
 
 namespace Velbero.FT.Manager
 {
-    public class FileTransferCompleteCommand : Command
+    public class NewDirectoryRequestCommand : Command
     {
-        private String mFilePath;
-        public String FilePath
+        private String mDirectoryPath;
+        public String DirectoryPath
         {
-            get { return mFilePath; }
-            set { mFilePath = value; }
+            get { return mDirectoryPath; }
+            set { mDirectoryPath = value; }
         }
 
-        public FileTransferCompleteCommand()
-            : base(SocketCommand.FileTransferComplete)
+
+        public NewDirectoryRequestCommand()
+            : base(SocketCommand.CreateNewDirectoryRequest)
         {
             Buffer = new byte[1];
         }
 
-        public FileTransferCompleteCommand(String pFilePath)
-            : base(SocketCommand.FileTransferComplete)
+        public NewDirectoryRequestCommand(String pDirectoryPath)
+            : base(SocketCommand.CreateNewDirectoryRequest)
         {
-            this.mFilePath = pFilePath;
+            this.mDirectoryPath = pDirectoryPath;
         }
 
         public override byte[] ToBytes()
         {
             try
             {
-                byte[] bFilePath = System.Text.Encoding.ASCII.GetBytes(this.mFilePath);
+                byte[] bFilePath = System.Text.Encoding.ASCII.GetBytes(this.mDirectoryPath);
 
                 byte[] buffer = new byte[5 + bFilePath.Length];
                 mLength = buffer.Length + 2;   // +2 for CRC16;
@@ -50,23 +51,25 @@ namespace Velbero.FT.Manager
             }
         }
 
-        public byte[] ProcessBytes(byte[] pBytes)
+        public bool ProcessBytes(byte[] pBytes)
         {
             try
             {
                 byte[] mlen = new byte[4];
                 Array.Copy(pBytes, 1, mlen, 0, 4);
-                Int32 mLength = BitConverter.ToInt32(mlen, 0);
-                Int32 count = mLength - 5;
+                Int32 length = BitConverter.ToInt32(mlen, 0);
+                Int32 count = length - 5;
                 byte[] filepathbytes = new byte[count];
                 Array.Copy(pBytes, 5, filepathbytes, 0, count);
-                this.mFilePath = System.Text.Encoding.ASCII.GetString(filepathbytes, 0, (int)filepathbytes.Length);
+                this.mDirectoryPath = System.Text.Encoding.ASCII.GetString(filepathbytes, 0, filepathbytes.Length);
+
+                return true;
             }
             catch (Exception)
             {
-            }
 
-            return null;
+            }
+            return false;
         }
     }
 }

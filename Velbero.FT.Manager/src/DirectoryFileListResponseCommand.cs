@@ -76,12 +76,11 @@ namespace Velbero.FT.Manager
             {
                 byte[] mlen = new byte[4];
                 Array.Copy(pBytes, 1, mlen, 0, 4);
-                Int32 mLength = BitConverter.ToInt32(mlen, 0);
-                Int32 count = mLength - 5;
+                Int32 length = BitConverter.ToInt32(mlen, 0);
+                Int32 count = length - 5;
                 byte[] filelist = new byte[count];
                 Array.Copy(pBytes, 5, filelist, 0, count);
-                String bFileFolderString = System.Text.Encoding.ASCII.GetString(filelist, 0, (int)filelist.Length);
-                this.mFileFolderList = bFileFolderString.Split(new Char[] { '|' });
+                this.mFileFolderList = System.Text.Encoding.ASCII.GetString(filelist, 0, filelist.Length).Split(new Char[] { '|' });
             }
             catch (Exception)
             {

@@ -73,7 +73,7 @@ namespace Velbero.FT.Manager
             {
                 byte[] mlen = new byte[4];
                 Array.Copy(pBytes, 1, mlen, 0, 4);
-                Int32 mLength = BitConverter.ToInt32(mlen, 0);
+                Int32 length = BitConverter.ToInt32(mlen, 0);
 
                 byte[] bFilePathLen = new byte[2];
                 Array.Copy(pBytes, 5, bFilePathLen, 0, 2);
@@ -81,7 +81,7 @@ namespace Velbero.FT.Manager
 
                 byte[] filepathbytes = new byte[FilePathLen];
                 Array.Copy(pBytes, 7, filepathbytes, 0, FilePathLen);
-                this.mFilePath = System.Text.Encoding.ASCII.GetString(filepathbytes, 0, (int)filepathbytes.Length);
+                this.mFilePath = System.Text.Encoding.ASCII.GetString(filepathbytes, 0, filepathbytes.Length);
 
                 byte[] bFilePathNewLen = new byte[2];
                 Array.Copy(pBytes, 7 + FilePathLen, bFilePathNewLen, 0, 2);
@@ -89,7 +89,7 @@ namespace Velbero.FT.Manager
 
                 byte[] filePathNewbytes = new byte[FilePathNewLen];
                 Array.Copy(pBytes, 7 + FilePathLen + 2, filePathNewbytes, 0, FilePathNewLen);
-                this.mNewFilePath = System.Text.Encoding.ASCII.GetString(filePathNewbytes, 0, (int)filePathNewbytes.Length);
+                this.mNewFilePath = System.Text.Encoding.ASCII.GetString(filePathNewbytes, 0, filePathNewbytes.Length);
                 
                 return true;
             }

@@ -3,19 +3,27 @@ using System.Text;
 
 namespace Velbero.FT.Manager
 {
-    public class RenameFileResponseCommand : Command
+    public class FirmwareCommand : Command
     {
-        private bool mIsSuccess;
-        public bool IsSuccess
+        private FirmwareUpgradeHeaders mSubCommand;
+        public FirmwareUpgradeHeaders SubCommand
         {
-            get { return mIsSuccess; }
-            set { mIsSuccess = value; }
+            get { return mSubCommand; }
+            set { mSubCommand = value; }
         }
 
-        public RenameFileResponseCommand()
-            : base(SocketCommand.RenameFileResponse)
+        public FirmwareCommand(FirmwareUpgradeHeaders pSubCommand)
+            : base(SocketCommand.FirmwareUpgrade)
         {
-            mIsSuccess = false;
+            Buffer = new byte[1];
+            this.mSubCommand = pSubCommand;
+        }
+
+        public FirmwareCommand()
+            : base(SocketCommand.FirmwareUpgrade)
+        {
+            Buffer = new byte[1];
+            this.mSubCommand = FirmwareUpgradeHeaders.Unknown;
         }
 
         public override byte[] ToBytes()
@@ -29,34 +37,31 @@ namespace Velbero.FT.Manager
                 buffer[0] = Convert.ToByte((int)mCommand);
                 Array.Copy(lbytes, 0, buffer, 1, 4);
 
-                buffer[5] = Convert.ToByte(this.IsSuccess);
+                buffer[5] = Convert.ToByte((int)SubCommand);
 
                 buffer = this.AddCRC16(buffer);
-
                 return buffer;
             }
-            catch (Exception)
+            catch
             {
-                return null;
+                return null;                
             }
         }
 
         public bool ProcessBytes(byte[] pBytes)
         {
-            try
-            {
+            try{
                 byte[] mlen = new byte[4];
                 Array.Copy(pBytes, 1, mlen, 0, 4);
-                Int32 mLength = BitConverter.ToInt32(mlen, 0);
-                mIsSuccess = Convert.ToBoolean(pBytes[5]);
-
+                Int32 length = BitConverter.ToInt32(mlen, 0);
+                mSubCommand = (FirmwareUpgradeHeaders)pBytes[5];
                 return true;
             }
             catch (Exception)
             {
-
             }
             return false;
         }
+
     }
 }

@@ -3,7 +3,7 @@ using System.Text;
 
 namespace Velbero.FT.Manager
 {
-    public class DeleteFileResponseCommand : Command
+    public class NewDirectoryResponseCommand : Command
     {
         private bool mIsSuccess;
         public bool IsSuccess
@@ -12,10 +12,11 @@ namespace Velbero.FT.Manager
             set { mIsSuccess = value; }
         }
 
-        public DeleteFileResponseCommand()
-            : base(SocketCommand.DeleteFileResponse)
+
+        public NewDirectoryResponseCommand()
+            : base(SocketCommand.CreateNewDirectoryResponse)
         {
-            mIsSuccess = false;
+            this.IsSuccess = false;
         }
 
         public override byte[] ToBytes()
@@ -29,7 +30,7 @@ namespace Velbero.FT.Manager
                 buffer[0] = Convert.ToByte((int)mCommand);
                 Array.Copy(lbytes, 0, buffer, 1, 4);
 
-                buffer[5] = Convert.ToByte(this.IsSuccess);
+                buffer[5] = Convert.ToByte(this.IsSuccess);                
 
                 buffer = this.AddCRC16(buffer);
 
@@ -47,7 +48,7 @@ namespace Velbero.FT.Manager
             {
                 byte[] mlen = new byte[4];
                 Array.Copy(pBytes, 1, mlen, 0, 4);
-                Int32 mLength = BitConverter.ToInt32(mlen, 0);
+                Int32 length = BitConverter.ToInt32(mlen, 0);
                 mIsSuccess = Convert.ToBoolean(pBytes[5]);
                 return true;
             }

@@ -3,7 +3,7 @@ using System.Text;
 
 namespace Velbero.FT.Manager
 {
-    public class NewDirectoryResponseCommand : Command
+    public class DeleteFileResponseCommand : Command
     {
         private bool mIsSuccess;
         public bool IsSuccess
@@ -12,11 +12,10 @@ namespace Velbero.FT.Manager
             set { mIsSuccess = value; }
         }
 
-
-        public NewDirectoryResponseCommand()
-            : base(SocketCommand.CreateNewDirectoryResponse)
+        public DeleteFileResponseCommand()
+            : base(SocketCommand.DeleteFileResponse)
         {
-            this.IsSuccess = false;
+            mIsSuccess = false;
         }
 
         public override byte[] ToBytes()
@@ -30,7 +29,7 @@ namespace Velbero.FT.Manager
                 buffer[0] = Convert.ToByte((int)mCommand);
                 Array.Copy(lbytes, 0, buffer, 1, 4);
 
-                buffer[5] = Convert.ToByte(this.IsSuccess);                
+                buffer[5] = Convert.ToByte(this.IsSuccess);
 
                 buffer = this.AddCRC16(buffer);
 
@@ -48,7 +47,7 @@ namespace Velbero.FT.Manager
             {
                 byte[] mlen = new byte[4];
                 Array.Copy(pBytes, 1, mlen, 0, 4);
-                Int32 mLength = BitConverter.ToInt32(mlen, 0);
+                Int32 length = BitConverter.ToInt32(mlen, 0);
                 mIsSuccess = Convert.ToBoolean(pBytes[5]);
                 return true;
             }

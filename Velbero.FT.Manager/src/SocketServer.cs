@@ -9,14 +9,14 @@ namespace Velbero.FT.Manager
     {
         public delegate void DataReceivedEventHandler(byte[] pData);
         public delegate void ClientConnectedEventHandler(EndPoint pEndPoint);
-        public delegate void ClientDisonnectedEventHandler();
+        public delegate void ClientDisconnectedEventHandler();
         public delegate void AbortLastCommandEventHandler(byte[] pData);
         public delegate void IsResponseExpectedEventHandler(byte[] pData, out bool pIsResponseExpected);
         public delegate void IsMoreDataExpectedEventHandler(byte[] pData, out bool pIsMoreDataExpected);
 
         public event DataReceivedEventHandler DataReceived;
         public event ClientConnectedEventHandler ClientConnected;
-        public event ClientDisonnectedEventHandler ClientDisconnected;
+        public event ClientDisconnectedEventHandler ClientDisconnected;
         public event AbortLastCommandEventHandler LastCommandAborted;
         public event IsResponseExpectedEventHandler ResponseExpected;
         public event IsMoreDataExpectedEventHandler MoreDataExpected;
@@ -33,7 +33,7 @@ namespace Velbero.FT.Manager
 
         public SocketServer()
 		{
-            mDataQueue = new DataQueue();;
+            mDataQueue = new DataQueue();
             m_pfnCallBack = new AsyncCallback(AsyncDataReceived);
             mIsListening = false;
 		}
@@ -82,7 +82,7 @@ namespace Velbero.FT.Manager
                 }
                 else
                 {
-                    port = 6661;
+                    port = Constants.ServerListeningPort;
                 }
             }
             catch
@@ -278,7 +278,7 @@ namespace Velbero.FT.Manager
                 }
 
                 /// Set Socket Recieve Timeout...
-                SetSocketRecieveTimeout(ref mClientSocket, 10000);
+                SetSocketRecieveTimeout(ref mClientSocket, Constants.SocketReceiveTimeout);
 
                 /// Wait for an acknowledgement using the same socket...
                 bool isACK;
@@ -301,7 +301,7 @@ namespace Velbero.FT.Manager
                     else
                     {
                         /// Implement a retry...
-                        if (tryCount >= 3)
+                        if (tryCount >= Constants.SocketReceiveMaxRetryCount)
                         {
                             /// Stop looping here and return as we have not received
                             /// a CRC even after 3 tries...
@@ -313,7 +313,7 @@ namespace Velbero.FT.Manager
                 catch (Exception)
                 {
                     /// Implement a retry...
-                    if (tryCount >= 3)
+                    if (tryCount >= Constants.SocketReceiveMaxRetryCount)
                     {
                         /// Stop looping here and return as we have not received
                         /// a CRC even after 3 tries...
@@ -383,7 +383,7 @@ namespace Velbero.FT.Manager
             WaitForDataAsync(mClientSocket);
         }
 
-        /// This method sets up a packet for waiting for acknowledgements from
+        /// This method sets up a packet for waiting for data from
         /// the FT Client
         /// 
         private void WaitForDataAsync(Socket pClientSocket)
@@ -621,7 +621,7 @@ namespace Velbero.FT.Manager
                 if (CRC16.CheckCRC16(ackBuffer))
                 {
                     /// 0 means valid....
-                    if (ackBuffer[1] == 0)
+                    if (ackBuffer[1] == (byte)CRCCheckResult.Valid)
                     {
                         mLastErrorMessage = string.Empty;
                         return true;
@@ -680,7 +680,7 @@ namespace Velbero.FT.Manager
             try
             {
                 /// Check if the header is a valid one..
-                if (pHeader > 22)
+                if (pHeader > (byte)SocketCommand.CRCReturn)
                 {
                     mLastErrorMessage = "Invalid packet header received: " + pHeader;
                     return true;

@@ -4,33 +4,32 @@ using System.Text;
 
 namespace Velbero.FT.Manager
 {
-    public class NewDirectoryRequestCommand : Command
+    public class DirectoryFileListRequestCommand : Command
     {
-        private String mDirectoryPath;
-        public String DirectoryPath
+        private String mDirectoryName;
+        public String DirectoryName
         {
-            get { return mDirectoryPath; }
-            set { mDirectoryPath = value; }
+            get { return mDirectoryName; }
+            set { mDirectoryName = value; }
         }
 
-
-        public NewDirectoryRequestCommand()
-            : base(SocketCommand.CreateNewDirectoryRequest)
+        public DirectoryFileListRequestCommand()
+            : base(SocketCommand.DirectoryFileListRequest)
         {
             Buffer = new byte[1];
         }
 
-        public NewDirectoryRequestCommand(String pDirectoryPath)
-            : base(SocketCommand.CreateNewDirectoryRequest)
+        public DirectoryFileListRequestCommand(String pDirectoryName)
+            : base(SocketCommand.DirectoryFileListRequest)
         {
-            this.mDirectoryPath = pDirectoryPath;
+            this.mDirectoryName = pDirectoryName;
         }
 
         public override byte[] ToBytes()
         {
             try
             {
-                byte[] bFilePath = System.Text.Encoding.ASCII.GetBytes(this.mDirectoryPath);
+                byte[] bFilePath = System.Text.Encoding.ASCII.GetBytes(this.mDirectoryName);
 
                 byte[] buffer = new byte[5 + bFilePath.Length];
                 mLength = buffer.Length + 2;   // +2 for CRC16;
@@ -38,7 +37,7 @@ namespace Velbero.FT.Manager
                 byte[] lbytes = BitConverter.GetBytes(mLength);
                 buffer[0] = Convert.ToByte((int)mCommand);
                 Array.Copy(lbytes, 0, buffer, 1, 4);
-
+                
                 bFilePath.CopyTo(buffer, 5);
 
                 buffer = this.AddCRC16(buffer);
@@ -57,11 +56,11 @@ namespace Velbero.FT.Manager
             {
                 byte[] mlen = new byte[4];
                 Array.Copy(pBytes, 1, mlen, 0, 4);
-                Int32 mLength = BitConverter.ToInt32(mlen, 0);
-                Int32 count = mLength - 5;
+                Int32 length = BitConverter.ToInt32(mlen, 0);
+                Int32 count = length - 5;
                 byte[] filepathbytes = new byte[count];
                 Array.Copy(pBytes, 5, filepathbytes, 0, count);
-                this.mDirectoryPath = System.Text.Encoding.ASCII.GetString(filepathbytes, 0, (int)filepathbytes.Length);
+                this.mDirectoryName = System.Text.Encoding.ASCII.GetString(filepathbytes, 0, filepathbytes.Length);
 
                 return true;
             }

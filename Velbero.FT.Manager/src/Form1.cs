@@ -27,7 +27,7 @@ namespace Velbero.FT.Manager
 
 		   SocketServer mSocketServer;
 		   FTFileExplorer mFTFileExplorer;
-		   private System.Windows.Forms.Button button1;
+		   private System.Windows.Forms.Button btnStartProcess;
         private System.Windows.Forms.Button btnKillProcess;
 
         System.Threading.Timer mTimer;
@@ -43,7 +43,7 @@ namespace Velbero.FT.Manager
             mSocketServer.DataReceived += new SocketServer.DataReceivedEventHandler(mSocketServer_DataReceived);
             mSocketServer.ResponseExpected += new SocketServer.IsResponseExpectedEventHandler(mSocketServer_ResponseExpected);
             mSocketServer.MoreDataExpected += new SocketServer.IsMoreDataExpectedEventHandler(mSocketServer_MoreDataExpected);
-            mSocketServer.ClientDisconnected += new SocketServer.ClientDisonnectedEventHandler(mSocketServer_ClientDisconnected);
+            mSocketServer.ClientDisconnected += new SocketServer.ClientDisconnectedEventHandler(mSocketServer_ClientDisconnected);
 
 
             mFTFileExplorer = new FTFileExplorer(mSocketServer);
@@ -64,7 +64,7 @@ namespace Velbero.FT.Manager
             textBoxPort = new System.Windows.Forms.TextBox();
             label2 = new System.Windows.Forms.Label();
             label3 = new System.Windows.Forms.Label();
-            button1 = new System.Windows.Forms.Button();
+            btnStartProcess = new System.Windows.Forms.Button();
             btnKillProcess = new System.Windows.Forms.Button();
             // 
             // buttonStartListen
@@ -122,13 +122,13 @@ namespace Velbero.FT.Manager
             label3.Size = new System.Drawing.Size(112, 16);
             label3.Text = "Status Message:";
             // 
-            // button1
+            // btnStartProcess
             // 
-            button1.Font = new System.Drawing.Font("Microsoft Sans Serif", 8.25F, System.Drawing.FontStyle.Bold);
-            button1.Location = new System.Drawing.Point(336, 56);
-            button1.Size = new System.Drawing.Size(104, 32);
-            button1.Text = "Start Process";
-            button1.Click += new System.EventHandler(this.button1_Click_1);
+            btnStartProcess.Font = new System.Drawing.Font("Microsoft Sans Serif", 8.25F, System.Drawing.FontStyle.Bold);
+            btnStartProcess.Location = new System.Drawing.Point(336, 56);
+            btnStartProcess.Size = new System.Drawing.Size(104, 32);
+            btnStartProcess.Text = "Start Process";
+            btnStartProcess.Click += new System.EventHandler(this.btnStartProcess_Click);
             // 
             // btnKillProcess
             // 
@@ -142,7 +142,7 @@ namespace Velbero.FT.Manager
             // 
             this.FormBorderStyle = System.Windows.Forms.FormBorderStyle.FixedDialog;
             this.ClientSize = new System.Drawing.Size(450, 128);
-            this.Controls.Add(button1);
+            this.Controls.Add(btnStartProcess);
             this.Controls.Add(textBoxMsg);
             this.Controls.Add(label3);
             this.Controls.Add(textBoxIP);
@@ -269,7 +269,7 @@ namespace Velbero.FT.Manager
         }
 
 
-        private void button1_Click_1(object sender, System.EventArgs e)
+        private void btnStartProcess_Click(object sender, System.EventArgs e)
         {
             StartApplication("Velbero.FT.exe");
         }
@@ -421,8 +421,7 @@ namespace Velbero.FT.Manager
 
         void ProcessFirmwareStatusRequest(byte[] pData)
         {
-            bool isRunning = Firmware.IsFirmwareRunning;
-            SendOperationResult(SocketCommand.FirmwareStatusResponse, isRunning , string.Empty);
+            SendOperationResult(SocketCommand.FirmwareStatusResponse, Firmware.IsFirmwareRunning, string.Empty);
         }
 
         void ProcessConfigParameterRequestCommand(byte[] pData)
@@ -609,7 +608,7 @@ namespace Velbero.FT.Manager
         }
         #endregion
 
-        #region mFirmwareUpdateManager Event Handlers
+        #region mFirmwareUpgradeManager Event Handlers
 
         void mFirmwareUpgradeManager_KillFirmware()
         {

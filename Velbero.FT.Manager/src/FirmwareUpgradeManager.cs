@@ -108,7 +108,7 @@ namespace Velbero.FT.Manager
                 OnKillFirmware();
                 
                 DirectoryInfo backupDir = new DirectoryInfo(@"\Storage Card\Startup\Backup");
-                //Copy all files from current firmware to backup directory            
+                //Move each current file that an upgrade file replaces to the backup directory
                 
                 string[] files = System.IO.Directory.GetFiles(@"\Storage Card\Startup\Upgrade");
                 foreach (string file in files)
@@ -300,7 +300,7 @@ namespace Velbero.FT.Manager
             mTotalFilesExpected = pTotalFilesExpected;
             mIsFileTransferFailed = false;
 
-            //Copy current firmware to Backup folder
+            //Empty the Backup folder; ApplyUpgrade moves the replaced files into it
             BackupFirmware();
 
             DirectoryInfo updateDir = new DirectoryInfo(@"\Storage Card\Startup\Upgrade");
@@ -358,14 +358,14 @@ namespace Velbero.FT.Manager
 
                 if (filePart.PartNumber == 1)
                 {
-                    Int32 startIndex = BitConverter.ToInt32( pBytes, 12 );        
-                    Int32 fileFileStartIndex = 16 + startIndex;
-                    Int32 fileFilelength = length - 16 - startIndex;
+                    Int32 nameLength = BitConverter.ToInt32( pBytes, 12 );        
+                    Int32 fileDataStartIndex = 16 + nameLength;
+                    Int32 fileDataLength = length - 16 - nameLength;
 
-                    filePart.Data = new byte[fileFilelength];
-                    Array.Copy(pBytes, fileFileStartIndex, filePart.Data, 0, fileFilelength);
+                    filePart.Data = new byte[fileDataLength];
+                    Array.Copy(pBytes, fileDataStartIndex, filePart.Data, 0, fileDataLength);
                     
-                    string fileName = Encoding.ASCII.GetString(pBytes, 16, startIndex);
+                    string fileName = Encoding.ASCII.GetString(pBytes, 16, nameLength);
                     if (fileName.Length == 0 || fileName != Path.GetFileName(fileName) || fileName == "." || fileName == "..")
                     {
                         throw new ArgumentException("Invalid file name: " + fileName);
@@ -376,9 +376,9 @@ namespace Velbero.FT.Manager
                 else
                 {
                     Int32 startIndex = 8;
-                    Int32 fileFilelength = length - 8;
+                    Int32 fileDataLength = length - 8;
 
-                    filePart.Data = new byte[fileFilelength];                    
+                    filePart.Data = new byte[fileDataLength];                    
                     Array.Copy(pBytes, startIndex, filePart.Data, 0, length - 8);
                 }
 
@@ -387,14 +387,14 @@ namespace Velbero.FT.Manager
 
                 if (mPartsReceived == mTotalParts)
                 {
-                    for (Int32 partsReceived = 1; partsReceived <= mTotalParts; partsReceived++)
+                    for (Int32 partNumber = 1; partNumber <= mTotalParts; partNumber++)
                     {
-                        FilePart part = mFileParts[partsReceived - 1];
+                        FilePart part = mFileParts[partNumber - 1];
 
                         if (part != null)
                         {
                             FileStream fileStream = null;
-                            if (partsReceived == 1)
+                            if (partNumber == 1)
                             {
                                 //Overwritte if file exists
                                 if (File.Exists(mCurrentFilePath))

@@ -3,27 +3,19 @@ using System.Text;
 
 namespace Velbero.FT.Manager
 {
-    public class FirmwareCommand : Command
+    public class RenameFileResponseCommand : Command
     {
-        private FirmwareUpgradeHeaders mSubCommand;
-        public FirmwareUpgradeHeaders SubCommand
+        private bool mIsSuccess;
+        public bool IsSuccess
         {
-            get { return mSubCommand; }
-            set { mSubCommand = value; }
+            get { return mIsSuccess; }
+            set { mIsSuccess = value; }
         }
 
-        public FirmwareCommand(FirmwareUpgradeHeaders pSubCommand)
-            : base(SocketCommand.FirmwareUpgrade)
+        public RenameFileResponseCommand()
+            : base(SocketCommand.RenameFileResponse)
         {
-            Buffer = new byte[1];
-            this.mSubCommand = pSubCommand;
-        }
-
-        public FirmwareCommand()
-            : base(SocketCommand.FirmwareUpgrade)
-        {
-            Buffer = new byte[1];
-            this.mSubCommand = FirmwareUpgradeHeaders.Unknown;
+            mIsSuccess = false;
         }
 
         public override byte[] ToBytes()
@@ -37,31 +29,34 @@ namespace Velbero.FT.Manager
                 buffer[0] = Convert.ToByte((int)mCommand);
                 Array.Copy(lbytes, 0, buffer, 1, 4);
 
-                buffer[5] = Convert.ToByte((int)SubCommand);
+                buffer[5] = Convert.ToByte(this.IsSuccess);
 
                 buffer = this.AddCRC16(buffer);
+
                 return buffer;
             }
-            catch
+            catch (Exception)
             {
-                return null;                
+                return null;
             }
         }
 
         public bool ProcessBytes(byte[] pBytes)
         {
-            try{
+            try
+            {
                 byte[] mlen = new byte[4];
                 Array.Copy(pBytes, 1, mlen, 0, 4);
-                Int32 mLength = BitConverter.ToInt32(mlen, 0);
-                mSubCommand = (FirmwareUpgradeHeaders)pBytes[5];
+                Int32 length = BitConverter.ToInt32(mlen, 0);
+                mIsSuccess = Convert.ToBoolean(pBytes[5]);
+
                 return true;
             }
             catch (Exception)
             {
+
             }
             return false;
         }
-
     }
 }

@@ -74,7 +74,7 @@ namespace Velbero.FT.Manager
                     magLen += 2; // for CRC16
                     byte[] plen = BitConverter.GetBytes(magLen);
 
-                    bFilePart[0] = 1;
+                    bFilePart[0] = (byte)SocketCommand.FileTransfer;
                     Array.Copy(plen, 0, bFilePart, 1, 4);
 
                     bFilePart[5] = (byte)totalfiles;
@@ -91,7 +91,7 @@ namespace Velbero.FT.Manager
                     int magLen = bFilePart.Length + 2; // for CRC16
                     byte[] plen = BitConverter.GetBytes(magLen);
 
-                    bFilePart[0] = 1;
+                    bFilePart[0] = (byte)SocketCommand.FileTransfer;
                     Array.Copy(plen, 0, bFilePart, 1, 4);
 
                     bFilePart[5] = (byte)totalfiles;
@@ -143,7 +143,7 @@ namespace Velbero.FT.Manager
                 {
                     Int32 pathLen = BitConverter.ToInt32(pBytes, 7);
 
-                    this.mFilePath = System.Text.Encoding.ASCII.GetString(pBytes, 11, (Int32)pathLen);
+                    this.mFilePath = System.Text.Encoding.ASCII.GetString(pBytes, 11, pathLen);
                     Int32 dataLen = length - 11 - pathLen;
                     fPart.Data = new byte[dataLen];
                     Array.Copy(pBytes, 11 + pathLen, fPart.Data, 0, dataLen);

@@ -130,8 +130,7 @@ namespace Velbero.FT.Manager
 			// Helper Method - Get String from the array
 			private static string GetString(byte[] aData, int Offset, int Length)
 			{
-				string s = Encoding.Unicode.GetString(aData, Offset, Length);
-				return s;
+				return Encoding.Unicode.GetString(aData, Offset, Length);
 			}
 
 			// Helper Method - Set String in the array
