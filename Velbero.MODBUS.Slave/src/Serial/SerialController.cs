@@ -49,18 +49,18 @@ namespace Velbero.MODBUS.Slave.Serial
 
         public void Dispose()
         {
-            if ((object)mPortTimer != null)
+            if (mPortTimer != null)
             {
                 mPortTimer.Dispose();
                 mPortTimer = null;
             }
 
-            if ((object)mTimer != null)
+            if (mTimer != null)
             {
                 mTimer.Dispose();
             }
 
-            if ((object)mSerCnn != null && mSerCnn.IsOpen)
+            if (mSerCnn != null && mSerCnn.IsOpen)
             {
                 mSerCnn.Close();
             }
@@ -100,20 +100,20 @@ namespace Velbero.MODBUS.Slave.Serial
         /// </summary>
         private void StartPortTimer()
         {
-            if ((object)mPortTimer == null)
+            if (mPortTimer == null)
             {
                 mPortTimerCallback = new TimerCallback(PortTimerElapsed);
-                mPortTimer = new Timer(mPortTimerCallback, null, (int)10000, 0);
+                mPortTimer = new Timer(mPortTimerCallback, null, 10000, 0);
             }
             else
             {
-                mPortTimer.Change((int)10000, 0);
+                mPortTimer.Change(10000, 0);
             }
         }
 
         private void PortTimerElapsed(object state)
         {
-            if ((object)mPortTimer == null)
+            if (mPortTimer == null)
             {
                 return;
             }
@@ -121,7 +121,7 @@ namespace Velbero.MODBUS.Slave.Serial
             if (ClosePort() == 0)
             {
                 mSerCnn.Open(mPort, mBaud, mParity, mDataBits, mStopbits);
-                mPortTimer.Change((int)10000, 0);
+                mPortTimer.Change(10000, 0);
             }
         }
         #endregion;
@@ -133,7 +133,7 @@ namespace Velbero.MODBUS.Slave.Serial
             mBaud = baud;
             mDataBits = databits;
 
-            int nChars = Convert.ToInt32(baud / 8);
+            int nChars = baud / 8;
             // 1 / nChars is integer division, so for any baud above 15 this yields 0. The check
             // below then makes it 1.
             mTC35 = Convert.ToInt32((Math.Round((1 / nChars) * 3.5)));
@@ -164,12 +164,12 @@ namespace Velbero.MODBUS.Slave.Serial
         {
             try
             {
-                if ((object)mPortTimer != null)
+                if (mPortTimer != null)
                 {
                     mPortTimer.Change(Timeout.Infinite, 0);
                 }
 
-                if ((object)mSerCnn != null && mSerCnn.IsOpen)
+                if (mSerCnn != null && mSerCnn.IsOpen)
                 {
                     mSerCnn.Close();
                 }
@@ -219,27 +219,21 @@ namespace Velbero.MODBUS.Slave.Serial
         {
             MODBUSFunction func;
             byte[] tempBuff;
-            byte[] buff = new byte[2];
-            byte[] mbapheader = new byte[7];
-            byte[] lastMODBUSRequest = new byte[8];
             Int16 slaveID;
-            Int32 rawValue;
-            byte currentByte;
 
             mIsWaiting = false;
             Thread.Sleep(150);
-            while ((int)mSerCnn.BytesAvailable() > 0)
+            while (mSerCnn.BytesAvailable() > 0)
             {
-                if((object)mPortTimer != null)
+                if(mPortTimer != null)
                 {
-                    mPortTimer.Change((int)10000, 0);
+                    mPortTimer.Change(10000, 0);
                 }
 
                 FT.CPU.LED.LEDController.ChangeLEDStatus(4, true);
                 if (!mIsWaiting)
                 {
-                    rawValue = mSerCnn.PeekByte();
-                    slaveID = Convert.ToInt16(rawValue);
+                    slaveID = Convert.ToInt16(mSerCnn.PeekByte());
                     if (slaveID == mSlaveID)
                     {
                         slaveID = Convert.ToInt16(mSerCnn.ReadByte());
@@ -312,13 +306,13 @@ namespace Velbero.MODBUS.Slave.Serial
                                 continue;
 
                             default:
-                                currentByte = mSerCnn.ReadByte();
+                                mSerCnn.ReadByte();
                                 continue;
                         }
                     }
                     else
                     {
-                        currentByte = mSerCnn.ReadByte();
+                        mSerCnn.ReadByte();
                     }
                 }
                 else
@@ -362,7 +356,7 @@ namespace Velbero.MODBUS.Slave.Serial
         {
             try
             {
-                if (mIsWaiting && ((int)mSerCnn.BytesAvailable() == 0))
+                if (mIsWaiting && (mSerCnn.BytesAvailable() == 0))
                 {
                     if(Velbero.FT.Configuration.Reader.RS485)
                     {
@@ -397,16 +391,16 @@ namespace Velbero.MODBUS.Slave.Serial
         #region INTERNALS
         private void StartTimeOutTimer()
         {
-            if ((object)mTimer == null)
+            if (mTimer == null)
             {
                 mTimerCallback = new TimerCallback(TimerElapsed);
                 // A reply must come within 650 ms, or the pending request expires and any late
                 // WriteResponse is dropped.
-                mTimer = new Timer(mTimerCallback, null, (int)(650), 0);
+                mTimer = new Timer(mTimerCallback, null, 650, 0);
             }
             else
             {
-                mTimer.Change((int)(650), 0);
+                mTimer.Change(650, 0);
             }
             
         }
@@ -421,13 +415,13 @@ namespace Velbero.MODBUS.Slave.Serial
 
 		protected virtual void OnRequestReceived(MODBUSRequestEventArgs e)
 		{
-			if ((object)RequestReceived != null)
+			if (RequestReceived != null)
 				this.RequestReceived(this, e);
 		}
 
 		protected virtual void OnInvalidCRCRequestReceived(System.EventArgs e)
 		{
-			if ((object)InvalidCRCRequestReceived != null)
+			if (InvalidCRCRequestReceived != null)
 				this.InvalidCRCRequestReceived(this,e);
 		}
         #endregion;

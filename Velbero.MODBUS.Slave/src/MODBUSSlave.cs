@@ -375,7 +375,7 @@ namespace Velbero.MODBUS.Slave
 					}
 					else if(Is32Bit == true)
 					{
-						pressureValReg = BigEndian.ConvertToByteArray(Convert.ToSingle(trans.CalculatedPressure));
+						pressureValReg = BigEndian.ConvertToByteArray(trans.CalculatedPressure);
 						batteryValReg = BigEndian.ConvertToByteArray(Convert.ToSingle(trans.RawBatteryVoltage));
 
 						regVal = new byte[8];
@@ -419,7 +419,7 @@ namespace Velbero.MODBUS.Slave
 					}
 					else if(Is32Bit == true)
 					{
-						byte[] regVal = BigEndian.ConvertToByteArray(Convert.ToSingle(trans.Temperature));
+						byte[] regVal = BigEndian.ConvertToByteArray(trans.Temperature);
 
 						MODBUSDataManager.WriteBigEndianArrayToRegisters(modbusReg, regVal);
 					}
@@ -452,7 +452,7 @@ namespace Velbero.MODBUS.Slave
 					}
 					else if(Is32Bit == true)
 					{
-						byte[] regVal = BigEndian.ConvertToByteArray(Convert.ToSingle(trans.Voltage));
+						byte[] regVal = BigEndian.ConvertToByteArray(trans.Voltage);
 
 						MODBUSDataManager.WriteBigEndianArrayToRegisters(modbusReg, regVal);
 					}
@@ -547,7 +547,7 @@ namespace Velbero.MODBUS.Slave
 					}
 					else if(Is32Bit == true)
 					{
-						byte[] regVal = BigEndian.ConvertToByteArray(Convert.ToSingle(val));
+						byte[] regVal = BigEndian.ConvertToByteArray(val);
 
 						MODBUSDataManager.WriteBigEndianArrayToRegisters(modbusReg, regVal);
 					}
@@ -783,8 +783,8 @@ namespace Velbero.MODBUS.Slave
 
 		private void SendInvalidFunctionResponse(MODBUSRequestEventArgs e)
 		{
-			MODBUSFunctionExceptionResponse retVal = new MODBUSFunctionExceptionResponse(SlaveAddress, e.MODBUSRequest.Function, MODBUSException.Illegal_Function);
-			byte[] response = retVal.GetFormattedResponse();
+			MODBUSFunctionExceptionResponse exceptionResponse = new MODBUSFunctionExceptionResponse(SlaveAddress, e.MODBUSRequest.Function, MODBUSException.Illegal_Function);
+			byte[] response = exceptionResponse.GetFormattedResponse();
 
 			mSlave.WriteResponse(response);
 		}

@@ -28,7 +28,7 @@ namespace Velbero.MODBUS.Slave
 
         public virtual void Dispose()
         {
-            if ((object)mDataManager != null)
+            if (mDataManager != null)
             {
                 mDataManager.Dispose();
             }
@@ -69,7 +69,7 @@ namespace Velbero.MODBUS.Slave
 
 		protected virtual void OnRequestReceived(MODBUSRequestEventArgs e)
 		{
-			if ((object)RequestReceived != null)
+			if (RequestReceived != null)
             {
 				this.RequestReceived(this, e);
             }

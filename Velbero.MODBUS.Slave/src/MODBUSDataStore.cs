@@ -127,7 +127,7 @@ namespace Velbero.MODBUS.Slave
             }
             catch (Exception ex)
             {
-                if ((object)mFs != null)
+                if (mFs != null)
                 {
                     mFs.Close();
                 }
@@ -166,7 +166,7 @@ namespace Velbero.MODBUS.Slave
             }
             catch (Exception ex)
             {
-                if ((object)mFs != null)
+                if (mFs != null)
                 {
                     mFs.Close();
                 }

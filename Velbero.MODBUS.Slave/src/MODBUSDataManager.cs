@@ -24,12 +24,12 @@ namespace Velbero.MODBUS.Slave
 
         public virtual void Dispose()
         {
-            if ((object)mHoldingRegisters != null)
+            if (mHoldingRegisters != null)
             {
                 mHoldingRegisters.Dispose();
             }
 
-            if ((object)mInputRegisters != null)
+            if (mInputRegisters != null)
             {
                 mInputRegisters.Dispose();
             }
@@ -195,7 +195,7 @@ namespace Velbero.MODBUS.Slave
             }
             catch (Exception ex)
             {
-                if ((object)sr != null)
+                if (sr != null)
                 {
                     sr.Close();
                 }

@@ -23,7 +23,7 @@ namespace Velbero.MODBUS.Slave.Serial
 
         public override void Dispose()
         {
-            if ((object)mSerCnn != null)
+            if (mSerCnn != null)
             {
                 mSerCnn.Dispose();
             }
@@ -37,7 +37,7 @@ namespace Velbero.MODBUS.Slave.Serial
         /// </summary>
         public override int OpenPort(string port, int baud, MODBUS.Serial.Parity parity, int databits, MODBUS.Serial.StopBits stopBits)
         {
-            if ((object)mSerCnn == null)
+            if (mSerCnn == null)
             {
                 mSerCnn = new SerialController();                
             }
@@ -63,7 +63,7 @@ namespace Velbero.MODBUS.Slave.Serial
                 }
                 mSerCnn.SlaveAddress = SlaveAddress;
 
-                if ((object)mDataManager == null)
+                if (mDataManager == null)
                 {
                     mDataManager = new MODBUSDataManager();
                 }
