@@ -61,16 +61,16 @@ namespace Velbero.FT.Configuration.Units
             switch (type)
             {
                 case "T":
-                    Temperature = (Velbero.FT.Units.Types.Temperature)UnitsConverter.GetTemperatureUnitFromSymbol(unit);
+                    Temperature = UnitsConverter.GetTemperatureUnitFromSymbol(unit);
                     break;
                 case "P":
-                    Pressure = (Velbero.FT.Units.Types.Pressure)UnitsConverter.GetPressureUnitFromSymbol(unit);
+                    Pressure = UnitsConverter.GetPressureUnitFromSymbol(unit);
                     break;
                 case "V":
-                    Volume = (Velbero.FT.Units.Types.Volume)UnitsConverter.GetVolumeUnitFromSymbol(unit);
+                    Volume = UnitsConverter.GetVolumeUnitFromSymbol(unit);
                     break;
                 case "VF":
-                    VolumeFlow = (Velbero.FT.Units.Types.VolumeFlow)UnitsConverter.GetVolumeFlowUnitFromSymbol(unit);
+                    VolumeFlow = UnitsConverter.GetVolumeFlowUnitFromSymbol(unit);
                     break;
             }
         }

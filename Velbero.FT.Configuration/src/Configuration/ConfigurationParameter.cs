@@ -189,17 +189,17 @@ namespace Velbero.FT.Configuration
 			try
 			{		
 				byte[] paramByte = new byte[2];
-				byte[] returnByte;
+				byte[] valueByte;
 
-				returnByte = System.Text.Encoding.Default.GetBytes(val);
-				byte[] tempByte = new byte[2 + returnByte.Length];
+				valueByte = System.Text.Encoding.Default.GetBytes(val);
+				byte[] returnByte = new byte[2 + valueByte.Length];
 					
 				paramByte = BitConverter.GetBytes((short)param);
 
-				Array.Copy(paramByte, 0, tempByte, 0, 2);
-				Array.Copy(returnByte, 0, tempByte, 2, returnByte.Length);
+				Array.Copy(paramByte, 0, returnByte, 0, 2);
+				Array.Copy(valueByte, 0, returnByte, 2, valueByte.Length);
 				
-				return tempByte;
+				return returnByte;
 			}
 			catch 
 			{
@@ -339,19 +339,19 @@ namespace Velbero.FT.Configuration
                     case Parameter.HostServerPort:
                         return BitConverter.GetBytes(Configuration.Reader.HostServerPort);
                     case Parameter.PowerSaveFTOffVoltage:
-                        return BitConverter.GetBytes((float)Configuration.Reader.PowerOffVoltage);
+                        return BitConverter.GetBytes(Configuration.Reader.PowerOffVoltage);
                     case Parameter.PowerSaveOffVoltage:
-                        return BitConverter.GetBytes((float)Configuration.Reader.PowerSaveModeOffVoltage);
+                        return BitConverter.GetBytes(Configuration.Reader.PowerSaveModeOffVoltage);
                     case Parameter.PowerSaveOnVoltage:
-                        return BitConverter.GetBytes((float)Configuration.Reader.PowerSaveModeOnVoltage);
+                        return BitConverter.GetBytes(Configuration.Reader.PowerSaveModeOnVoltage);
                     case Parameter.PowerSaveOnTimeOut:
                         return BitConverter.GetBytes(Configuration.Reader.PowerSaveOnTimeOut);
                     case Parameter.PowerSaveIntervalMode:
                         return BitConverter.GetBytes(Configuration.Reader.PowerSaveIntervalMode);
                     case Parameter.InternalVoltageCorrection:
-                        return BitConverter.GetBytes((float)Configuration.Reader.InternalVoltageCorrection);
+                        return BitConverter.GetBytes(Configuration.Reader.InternalVoltageCorrection);
                     case Parameter.InternalTempCorrection:
-                        return BitConverter.GetBytes((float)Configuration.Reader.InternalTempCorrection);
+                        return BitConverter.GetBytes(Configuration.Reader.InternalTempCorrection);
                     case Parameter.SerialNo:
                         return System.Text.Encoding.Default.GetBytes(Configuration.Reader.SerialNo);
                     case Parameter.VersionNo:
@@ -366,7 +366,7 @@ namespace Velbero.FT.Configuration
                     case Parameter.RS485:
                         return BitConverter.GetBytes(Configuration.Reader.RS485);
                     case Parameter.ADIOBoard:
-                        return BitConverter.GetBytes(Configuration.Reader.AdditionaIOBoard);
+                        return BitConverter.GetBytes(Configuration.Reader.AdditionalIOBoard);
                     case Parameter.ExternalSerialDevice:
                         return BitConverter.GetBytes((short)Configuration.Reader.ExternalSerialDevice);
 
@@ -444,7 +444,7 @@ namespace Velbero.FT.Configuration
 
 			
 		public static Device	ExternalSerialDevice;
-		public static bool		AdditionaIOBoard;
+		public static bool		AdditionalIOBoard;
 		public static short		IOBoardPort;
 		public static bool		MTAnalogOutput;
 
@@ -508,12 +508,12 @@ namespace Velbero.FT.Configuration
 		/// Keys and named values are case-sensitive; only the ON/OFF switches use ToUpper. Parse
 		/// errors propagate to the caller, which skips the line and leaves the old value in place.
 		/// </summary>
-		private void ProcessParameter(string param1, string param2)
+		private void ProcessParameter(string key, string value)
 		{
-			switch (param1)
+			switch (key)
 			{
 				case "OPERATING_MODE":
-					switch (param2)
+					switch (value)
 					{
 						case "LD_RPT":
 							OperationMode = OperatingMode.LDRepeater;
@@ -542,7 +542,7 @@ namespace Velbero.FT.Configuration
 					}
 					break;
 				case "RECEIVE_MODEM_TYPE":
-					switch(param2)
+					switch(value)
 					{
 						case "TDC55":
 							LDReceiveModemModel = Model.TDC55;
@@ -557,7 +557,7 @@ namespace Velbero.FT.Configuration
 					break;
 
 				case "TRANSMIT_MODEM_TYPE":
-					switch(param2)
+					switch(value)
 					{
 						case "SPECTRA":
 							LDTransmitModemModel = Model.Spectra2400;
@@ -572,73 +572,73 @@ namespace Velbero.FT.Configuration
 					break;
 
 				case "LD_MODEM_COMPORT":
-					LDCOMPort = Int16.Parse(param2);
+					LDCOMPort = Int16.Parse(value);
 					break;
 				case "LD_MODEM_BAUD":
-					LDBaudRate = Int32.Parse(param2);
+					LDBaudRate = Int32.Parse(value);
 					break;
 				case "LD_MODEM_TRANSMIT_INTERVAL":
-					LDModemTransmitInterval=Int16.Parse(param2);
+					LDModemTransmitInterval=Int16.Parse(value);
 					break;
 				case "LD_MODEM_ALWAYS_ON":
-					LDModemAlwaysOn = Boolean.Parse(param2);
+					LDModemAlwaysOn = Boolean.Parse(value);
 					break;
 				case "SERIAL NO":
-					SerialNo = param2;
+					SerialNo = value;
 					// Example: "AB-12-0345" keeps the text after the last '-', "0345", giving 345.
 					// With no '-', i is -1 and the whole string is parsed. SerialNo is assigned
 					// first, so it keeps its text even when the number fails to parse.
-					int i = param2.LastIndexOf("-");
-					SerialNoAsInteger = Int32.Parse(param2.Remove(0, i + 1));
+					int i = value.LastIndexOf("-");
+					SerialNoAsInteger = Int32.Parse(value.Remove(0, i + 1));
 					break;
 				case "VERSION_NO":
-					VersionInfo = param2;
+					VersionInfo = value;
 					break;
 				case "DIAGNOSTIC_MODE":
-					DiagnosticMode = Boolean.Parse(param2);
+					DiagnosticMode = Boolean.Parse(value);
 					break;
 				case "VOLTAGE_POWER_SAVE":
 					// float.Parse uses the current culture's decimal separator.
-					PowerSaveModeOnVoltage = float.Parse(param2);
+					PowerSaveModeOnVoltage = float.Parse(value);
 					break;
 				case "VOLTAGE_POWER_OFF":
-					PowerOffVoltage = float.Parse(param2);
+					PowerOffVoltage = float.Parse(value);
 					break;
 				case "VOLTAGE_POWER_SAVE_RESUME":
-					PowerSaveModeOffVoltage = float.Parse(param2);
+					PowerSaveModeOffVoltage = float.Parse(value);
 					break;
 				case "POWER_SAVE_TIME_ON":
-					PowerSaveOnTimeOut = Int16.Parse(param2);
+					PowerSaveOnTimeOut = Int16.Parse(value);
 					break;
 				case "POWER_SAVE_INTERVAL_MODE":
-					PowerSaveIntervalMode=Int16.Parse(param2);
+					PowerSaveIntervalMode=Int16.Parse(value);
 					break;
 				case "DIAG_INSTRUMENT_INTERVAL":
-					DiagnosticInstrumentTransmitInterval = Int16.Parse(param2);
+					DiagnosticInstrumentTransmitInterval = Int16.Parse(value);
 					break;
 				case "SERVER_IP_ADDRESS":
-					HostServerIPAddress =System.Net.IPAddress.Parse(param2);
+					HostServerIPAddress =System.Net.IPAddress.Parse(value);
 					break;
 				case "SERVER_PORT":
-					HostServerPort = int.Parse(param2);
+					HostServerPort = int.Parse(value);
 					break;
 				case "GPRS_APN":
-					GPRSAPNName = param2;
+					GPRSAPNName = value;
 					break;
 				case "GPRS_USER":
-					GPRSUserID = param2;
+					GPRSUserID = value;
 					break;
 				case "GPRS_PWD":
-					GPRSPassword = param2;
+					GPRSPassword = value;
 					break;
 				case "RTCOM_UNIVERSAL":
-					HasUniversal = Boolean.Parse(param2);
+					HasUniversal = Boolean.Parse(value);
 					break;
 				case "EXTERNAL_TEMPERATURE_POSITION":
-					ExternalTemperaturePosition = Int16.Parse(param2);
+					ExternalTemperaturePosition = Int16.Parse(value);
 					break;
 				case "MODBUS_MODE":
-					switch(param2)
+					switch(value)
 					{
 						case "SLAVE":
 							MODBUSMode = Mode.Slave;
@@ -654,65 +654,65 @@ namespace Velbero.FT.Configuration
 				case "DATA_LOGGER":
 					// Only "OFF", in any case, turns this off. Any other text, including an empty
 					// value, turns it on.
-					if(param2.ToUpper().CompareTo("OFF")==0)
+					if(value.ToUpper().CompareTo("OFF")==0)
 						DataLoggerOn=false;
 					else
 						DataLoggerOn=true;
 					break;
                 case "DIAG_DATA_LOGGER":
-                    if (param2.ToUpper().CompareTo("OFF") == 0)
+                    if (value.ToUpper().CompareTo("OFF") == 0)
                         DiagnosticDataLogging = false;
                     else
                         DiagnosticDataLogging = true;
                     break;
 				case "DATA_BUFFER":
-					if(param2.ToUpper().CompareTo("OFF")==0)
+					if(value.ToUpper().CompareTo("OFF")==0)
 						DataBufferingOn=false;
 					else
 						DataBufferingOn=true;
 					break;
 				case "BUFFER_DISCONNECT":
-					if(param2.ToUpper().CompareTo("OFF")==0)
+					if(value.ToUpper().CompareTo("OFF")==0)
 						BufferOnLostConnection=false;
 					else
 						BufferOnLostConnection=true;
 					break;
 				case "TRANSMISSION_COUNT":
-					if(param2.ToUpper().CompareTo("OFF")==0)
+					if(value.ToUpper().CompareTo("OFF")==0)
                         CountTransmissionsMetric = false;
 					else
                         CountTransmissionsMetric = true;
 					break;
 
 				case "RS-485":
-					if(param2.ToUpper().CompareTo("OFF")==0)
+					if(value.ToUpper().CompareTo("OFF")==0)
 						RS485=false;
 					else
 						RS485=true;
 					break;
 					
 				case "STACKDAQ":
-					AdditionaIOBoard = Boolean.Parse(param2);
+					AdditionalIOBoard = Boolean.Parse(value);
 					break;
 
 				case "STACKDAQ_COMPORT":
-					IOBoardPort = Int16.Parse(param2);
+					IOBoardPort = Int16.Parse(value);
 					break;
 
 				case "RUN_FT_DIAGNOSTICS":
-					RunFTDiagnostics = Boolean.Parse(param2);
+					RunFTDiagnostics = Boolean.Parse(value);
 					break;
 				
 				case "HAS_MT_ANALOG_OUTPUT":
-					MTAnalogOutput = Boolean.Parse(param2);
+					MTAnalogOutput = Boolean.Parse(value);
 					break;
 
 				case "ETHERNET_GATEWAY":
-					IsEthernetGateway = Boolean.Parse(param2);
+					IsEthernetGateway = Boolean.Parse(value);
 					break;
 
                 case "EXTERNAL_RS232_DEVICE":
-                    switch (param2)
+                    switch (value)
                     {
                         case "MSRX2":
                             ExternalSerialDevice = Device.MSRX2;
@@ -725,22 +725,22 @@ namespace Velbero.FT.Configuration
                     break;
 
                 case "BATT_TEMP_VOLT_COMP_FACTOR":
-                    BatteryTemperatureVoltageCompensationFactor = float.Parse(param2);
+                    BatteryTemperatureVoltageCompensationFactor = float.Parse(value);
                     break;
 
                 case "BATT_TERM_CORRECT_FACTOR":
-                    BatteryTerminalCorrectionFactor = float.Parse(param2);
+                    BatteryTerminalCorrectionFactor = float.Parse(value);
                     break;
 
                 case "DEBUG_CONSOLE":
-                    if (param2.ToUpper().CompareTo("OFF") == 0)
+                    if (value.ToUpper().CompareTo("OFF") == 0)
                         DebugConsoleOutput = false;
                     else
                         DebugConsoleOutput = true;
                     break;
 
                 case "DEBUG_FILE":
-                    if (param2.ToUpper().CompareTo("OFF") == 0)
+                    if (value.ToUpper().CompareTo("OFF") == 0)
                         DebugFileOutput = false;
                     else
                         DebugFileOutput = true;
@@ -815,9 +815,9 @@ namespace Velbero.FT.Configuration
 					File.Delete(FilePath);
 				}
 				StreamWriter sw = new StreamWriter(FilePath);
-					foreach(string brand in mParameters)
+					foreach(string line in mParameters)
 					{
-						sw.WriteLine(brand);
+						sw.WriteLine(line);
 					}
 				sw.Close();
 				Thread.Sleep(1000);
