@@ -2,12 +2,11 @@ namespace Velbero.FT.Core
 {
 	using System;
 	using System.Runtime.InteropServices;
-	using Microsoft.VisualBasic.CompilerServices;
 
 	public sealed class CPUSuspend
 	{
-		private const long POWER_STATE_SUSPEND = 0x200000;
-		private const long POWER_FORCE = 0x1000;
+		private const int POWER_STATE_SUSPEND = 0x200000;
+		private const int POWER_FORCE = 0x1000;
 		private const int FILE_DEVICE_HAL = 0x00000101;
 		private const int METHOD_BUFFERED = 0;
 		private const int FILE_ANY_ACCESS = 0;
@@ -24,29 +23,26 @@ namespace Velbero.FT.Core
 
 		public static void SetSystemToSuspend()
 		{
-			// The literals equal POWER_STATE_SUSPEND and POWER_FORCE; the state name is passed as
-			// null.
-			SetSystemPowerState(null, 0x200000, 0x1000);
+			// The state name is passed as null.
+			SetSystemPowerState(null, POWER_STATE_SUSPEND, POWER_FORCE);
 		}
 
 		public static int Reset()
 		{
-			int num;
-			int num2 = 0;
+			int result;
+			int bytesReturned = 0;
 			try
 			{
-				int dwIoControlCode = CTL_CODE(FILE_DEVICE_HAL, 15, 0, 0);
-				num = KernelIoControl(dwIoControlCode, IntPtr.Zero, 0, IntPtr.Zero, 0, ref num2);
+				int dwIoControlCode = CTL_CODE(FILE_DEVICE_HAL, 15, METHOD_BUFFERED, FILE_ANY_ACCESS);
+				result = KernelIoControl(dwIoControlCode, IntPtr.Zero, 0, IntPtr.Zero, 0, ref bytesReturned);
 			}
-			catch (Exception exception1)
+			catch (Exception)
 			{
-				ProjectData.SetProjectError(exception1);
 				// A call that throws, such as a failed P/Invoke, is reported as -1 rather than
 				// propagated.
-				num = -1;
-				ProjectData.ClearProjectError();
+				result = -1;
 			}
-			return num;
+			return result;
 		}
 
 		private static int CTL_CODE(int DeviceType, int Func, int Method, int Access)
@@ -54,8 +50,7 @@ namespace Velbero.FT.Core
 			// Packs the fields as device type in bits 16 and up, access at bit 14, function at bit
 			// 2, method in the low bits; for example, Reset's call gives (0x101 << 16) | (15 << 2)
 			// = 0x0101003C.
-			int num2 = (((DeviceType << 0x10) | (Access << 14)) | (Func << 2)) | Method;
-			return num2;
+			return (((DeviceType << 0x10) | (Access << 14)) | (Func << 2)) | Method;
 		}
 	}
 }
