@@ -52,10 +52,9 @@ namespace Velbero.FT.Zystem
 					int minute = int.Parse(DateArray[5]);
 					int second = int.Parse(DateArray[6]);
 
-					// Although named localTime, the value is passed on as UTC.
-					DateTime localTime = new DateTime(year,month,day,hour,minute,second);
+					DateTime utcTime = new DateTime(year,month,day,hour,minute,second);
 						
-					return SetFTSystemTime(localTime);
+					return SetFTSystemTime(utcTime);
 				}
 				return false;
 			}

@@ -70,16 +70,16 @@ namespace Velbero.FT.Zystem
 		{
 			try
 			{
-				byte[] _b	;
+				byte[] bytes;
 				byte[] sn = BitConverter.GetBytes(FTSerialNo);
 
-				_b = new byte[3 + mBody.Length];
-				_b[0] = Convert.ToByte((short)MessageType);
+				bytes = new byte[3 + mBody.Length];
+				bytes[0] = Convert.ToByte((short)MessageType);
 				
-				Array.Copy(sn, 0, _b , 1, 2);
-				Array.Copy(mBody, 0, _b, 3, mBody.Length);
+				Array.Copy(sn, 0, bytes, 1, 2);
+				Array.Copy(mBody, 0, bytes, 3, mBody.Length);
 
-				return _b ;
+				return bytes;
 			}
 			catch 
 			{
@@ -93,7 +93,7 @@ namespace Velbero.FT.Zystem
 			{
 				case SystemMessageType.ConnectionRequest:
 				{
-					// Request-style types carry a 2-byte marker value as the body.
+					// Every type but TimeResponse carries a 2-byte marker value as the body.
 					this.mBody = System.BitConverter.GetBytes(System.Convert.ToInt16(0));
 					this.IsValidMessage = true;
 					return;

@@ -73,7 +73,7 @@ namespace Velbero.FT.Math
 			if(one == 0 || two ==0 )
 				return 0;
 			else
-				return System.Convert.ToSingle(one/two);
+				return one/two;
 		}
 
 	}

@@ -10,7 +10,7 @@ namespace Velbero.FT.Zystem
 		{
 		}
 
-		#region Private Methods
+		#region Methods
 
 		/// <summary>
 		/// Maps a transmitter header code to a byte count; -1 marks an unknown header, and -32768
