@@ -1,7 +1,8 @@
 """Shared by the stand-in peers of the FT's links (master.py, universal.py, remoteft.py): the CRC
 (Velbero.RTComCRC: CRC-16/MODBUS, low byte first), the FTG 0xED commands of
-010 Commands/Gateway/FTGCommand.cs, the reading frames of specs/transmitters.txt section 3, and the
-stream split of 017 PacketStream.cs. Packets travel raw, one after another, on every link."""
+Velbero.FT.Application/src/Commands/Gateway/FTGCommand.cs, the reading frames of
+specs/transmitters.txt section 3, and the stream split of 017 PacketStream.cs. Packets travel raw,
+one after another, on every link."""
 import datetime
 import struct
 import sys

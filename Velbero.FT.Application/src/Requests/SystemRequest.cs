@@ -23,7 +23,7 @@ namespace Velbero.FT.Application.Requests
 		TransmitLEDStatus						= 7,
         StopTransmittingUniversalReceiptData = 8,
         StopTransmittingLDModemReceiptData = 9,
-        StopTransmittingLDModemStopTransmittingData = 10,
+        StopTransmittingLDModemTransmitData = 10,
         StopTransmittingDiagnosticInstrumentReceiptData = 11,
         StopTransmittingSystemEventLog = 12,
         StopTransmittingControlParameter = 13,
@@ -78,13 +78,13 @@ namespace Velbero.FT.Application.Requests
 		{
 			try
 			{
-				byte[] ar1 = new byte[2];
+				byte[] requestBytes = new byte[2];
 				byte[] ar = new byte[3];
 
-				ar1 = BitConverter.GetBytes((short)request);
+				requestBytes = BitConverter.GetBytes((short)request);
  
 				ar[0] = (byte)(0x24);
-				Array.Copy(ar1, 0, ar, 1, 2);
+				Array.Copy(requestBytes, 0, ar, 1, 2);
 
 				return ar;
 			}
@@ -103,9 +103,9 @@ namespace Velbero.FT.Application.Requests
 		{
 			try
 			{
-                byte[] ar1 = new byte[2];
+                byte[] requestBytes = new byte[2];
                 byte[] paramBytes = param.ToBytes();
-				ar1 = BitConverter.GetBytes((short)request);
+				requestBytes = BitConverter.GetBytes((short)request);
 
                 byte[] arr;
 
@@ -116,7 +116,7 @@ namespace Velbero.FT.Application.Requests
 
                     byte[] paramLength = new byte[2];
                     paramLength = BitConverter.GetBytes((short)paramBytes.Length);
-                    Array.Copy(ar1, 0, arr, 1, 2);
+                    Array.Copy(requestBytes, 0, arr, 1, 2);
                     Array.Copy(paramLength, 0, arr, 3, 2);
                     Array.Copy(paramBytes, 0, arr, 5, paramBytes.Length);
                 }
@@ -124,7 +124,7 @@ namespace Velbero.FT.Application.Requests
                 {
                     arr = new byte[5];
                     arr[0] = (byte)(0x25);
-                    Array.Copy(ar1, 0, arr, 1, 2);
+                    Array.Copy(requestBytes, 0, arr, 1, 2);
                     // Copies exactly two bytes, so a parameter that serialises to fewer than two
                     // bytes throws and the method returns null.
                     Array.Copy(paramBytes, 0, arr, 3, 2);
@@ -146,9 +146,9 @@ namespace Velbero.FT.Application.Requests
         {
             try
             {
-                byte[] reg = new byte[2];
-                Array.Copy(bytes, 1, reg, 0, 2);
-                this.Request = (RequestType)BitConverter.ToInt16(reg, 0);
+                byte[] requestBytes = new byte[2];
+                Array.Copy(bytes, 1, requestBytes, 0, 2);
+                this.Request = (RequestType)BitConverter.ToInt16(requestBytes, 0);
             }
             catch
             {

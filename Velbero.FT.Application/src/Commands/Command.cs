@@ -25,13 +25,13 @@ namespace Velbero.FT.Application.Commands
     /// <summary>
     /// Summary description for ApplicationCommand.
     /// Packet layout =
-    /// 0xEC SNDATA TYPE SERIAL CMDSTR RESPSTR
+    /// 0xEC LENGTH TYPE SERIAL CMDSTR RESPSTR
     /// 1x0xEC  NA  = Network Command Type -> Application
-    /// SN  2             = 2 bytes data = total length of command and response.
-    /// DATA 2            = 2 bytes = Application Command Type (AppCommandType)
-    /// TYPE strlen    = Serial takes up [strlen] of string with a '/' delimiter. Equals 0 => 0 bytes used. 
-    /// SERIAL strlen  = String command takes up [strlen] with a '/' delimiter at end but no delimiter at start.
-    /// CMDSTR strlen  = Response to command.
+    /// LENGTH 2          = 2 bytes data = total length of command and response.
+    /// TYPE 2            = 2 bytes = Application Command Type (ApplicationCommandType)
+    /// SERIAL strlen  = Serial takes up [strlen] of string with a '/' delimiter. Equals 0 => 0 bytes used. 
+    /// CMDSTR strlen  = String command takes up [strlen] with no delimiter at its start.
+    /// RESPSTR strlen = Response to command.
     /// </summary>
     public class Command
     {
@@ -124,21 +124,21 @@ namespace Velbero.FT.Application.Commands
         /// Alternative decoder that reads serial and type as big-endian shorts at offsets 1 and 3,
         /// and takes everything after byte 5 as CommandData.
         /// </summary>
-        protected virtual void ProcessBytes2(byte[] bytes)
+        protected virtual void ProcessBigEndianBytes(byte[] bytes)
         {
             try
             {
-                byte[] reg = new byte[2];
-                byte[] reg2 = new byte[2];
+                byte[] serialBytes = new byte[2];
+                byte[] typeBytes = new byte[2];
 
-                Array.Copy(bytes, 1, reg, 0, 2);
-                Array.Copy(bytes, 3, reg2, 0, 2);
+                Array.Copy(bytes, 1, serialBytes, 0, 2);
+                Array.Copy(bytes, 3, typeBytes, 0, 2);
 
-                Array.Reverse(reg, 0, reg.Length);
-                Array.Reverse(reg2, 0, reg2.Length);
+                Array.Reverse(serialBytes, 0, serialBytes.Length);
+                Array.Reverse(typeBytes, 0, typeBytes.Length);
 
-                this.SerialNumber = BitConverter.ToInt16(reg, 0);
-                this.CommandType = (ApplicationCommandType)BitConverter.ToInt16(reg2, 0);
+                this.SerialNumber = BitConverter.ToInt16(serialBytes, 0);
+                this.CommandType = (ApplicationCommandType)BitConverter.ToInt16(typeBytes, 0);
 
                 if (bytes.Length > 5)
                 {
@@ -227,7 +227,7 @@ namespace Velbero.FT.Application.Commands
         /// <summary>
         /// Convert to byte[]
         /// </summary>
-        /// <returns>FTG command string as there is no data</returns>
+        /// <returns>Command packet with the string "serial/RQST_ST", as there is no data</returns>
         public override byte[] ToBytes()
         {
             MemoryStream ms = new MemoryStream();
@@ -296,14 +296,14 @@ namespace Velbero.FT.Application.Commands
         {
             try
             {
-                byte[] reg = new byte[2];
-                byte[] reg2 = new byte[2];
+                byte[] serialBytes = new byte[2];
+                byte[] typeBytes = new byte[2];
 
-                Array.Copy(bytes, 1, reg, 0, 2);
-                Array.Copy(bytes, 3, reg2, 0, 2);
+                Array.Copy(bytes, 1, serialBytes, 0, 2);
+                Array.Copy(bytes, 3, typeBytes, 0, 2);
 
-                this.SerialNumber = BitConverter.ToInt16(reg, 0);
-                this.CommandType = (ApplicationCommandType)BitConverter.ToInt16(reg2, 0);
+                this.SerialNumber = BitConverter.ToInt16(serialBytes, 0);
+                this.CommandType = (ApplicationCommandType)BitConverter.ToInt16(typeBytes, 0);
 
                 if (bytes.Length > 5)
                 {
