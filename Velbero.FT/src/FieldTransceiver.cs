@@ -243,7 +243,7 @@ namespace Velbero.FT
                     
                 // The transmission controller has to exist before StartTransmissionController and
                 // before any diagnostic reading arrives. It is also where the master's
-                // StatusResponse, which ends the time-sync wait below, comes in.
+                // GatewayTimeResponse, which ends the time-sync wait below, comes in.
                 InitTransmissionController();
 
                 if (Reader.LDModemAlwaysOn)
@@ -265,7 +265,7 @@ namespace Velbero.FT
                     FTDebug.WriteLine("FieldTransceiver.Start() : SUCCESS : TransmissionController started");
                 }
 
-                // Start blocks here, polling once a second, until a StatusResponse from the master
+                // Start blocks here, polling once a second, until a GatewayTimeResponse from the master
                 // sets the clock or the transmission controller raises
                 // TimeSynchronizationNotRequired. If neither ever happens, Start never returns and
                 // the receive controller is never created. The wait still runs when
@@ -282,7 +282,7 @@ namespace Velbero.FT
                 mDataLogger.ConsolidateLogFiles(DateTime.UtcNow);
 
                 // The receiver is created only after the time sync. Until then mReceiver is null,
-                // and a ChangeActiveWellName command arriving from the master would fail inside
+                // and an MPFChangeActiveWell command arriving from the master would fail inside
                 // the try block of the command handler.
                 InitReceiveController();
 
@@ -451,9 +451,9 @@ namespace Velbero.FT
                 {
                     case Velbero.FT.Diagnostics.Power.Status.PowerGreen:
 
-                        // OK and PowerOff both clear the stored count, so the next PowerFail
-                        // sequence starts from the beginning. OK also cancels a stay-awake timer
-                        // that a PowerFail armed, as power save is no longer due.
+                        // PowerGreen and PowerRed both clear the stored count, so the next PowerAmber
+                        // sequence starts from the beginning. PowerGreen also cancels a stay-awake
+                        // timer that a PowerAmber armed, as power save is no longer due.
                         PowerSaveCountRecord.Delete();
                         if (mPowerSaveTimer != null)
                         {
@@ -466,11 +466,11 @@ namespace Velbero.FT
                         powerSaveConfigInterval = Reader.PowerSaveIntervalMode;
                         powerSaveCount = PowerSaveCountRecord.ReadPowerSaveIntervalCount();
 
-                        // The power-save schedule runs as a persistent counter. Each PowerFail
+                        // The power-save schedule runs as a persistent counter. Each PowerAmber
                         // below the configured count increments it and returns false, so the
                         // caller suspends at once. When the counter reaches the configured value,
                         // the unit stays awake for PowerSaveOnTimeOut minutes and the counter
-                        // restarts at 1. For example, with PowerSaveIntervalMode 3 the PowerFail
+                        // restarts at 1. For example, with PowerSaveIntervalMode 3 the PowerAmber
                         // checks go: count 1 suspends and writes 2, count 2 suspends and writes 3,
                         // count 3 arms the timer, writes 1 and stays on.
                         if (powerSaveConfigInterval == powerSaveCount)
@@ -479,7 +479,7 @@ namespace Velbero.FT
                             // The period 0 makes the timer fire only once.
                             powerSaveTimerIntervalPeriod = Reader.PowerSaveOnTimeOut * 60 * 1000;
                             mPowerSaveTimerCallback = new TimerCallback(PowerSaveTimerElapsed);
-                            // The timer is reassigned here and disposed when power is OK again. On
+                            // The timer is reassigned here and disposed when the status is PowerGreen again. On
                             // expiry it calls EnterPowerSaveMode on a thread-pool thread.
                             mPowerSaveTimer = new Timer(mPowerSaveTimerCallback, null, powerSaveTimerIntervalPeriod, 0);
                             PowerSaveCountRecord.WritePowerSaveIntervalCount(1);
@@ -700,7 +700,7 @@ namespace Velbero.FT
 
                 // Type 204 marks MODBUS data, which needs the MODBUS transmit path. It matches the
                 // type used in mReceiver_MODBUSDataReceived.
-                if (e.TransmitterType == (short)204)
+                if (e.TransmitterType == (short)TransmitterType.MODBUS)
                 {
                     mTransmission.TransmitMODBUSReading(e.TransmitterData);
                 }
@@ -789,11 +789,11 @@ namespace Velbero.FT
             {
             }
 
-            mTransmission.TransmitReading((short)204, e.TransmitterData);
+            mTransmission.TransmitReading((short)TransmitterType.MODBUS, e.TransmitterData);
 
             if (DisplayOverview)
             {
-                OnTransmitterDataTransmitted(new TransmitterDataEventArgs((short)204, e.TransmitterData));
+                OnTransmitterDataTransmitted(new TransmitterDataEventArgs((short)TransmitterType.MODBUS, e.TransmitterData));
                 OnMODBUSDataReceived(e);
             }
         }
@@ -829,7 +829,7 @@ namespace Velbero.FT
                 mTransmission.ResetModem += new ResetModemEventHandler(mTransmission_ResetModem);
             }
 
-            mTransmission.LongDistanceDModem = Reader.LDTransmitModemModel;
+            mTransmission.LongDistanceModem = Reader.LDTransmitModemModel;
 
             if (Reader.MODBUSMode == Mode.Slave)
             {
@@ -955,7 +955,7 @@ namespace Velbero.FT
                                 OnStatusChange(new StatusChangeEventArgs(FieldTransceiverStatus.SynchronizingTime, DateTime.Now));
                             }
 
-                            // The clock is set only once, on the first StatusResponse after
+                            // The clock is set only once, on the first GatewayTimeResponse after
                             // startup. Later responses only trigger the downtime check.
                             SystemTimeController.SetFTSystemTime(
                                 new FTGMasterTimeResponseCommand(e.TransmitterData).MasterTime);
@@ -1021,7 +1021,7 @@ namespace Velbero.FT
                 }
 
                 // From here on, live readings are only logged and not transmitted, until
-                // CheckForDowntimeData clears this flag after a reconnect or a StatusResponse.
+                // CheckForDowntimeData clears this flag after a reconnect or a GatewayTimeResponse.
                 mHasBeenDisconnected = true;
 
                 FTDebug.WriteLine("FieldTransceiver.mTransmission_Disconnected(): MESSAGE : buffering data due to disconnect");
@@ -1098,7 +1098,7 @@ namespace Velbero.FT
         {
             try
             {
-                // Unlike a StatusResponse, a reconnect looks for downtime data only when this run
+                // Unlike a GatewayTimeResponse, a reconnect looks for downtime data only when this run
                 // saw the disconnect.
                 if (mHasBeenDisconnected)
                 {

@@ -991,9 +991,9 @@ namespace Velbero.FT.Forms
                 Transmitter transmitter = TransmitterProcessor.GetTransmitterObject(e.TransmitterType, e.TransmitterData);
 
                 // Update list box with transmitter address information                
-                if (!mMTHash.Contains(transmitter.Address))
+                if (!mListedAddresses.Contains(transmitter.Address))
                 {
-                    mMTHash.Add(transmitter.Address);
+                    mListedAddresses.Add(transmitter.Address);
                     StringBuilder str = new StringBuilder(" ");
                     str.Append(transmitter.Address.ToString().PadRight(10,' '));
                     str.Append(transmitter.Type.ToString());
@@ -1332,7 +1332,7 @@ namespace Velbero.FT.Forms
 
             // A fresh list is created so transmitters seen from now on are listed again.
             // mnuDisplayOff sets it to null.
-            mMTHash = new ArrayList();
+            mListedAddresses = new ArrayList();
             GetDiagnostics();
         }
 
@@ -1342,9 +1342,9 @@ namespace Velbero.FT.Forms
             mnuDisplayOn.Checked = false;
             mnuDisplayOff.Checked = true;
 
-            if (mMTHash != null)
+            if (mListedAddresses != null)
             {
-                mMTHash.Clear();
+                mListedAddresses.Clear();
             }
             lbMTs.Items.Clear();
             lbNonMTs.Items.Clear();
@@ -1352,7 +1352,7 @@ namespace Velbero.FT.Forms
 
             // Setting the list to null makes mFT_TransmitterDataReceived return early through its
             // catch until the display is turned on again.
-            mMTHash = null;
+            mListedAddresses = null;
         }
 
         private void mnuAOChannels_Click(object sender, EventArgs e)
@@ -1677,7 +1677,7 @@ namespace Velbero.FT.Forms
         private System.Windows.Forms.CheckBox chkReadingsTransmitted;
         private System.Windows.Forms.MenuItem menuItem2;
         private System.Windows.Forms.MenuItem mnuAOChannels;
-        private System.Collections.ArrayList mMTHash;
+        private System.Collections.ArrayList mListedAddresses;
         private System.Windows.Forms.MenuItem mnuDiagFile;
         private System.Windows.Forms.MenuItem mnuDiagConsole;
         private frmAnalogChannels mfrmChannels;

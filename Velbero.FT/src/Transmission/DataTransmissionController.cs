@@ -33,7 +33,7 @@ namespace Velbero.FT.Transmission
         public event ConnectedEventHandler ModemReconnected;
         public event ResetModemEventHandler ResetModem;
 
-        public Modem.Model LongDistanceDModem;
+        public Modem.Model LongDistanceModem;
         public bool IsModbusSlave;
         public bool IsEthernetGateway;
         public bool IsTimeSynchronised;
@@ -90,7 +90,7 @@ namespace Velbero.FT.Transmission
                 // fresh reply from the server.
                 IsTimeSynchronised = false;
 
-                if (LongDistanceDModem != Modem.Model.None)
+                if (LongDistanceModem != Modem.Model.None)
                 {
                     InitModem();
                     ret = StartModem();
@@ -99,8 +99,9 @@ namespace Velbero.FT.Transmission
                 if (IsEthernetGateway)
                 {
                     InitGateway();
-                    // Start blocks here until the gateway connects and authenticates, retrying
-                    // every 500 ms. With the server unreachable, Start does not return.
+                    // Start blocks here until the gateway connects and authenticates; StartGateway
+                    // retries every 3 s itself, and this loop calls it again 500 ms after an
+                    // exception. With the server unreachable, Start does not return.
                     while (!StartGateway())
                     {
                         System.Threading.Thread.Sleep(500);
@@ -115,7 +116,7 @@ namespace Velbero.FT.Transmission
                     // With no modem and no gateway, no server time can arrive, so listeners are
                     // told that synchronisation is not required. With both Modbus and analog
                     // output enabled, this is raised twice.
-                    if (!IsEthernetGateway && LongDistanceDModem == Modem.Model.None)
+                    if (!IsEthernetGateway && LongDistanceModem == Modem.Model.None)
                     {
                         OnTimeSynchronizationNotRequired(new EventArgs());
                     }
@@ -131,7 +132,7 @@ namespace Velbero.FT.Transmission
                     ret = StartAnalogOutputter() && ret;
                     System.Threading.Thread.Sleep(500);
 
-                    if (!IsEthernetGateway && LongDistanceDModem == Modem.Model.None)
+                    if (!IsEthernetGateway && LongDistanceModem == Modem.Model.None)
                     {
                         OnTimeSynchronizationNotRequired(new EventArgs());
                     }
@@ -150,7 +151,7 @@ namespace Velbero.FT.Transmission
         {
             try
             {
-                if (LongDistanceDModem != Velbero.FT.Modem.Model.None)
+                if (LongDistanceModem != Velbero.FT.Modem.Model.None)
                 {
                     StopModemController();
                 }
@@ -184,15 +185,15 @@ namespace Velbero.FT.Transmission
         {
             get
             {
-                if ((LongDistanceDModem != Modem.Model.None) && (!IsEthernetGateway))
+                if ((LongDistanceModem != Modem.Model.None) && (!IsEthernetGateway))
                 {
                     return mModem.IsConnected;
                 }
-                else if ((LongDistanceDModem == Modem.Model.None) && (IsEthernetGateway))
+                else if ((LongDistanceModem == Modem.Model.None) && (IsEthernetGateway))
                 {
                     return mGateway.IsConnected;
                 }
-                else if ((LongDistanceDModem != Modem.Model.None) && (IsEthernetGateway))
+                else if ((LongDistanceModem != Modem.Model.None) && (IsEthernetGateway))
                 {
                     return (mModem.IsConnected && mGateway.IsConnected);
                 }
@@ -326,15 +327,15 @@ namespace Velbero.FT.Transmission
                         case TransmitterType.PulseFlow:
                             #region Pulse and Flow
 
-                            PulseFlowTransmitter pluseflow = (PulseFlowTransmitter)transmitter;
+                            PulseFlowTransmitter pulseflow = (PulseFlowTransmitter)transmitter;
 
-                            mMODBUSSlave.WriteVelberoPulseFlowReadingToMODBUS(ref pluseflow);
+                            mMODBUSSlave.WriteVelberoPulseFlowReadingToMODBUS(ref pulseflow);
 
-                            TransmitCalculatedParameters(new TripleCalculatedParameterTransmitter(pluseflow.Address,
-                                TransmitterType.PulseFlow, Convert.ToDouble(pluseflow.PulseCount),
-                                Convert.ToDouble(pluseflow.CumulativeFlow),
-                                Convert.ToDouble(pluseflow.FlowRate),
-                                pluseflow.LowBattery, pluseflow.Time).ToBytes());
+                            TransmitCalculatedParameters(new TripleCalculatedParameterTransmitter(pulseflow.Address,
+                                TransmitterType.PulseFlow, Convert.ToDouble(pulseflow.PulseCount),
+                                Convert.ToDouble(pulseflow.CumulativeFlow),
+                                Convert.ToDouble(pulseflow.FlowRate),
+                                pulseflow.LowBattery, pulseflow.Time).ToBytes());
 
                             #endregion
                             break;
@@ -380,7 +381,7 @@ namespace Velbero.FT.Transmission
                 }
                 else
                 {
-                    if (LongDistanceDModem != Modem.Model.None)
+                    if (LongDistanceModem != Modem.Model.None)
                     {
                         //transmit the reading to the server using a modem if selected
                         try
@@ -446,7 +447,7 @@ namespace Velbero.FT.Transmission
             //transmit the reading to the server using a modem if selected
             try
             {
-                if (LongDistanceDModem != Modem.Model.None)
+                if (LongDistanceModem != Modem.Model.None)
                 {
                     mModem.TransmitData(reading);
                 }
@@ -518,42 +519,42 @@ namespace Velbero.FT.Transmission
                             switch (modbusentry.RegisterType)
                             {
                                 case RegisterDataType.FloatingPoint:
-                                    tbytes = GetRegsiterDataToBytes(ref tregs, ref h, 4);
+                                    tbytes = GetRegisterDataToBytes(ref tregs, ref h, 4);
                                     type = DataType.ZDV_Float;
                                     value = BigEndian.ConvertToIEEEFloat(tbytes);
                                     break;
                                 case RegisterDataType.FloatingPointReverse:
-                                    tbytes = GetRegsiterDataToBytes(ref tregs, ref h, 4);
+                                    tbytes = GetRegisterDataToBytes(ref tregs, ref h, 4);
                                     type = DataType.ZDV_Float;
                                     value = BigEndian.ConvertToIEEEFloatReverse(tbytes);
                                     break;
                                 case RegisterDataType.Int16:
-                                    tbytes = GetRegsiterDataToBytes(ref tregs, ref h, 2);
+                                    tbytes = GetRegisterDataToBytes(ref tregs, ref h, 2);
                                     type = DataType.ZDV_Int16;
                                     value = BigEndian.ConvertToInt16(tbytes);
                                     break;
                                 case RegisterDataType.Int32:
-                                    tbytes = GetRegsiterDataToBytes(ref tregs, ref h, 4);
+                                    tbytes = GetRegisterDataToBytes(ref tregs, ref h, 4);
                                     type = DataType.ZDV_Int32;
                                     value = BigEndian.ConvertToInt32(tbytes);
                                     break;
                                 case RegisterDataType.Int32Reverse:
-                                    tbytes = GetRegsiterDataToBytes(ref tregs, ref h, 4);
+                                    tbytes = GetRegisterDataToBytes(ref tregs, ref h, 4);
                                     type = DataType.ZDV_Int32;
                                     value = BigEndian.ConvertToInt32Reverse(tbytes);
                                     break;
                                 case RegisterDataType.UINT16:
-                                    tbytes = GetRegsiterDataToBytes(ref tregs, ref h, 2);
+                                    tbytes = GetRegisterDataToBytes(ref tregs, ref h, 2);
                                     type = DataType.ZDV_Int16;
                                     value = BigEndian.ConvertToUInt16(tbytes);
                                     break;
                                 case RegisterDataType.UINT32:
-                                    tbytes = GetRegsiterDataToBytes(ref tregs, ref h, 4);
+                                    tbytes = GetRegisterDataToBytes(ref tregs, ref h, 4);
                                     type = DataType.ZDV_Int32;
                                     value = (uint)BigEndian.ConvertToInt32(tbytes);
                                     break;
                                 case RegisterDataType.UINT32Reverse:
-                                    tbytes = GetRegsiterDataToBytes(ref tregs, ref h, 4);
+                                    tbytes = GetRegisterDataToBytes(ref tregs, ref h, 4);
                                     type = DataType.ZDV_Int32;
                                     value = BigEndian.ConvertToUInt32Reverse(tbytes);
                                     break;
@@ -561,7 +562,7 @@ namespace Velbero.FT.Transmission
                                 // converter. The DateTime has an unspecified Kind, so no time zone
                                 // conversion is applied.
                                 case RegisterDataType.UnixTimeSec:
-                                    tbytes = GetRegsiterDataToBytes(ref tregs, ref h, 4);
+                                    tbytes = GetRegisterDataToBytes(ref tregs, ref h, 4);
                                     uint ut = BigEndian.ConvertToUInt32Reverse(tbytes);
                                     DateTime dt = new DateTime(1970, 1, 1);
                                     type = DataType.ZDV_DateTime;
@@ -571,9 +572,9 @@ namespace Velbero.FT.Transmission
                                 // In the next 4, only bytes 0..2 are used: years since 1900, then
                                 // month, then day.
                                 case RegisterDataType.RoxarTimeDate:
-                                    tbytes = GetRegsiterDataToBytes(ref tregs, ref h, 4);
+                                    tbytes = GetRegisterDataToBytes(ref tregs, ref h, 4);
                                     uint time = BigEndian.ConvertToUInt32Reverse(tbytes);
-                                    tbytes = GetRegsiterDataToBytes(ref tregs, ref h, 4);
+                                    tbytes = GetRegisterDataToBytes(ref tregs, ref h, 4);
                                     type = DataType.ZDV_DateTime;
                                     value = GetRoxarModbusDateTime(time, tbytes);
                                     break;
@@ -618,7 +619,7 @@ namespace Velbero.FT.Transmission
         /// is too short, Array.Copy throws and null is returned with pos unchanged. The converter
         /// then fails on null, and the caller's catch skips only that entry.
         /// </summary>
-        private byte[] GetRegsiterDataToBytes(ref byte[] registers, ref int pos, int regcount)
+        private byte[] GetRegisterDataToBytes(ref byte[] registers, ref int pos, int regcount)
         {
             try
             {
@@ -669,7 +670,7 @@ namespace Velbero.FT.Transmission
 
             try
             {
-                if (LongDistanceDModem != Modem.Model.None)
+                if (LongDistanceModem != Modem.Model.None)
                 {
                     mModem.TransmitData(trans);
                 }
@@ -706,7 +707,7 @@ namespace Velbero.FT.Transmission
                 OnStatusChange(new StatusChangeEventArgs(FieldTransceiverStatus.SendingData, DateTime.Now));
 
                 //intercept any modbus transmission and transmit the mapped registers instead
-                if (reading[0] == 0xCC)
+                if (reading[0] == (byte)TransmitterType.MODBUS)
                 {
                     MODBUSTransmitter modbustrans = (MODBUSTransmitter)TransmitterProcessor.GetTransmitterObject((Int16)reading[0],
                         reading);
@@ -740,7 +741,7 @@ namespace Velbero.FT.Transmission
                 // configuration on every start.
                 if(mModem == null)
                 {
-                    mModem = new TransmissionModemController(LongDistanceDModem);
+                    mModem = new TransmissionModemController(LongDistanceModem);
                     mModem.ApplicationCommandDataReceived += new ApplicationCommandDataEventHandler(mModem_ApplicationCommandDataReceived);
                     mModem.ReadyToTransmitTimerElapsed += new ReadyToTransmitEventHandler(mModem_ReadyToTransmitTimerElapsed);
                     mModem.SignalStrengthReceived += new SignalStrengthEventHandler(mModem_SignalStrengthReceived);
@@ -1205,7 +1206,7 @@ namespace Velbero.FT.Transmission
 
             // 0xCF marks an RSSI status transmitter. It is decoded here only for console output,
             // and the event is raised for every type either way.
-            if (e.TransmitterType == 0xCF)
+            if (e.TransmitterType == (short)TransmitterType.RSSI)
             {
                 System.Console.WriteLine("mGateway_TransmitterData RSSI Status Transmitter");
                 RSSITransmitter t = new RSSITransmitter(e.TransmitterData);
@@ -1242,7 +1243,7 @@ namespace Velbero.FT.Transmission
                 mMODBUSSlave.RequestReceived += new MODBUSRequestEventHandler(mMODBUSSlave_RequestReceived);
 
                 mMODBUSSlave.BaudRate = MODBUSConfigurator.BaudRate;
-                mMODBUSSlave.COMPort = (int)MODBUSConfigurator.COMPort;
+                mMODBUSSlave.COMPort = MODBUSConfigurator.COMPort;
                 mMODBUSSlave.DataBits = MODBUSConfigurator.Databits;
                 mMODBUSSlave.Parity = MODBUSConfigurator.Parity;
                 mMODBUSSlave.StopBits = MODBUSConfigurator.StopBits;

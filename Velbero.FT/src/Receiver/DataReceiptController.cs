@@ -20,11 +20,11 @@ namespace Velbero.FT.Receiver
         #region Constants
 
         /// <summary>
-        /// LED numbers passed to LEDController. Ethernet tracks the universal modem; the other LED,
-        /// despite its name, tracks the long-distance receive modem.
+        /// LED numbers passed to LEDController: one tracks the universal modem, the other the
+        /// long-distance receive modem.
         /// </summary>
-        private const short EthernetLED = 2;
-        private const short ModbusLED = 3;
+        private const short UniversalLED = 2;
+        private const short ModemLED = 3;
 
         #endregion
 
@@ -241,7 +241,7 @@ namespace Velbero.FT.Receiver
                     }
                     else
                     {
-                        // A failed universal start is reported with the ResumingFromPowerSave
+                        // A failed universal start is reported with the ResumeFromPowerSaveMode
                         // status, so the display shows "Resuming from Powersave Mode" rather than
                         // a failure.
                         OnStatusChange(new StatusChangeEventArgs(FieldTransceiverStatus.ResumeFromPowerSaveMode, DateTime.UtcNow));
@@ -370,11 +370,11 @@ namespace Velbero.FT.Receiver
                     FTDebug.WriteLine("DataReceiptController.StartUniversal() : SUCCESS : Universal started and connected");
 
                     //sets up the LED
-                    LEDController.ChangeLEDStatus(EthernetLED, true);
+                    LEDController.ChangeLEDStatus(UniversalLED, true);
 
                     if (DisplayOverview)
                     {
-                        OnLEDChanged(new LEDChangedEventArgs(EthernetLED, true));
+                        OnLEDChanged(new LEDChangedEventArgs(UniversalLED, true));
                     }
                 }
                 else
@@ -411,19 +411,19 @@ namespace Velbero.FT.Receiver
 
         private void mRTCom_BeginReceive(object sender, EventArgs e)
         {
-            LEDController.ChangeLEDStatus(EthernetLED, false);
+            LEDController.ChangeLEDStatus(UniversalLED, false);
             if (DisplayOverview)
             {
-                OnLEDChanged(new LEDChangedEventArgs(EthernetLED, false));
+                OnLEDChanged(new LEDChangedEventArgs(UniversalLED, false));
             }
         }
 
         private void mRTCom_EndReceive(object sender, EventArgs e)
         {
-            LEDController.ChangeLEDStatus(EthernetLED, true);
+            LEDController.ChangeLEDStatus(UniversalLED, true);
             if (DisplayOverview)
             {
-                OnLEDChanged(new LEDChangedEventArgs(EthernetLED, true));
+                OnLEDChanged(new LEDChangedEventArgs(UniversalLED, true));
             }
         }
 
@@ -492,11 +492,11 @@ namespace Velbero.FT.Receiver
                 if (hasConnected)
                 {
                     //sets up the LED
-                    LEDController.ChangeLEDStatus(ModbusLED, true);
+                    LEDController.ChangeLEDStatus(ModemLED, true);
 
                     if (DisplayOverview)
                     {
-                        OnLEDChanged(new LEDChangedEventArgs(ModbusLED, true));
+                        OnLEDChanged(new LEDChangedEventArgs(ModemLED, true));
                     }
                 }
 
@@ -546,42 +546,42 @@ namespace Velbero.FT.Receiver
         /// </summary>
         private void mModem_BeginReceive(object sender, EventArgs e)
         {
-            LEDController.ChangeLEDStatus(ModbusLED, false);
+            LEDController.ChangeLEDStatus(ModemLED, false);
 
             if (DisplayOverview)
             {
-                OnLEDChanged(new LEDChangedEventArgs(ModbusLED, false));
+                OnLEDChanged(new LEDChangedEventArgs(ModemLED, false));
             }
         }
 
         private void mModem_BeginTransmit(object sender, EventArgs e)
         {
-            LEDController.ChangeLEDStatus(ModbusLED, false);
+            LEDController.ChangeLEDStatus(ModemLED, false);
 
             if (DisplayOverview)
             {
-                OnLEDChanged(new LEDChangedEventArgs(ModbusLED, false));
+                OnLEDChanged(new LEDChangedEventArgs(ModemLED, false));
             }
 
         }
 
         private void mModem_EndReceive(object sender, EventArgs e)
         {
-            LEDController.ChangeLEDStatus(ModbusLED, true);
+            LEDController.ChangeLEDStatus(ModemLED, true);
 
             if (DisplayOverview)
             {
-                OnLEDChanged(new LEDChangedEventArgs(ModbusLED, true));
+                OnLEDChanged(new LEDChangedEventArgs(ModemLED, true));
             }
         }
 
         private void mModem_EndTransmit(object sender, EventArgs e)
         {
-            LEDController.ChangeLEDStatus(ModbusLED, true);
+            LEDController.ChangeLEDStatus(ModemLED, true);
 
             if (DisplayOverview)
             {
-                OnLEDChanged(new LEDChangedEventArgs(ModbusLED, true));
+                OnLEDChanged(new LEDChangedEventArgs(ModemLED, true));
             }
         }
 
@@ -608,7 +608,7 @@ namespace Velbero.FT.Receiver
                     mModbus.CommStatusTransmitterSent += new TransmitterDataEventHandler(mModbus_CommStatusTransmitterSent);
 
                     mModbus.BaudRate = MODBUSConfigurator.BaudRate;
-                    mModbus.COMPort = (int)MODBUSConfigurator.COMPort;
+                    mModbus.COMPort = MODBUSConfigurator.COMPort;
                     mModbus.DataBits = MODBUSConfigurator.Databits;
                     mModbus.Parity = MODBUSConfigurator.Parity;
                     mModbus.StopBits = MODBUSConfigurator.StopBits;
@@ -617,7 +617,7 @@ namespace Velbero.FT.Receiver
 
                 // A return value of 0 from Start means success. Any other value, or an exception,
                 // is reported to the caller as false.
-                if (mModbus.Start(MODBUSConfigurator.Protocol, (int)MODBUSConfigurator.PollRate, @"\Storage Card\Velbero\Modbus\MODBUSMaster.map") == 0)
+                if (mModbus.Start(MODBUSConfigurator.Protocol, MODBUSConfigurator.PollRate, @"\Storage Card\Velbero\Modbus\MODBUSMaster.map") == 0)
                 {
                     return true;
                 }
