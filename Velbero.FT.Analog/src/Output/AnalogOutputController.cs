@@ -16,7 +16,7 @@ namespace Velbero.FT.Analog.Output
 	public class AnalogOutputController
 	{
 		/// <summary>
-		/// The com port the boars are associated with
+		/// The com port the boards are associated with
 		/// </summary>
 		public short ComPort;
 

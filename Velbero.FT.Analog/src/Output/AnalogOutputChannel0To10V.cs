@@ -89,8 +89,8 @@ namespace Velbero.FT.Analog.Output
 			mCnn = cnn;
 
 			mTimerCallback = new System.Threading.TimerCallback(TimerElapsed);
-			// Period -1 makes the timer one-shot; each reading re-arms it through Change.
-			mTimer = new System.Threading.Timer(mTimerCallback,null,ChannelResetInterval,-1);
+			// Period Timeout.Infinite makes the timer one-shot; each reading re-arms it through Change.
+			mTimer = new System.Threading.Timer(mTimerCallback,null,ChannelResetInterval,System.Threading.Timeout.Infinite);
 			
 			// Uses the stored mCnn, so later writes and the reset timer share this connection.
 			return mIOBoard.SetDefaultVoltage(ref mCnn, mIOChannel, mDefaultVoltage);
@@ -103,7 +103,7 @@ namespace Velbero.FT.Analog.Output
 		{
 			if (mTimer != null)
 			{
-				mTimer.Change(System.Threading.Timeout.Infinite, -1);
+				mTimer.Change(System.Threading.Timeout.Infinite, System.Threading.Timeout.Infinite);
 			}
 		}
 
@@ -118,7 +118,7 @@ namespace Velbero.FT.Analog.Output
 			{
 				// Re-arm the watchdog before writing, so even a failed write postpones the zero
 				// reset.
-				mTimer.Change(ChannelResetInterval,-1);
+				mTimer.Change(ChannelResetInterval,System.Threading.Timeout.Infinite);
 
 				// Calculate the actual voltage
 				float VToSet = ((val - mMinVal)/(mMaxVal - mMinVal))* 10;
@@ -135,7 +135,7 @@ namespace Velbero.FT.Analog.Output
 				{
 				// The event fires only when the board accepted the voltage, so the display shows
 				// written values only.
-				OnAnalogOutputValueChanged(new AnalogOutputChannelValueChangeEventArgs(((StackDaqDataModule)mIOBoard).Address, MonoTransmitterAddress, mIOChannel, VToSet));
+				OnAnalogOutputValueChanged(new AnalogOutputChannelValueChangeEventArgs(mIOBoard.Address, MonoTransmitterAddress, mIOChannel, VToSet));
 				}
 
 				return  res;
@@ -153,7 +153,7 @@ namespace Velbero.FT.Analog.Output
 		/// </summary>
 		private void TimerElapsed(object state)
 		{
-			mTimer.Change(ChannelResetInterval,-1);
+			mTimer.Change(ChannelResetInterval,System.Threading.Timeout.Infinite);
 			mIOBoard.SetVoltage(ref mCnn, mIOChannel, 0);
 		}
 

@@ -5,7 +5,7 @@ using System.IO;
 namespace Velbero.FT.Analog.Output
 {
 	/// <summary>
-	/// One entry in the analog ouput map file.
+	/// One entry in the analog output map file.
 	/// </summary>
 	internal class TransmitterAnalogOutputMapItem
 	{
