@@ -1,8 +1,8 @@
 """Shared by the stand-in peers of the FT's links (master.py, universal.py, remoteft.py): the CRC
 (Velbero.RTComCRC: CRC-16/MODBUS, low byte first), the FTG 0xED commands of
 Velbero.FT.Application/src/Commands/Gateway/FTGCommand.cs, the reading frames of
-specs/transmitters.txt section 3, and the stream split of 017 PacketStream.cs. Packets travel raw,
-one after another, on every link."""
+specs/transmitters.txt section 3, and the stream split of Velbero.FT.Modem/src/PacketStream.cs.
+Packets travel raw, one after another, on every link."""
 import datetime
 import struct
 import sys
@@ -18,7 +18,7 @@ READINGS = {'cputemp': (117, '<fh'), 'cpuvolt': (118, '<fh'), 'batterysoc': (119
             'pulsecount': (120, '<Ih'), 'enclosuretemp': (217, '<fh'), 'extbattery': (218, '<fh'),
             'soc': (219, '<fh'), 'solar': (220, '<fh'), 'pressure': (129, '<fhh'),
             'temperature': (130, '<ff'), 'pulseflow': (133, '<II'), 'rssi': (207, '<i')}
-# 209-211: calculated parameters (014 UpstreamTransmitters.cs), source type and 1-3 doubles
+# 209-211: calculated parameters (Velbero.FT.Transmitters UpstreamTransmitters.cs), source type and 1-3 doubles
 LENGTHS = dict([(h, 16) for h in (117, 118, 119, 120, 217, 218, 219, 220)] + [(h, 18) for h in (129, 130, 133, 141)]
                + [(207, 14), (209, 19), (210, 27), (211, 35)])
 EPOCH_TICKS = 621355968000000000  # .NET ticks of 1970-01-01

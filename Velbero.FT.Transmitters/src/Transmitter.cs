@@ -29,7 +29,7 @@ namespace Velbero.FT.Transmitters
 		ModbusTemperature = Temperature,
 		ModbusPulseFlow = PulseFlow,
 
-		// Variable length
+		// Other lengths
 		MODBUS = 204,
 		RSSI = 207,
 		SingleCalculatedParameter = 209,
